@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+namespace de.selvovio.compatibility.collections
+{
+	/// <summary>
+	/// Summary description for SetCollection1.
+	/// </summary>
+	public interface ISetCollection<T>: ICollection<T>{
+        /// <summary>
+		/// returns an array with the items
+		/// </summary>
+        T[] toArray();
+
+
+        /// <summary>
+        /// Add an array of items to the set
+        /// </summary>
+        /// <param name="items"></param>
+        void AddRange(IEnumerable<T> items);
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Runtime.CompilerServices;
+using de.selvovio.aurelio.core;
+using de.selvovio.aurelio.core.connectivity;
+using de.selvovio.aurelio.core.mapping;
+using de.selvovio.aurelio.core.util;
+using de.selvovio.aurelio.core.connectivity.serial;
+using System.ServiceProcess;
+using de.selvovio.aurelio.core.windows.service;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using de.selvovio.aurelio.labM.backend.Properties;
+using Spring.Context.Support;
+using Spring.Context;
+using Spring.Objects.Factory;
+using Spring.Util;
+using System.Security.Policy;
+using log4net.Config;
+using log4net.Appender;
+using log4net.Core;
+
+namespace de.selvovio.aurelio.labM.backend
+{
+    class Program : de.selvovio.aurelio.core.Main
+    {
+        private de.selvovio.aurelio.core.Instance _instance;
+        private IApplicationContext applicationContext;
+
+        static void Main(String[] args)
+        {
+            Program program = new Program();
+            program.go(args);
+        }
+
+        public void go(String[] args)
+        {
+            log4net.Appender.ColoredConsoleAppender appender = new ColoredConsoleAppender()
+            {
+                Name = "Console",
+                Layout = new log4net.Layout.PatternLayout("%date{HH:mm:ss,fff}  %m%n")
+            };
+            appender.AddMapping(new ColoredConsoleAppender.LevelColors() { Level = Level.Error, ForeColor = ColoredConsoleAppender.Colors.Blue, BackColor = ColoredConsoleAppender.Colors.Red | ColoredConsoleAppender.Colors.HighIntensity });
+            appender.ActivateOptions();
+
+            var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+
+            var root = hierarchy.Root;
+            root.AddAppender(appender);
+
+            root.Repository.Configured = true;
+            if (System.Environment.UserInteractive)
+            {
+                Start(args, ServiceAction.Run);
+            }
+            else
+            {
+                Start(args, ServiceAction.Start);
+            }
+        }
+
+        public override de.selvovio.aurelio.core.Instance Instance
+        {
+            get
+            {
+                return _instance;
+            }
+        }
+
+        protected override void startup()
+        {
+            applicationContext = new XmlApplicationContext("etc\\spring.xml");
+            _instance = (de.selvovio.aurelio.core.Instance)applicationContext.GetObject("instance");
+
+            // Make TCP port open
+            ChannelServices.RegisterChannel(new TcpChannel(Settings.Default.TcpRemotingPort), false);
+
+            base.startup();
+        }
+
+        protected override void shutdown()
+        {
+            if (applicationContext != null) applicationContext.Dispose();
+            base.shutdown();
+        }
+    }
+
+    public class MessageProcessorFactory : de.selvovio.aurelio.core.MessageProcessorFactory
+    {
+        public de.selvovio.aurelio.core.util.MessageProcessor createMessageProcessor(BaseConnection connection, MappingInformation mappingInformation, ServiceContainer serviceContainer)
+        {
+            return new MessageProcessor(connection, mappingInformation, serviceContainer);
+        }
+    }
+}
