@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using de.selvovio.aurelio.core.connectivity;
-using de.selvovio.aurelio.core.connectivity.variables;
 using de.selvovio.aurelio.core.mapping;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.workflow;

@@ -130,7 +130,7 @@ namespace de.selvovio.aurelio.core
             }
         }
 
-        public de.selvovio.aurelio.core.script.Instance Instance
+        public de.selvovio.aurelio.core.Instance Instance
         {
             get { return getInstance(); }
             set { setInstance(value); }

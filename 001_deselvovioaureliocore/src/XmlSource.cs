@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.IO;
 using System.Xml;
-using de.selvovio.aurelio.core.configuration;
 using de.selvovio.aurelio.core.connectivity;
 using de.selvovio.aurelio.core.connectivity.device;
 using de.selvovio.aurelio.core.mapping;

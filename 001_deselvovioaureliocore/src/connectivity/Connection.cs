@@ -9,7 +9,6 @@ using de.selvovio.aurelio.core.script.datatypes;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.compatibility.collections;
 using log4net;
-using de.selvovio.aurelio.core.exceptions;
 
 namespace de.selvovio.aurelio.core.connectivity
 {

@@ -21,5 +21,7 @@ namespace  de.selvovio.aurelio.core.connectivity
         DISCONNECTED,
         /// <summary> something went wrong</summary>
         ERROR,
+        /// <summary> configuration is not valid, won't start</summary>
+        INVALID,
     }
 }

@@ -5,11 +5,8 @@ using System.Xml.XPath;
 using de.selvovio.aurelio.core;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.script;
-using de.selvovio.aurelio.core.script.util;
 using de.selvovio.aurelio.core.util.reflection;
-using de.selvovio.aurelio.core.query;
 using de.selvovio.aurelio.core.mapping;
-using de.selvovio.aurelio.core.context;
 using de.selvovio.aurelio.core.exporter;
 
 namespace de.selvovio.aurelio.core.exporter

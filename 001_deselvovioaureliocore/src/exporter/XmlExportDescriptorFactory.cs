@@ -9,7 +9,6 @@ using log4net;
 using de.selvovio.aurelio.core;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.script;
-using de.selvovio.aurelio.core.script.util;
 using de.selvovio.aurelio.core.util.reflection;
 using de.selvovio.aurelio.core.util.xml;
 using de.selvovio.aurelio.core.exporter;

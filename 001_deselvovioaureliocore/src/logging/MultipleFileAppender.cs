@@ -33,7 +33,7 @@ namespace de.selvovio.aurelio.core.logging {
 				Output output = getOrMakeOutput(_event_);
 				output.processEvent(_event_);
 			} catch (Exception ex) {
-				LogLog.Error("Error writing to file", ex);
+				LogLog.Error(typeof(MultipleFileAppender), "Error writing to file", ex);
 				Console.WriteLine(ex.Message);
 			}
 		}
@@ -94,7 +94,7 @@ namespace de.selvovio.aurelio.core.logging {
 		/// </summary>
 		public void close(string reason) {
 			ICollection<Output> outputs = currentOutputs.Values;
-			LogLog.Debug("closing all Log files ");
+			LogLog.Debug(typeof(MultipleFileAppender), "closing all Log files ");
 			foreach (Output output in outputs) {
 				output.close(reason, true);
 			}
@@ -190,7 +190,7 @@ namespace de.selvovio.aurelio.core.logging {
 				PatternLayout layout = new PatternLayout(pattern);
 				StringWriter writer = new StringWriter();
 				layout.Format(writer, _event_);
-				LogLog.Debug("Creating new log file " + writer.ToString());
+				LogLog.Debug(typeof(MultipleFileAppender), "Creating new log file " + writer.ToString());
 				return writer.ToString();
 			}
 		}
@@ -241,7 +241,7 @@ namespace de.selvovio.aurelio.core.logging {
 					fileWriter.Write(formattedEvent);
 					fileWriter.Flush();
 				} catch (IOException ex) {
-					LogLog.Error("Error appending to file ", ex);
+					LogLog.Error(typeof(MultipleFileAppender), "Error appending to file ", ex);
 					Console.WriteLine(ex.Message);
 				}
 			}
@@ -280,7 +280,7 @@ namespace de.selvovio.aurelio.core.logging {
 					currentFileName = dir.FullName;
 					return newFileWriter;
 				} catch (Exception e) {
-					LogLog.Warn("Could not create logfile '" + fileName + "': " + e.Message);
+					LogLog.Warn(typeof(MultipleFileAppender), "Could not create logfile '" + fileName + "': " + e.Message);
 				}
 				return null;
 			}
@@ -329,7 +329,7 @@ namespace de.selvovio.aurelio.core.logging {
 					fileWriter.Close();
 					fileWriter = null;
 				} catch (IOException e) {
-					LogLog.Error("Error closing file ", e);
+					LogLog.Error(typeof(MultipleFileAppender), "Error closing file ", e);
 				}
 			}
 

@@ -61,7 +61,7 @@ namespace de.selvovio.aurelio.core.script
         }
 
 		public virtual Value assignTo(IList<Value> args, Value src, Scope scope, Context context) {
-	        return new ValueInvalid(null, ValueInvalidType.NOT_ASSIGNABLE, "Left side cannot be assigned to");
+	        return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Left side cannot be assigned to");
         }
 
 		public virtual String ToString(IList<Value> args)

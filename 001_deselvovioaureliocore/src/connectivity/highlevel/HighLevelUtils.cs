@@ -7,7 +7,6 @@ using de.selvovio.aurelio.core.script.datatypes;
 using de.selvovio.aurelio.core.script.parser;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.compatibility.collections;
-using de.selvovio.compatibility.iterator;
 
 namespace de.selvovio.aurelio.core.connectivity.highlevel {
 	public class HighLevelUtils {

@@ -10,6 +10,8 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel{
         TIMEOUT,
         CONNECT,
         DISCONNECT,
-        END_BUFFER
+        END_BUFFER,
+        /// <summary> no event: the edge is taken at once</summary>
+        UNDEFINED
     }
 }

@@ -3,8 +3,6 @@ using System.Text;
 using System.Threading;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.connectivity.lowlevel;
-using de.selvovio.aurelio.core.connectivity.comm;
-using de.selvovio.aurelio.core.connectivity.lowlevel.handling;
 using de.selvovio.aurelio.core.connectivity.highlevel;
 using log4net;
 

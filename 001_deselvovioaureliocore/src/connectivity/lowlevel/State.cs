@@ -4,8 +4,6 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 	using System.Collections.Generic;
 	using log4net;
 	using EventPatternTimer = de.selvovio.aurelio.core.connectivity.lowlevel.events.EventPatternTimer;
-	using StatechartAction = de.selvovio.aurelio.core.connectivity.lowlevel.statechart.StatechartAction;
-	using StatechartElement = de.selvovio.aurelio.core.connectivity.lowlevel.statechart.StatechartElement;
 	using Chars = de.selvovio.aurelio.core.util.Chars;
 	using LocalizedErrorMessage = de.selvovio.aurelio.core.util.LocalizedErrorMessage;
 	using de.selvovio.compatibility.collections;

@@ -219,6 +219,10 @@ namespace de.selvovio.aurelio.core.script.datatypes
 
         public abstract void add(Value v, string key);
 
+        public void add(Value v) {
+            add(v, null);
+        }
+
         public abstract IEnumerator<ValueCollectionItem> GetEnumerator();
 
         public abstract int getCount();

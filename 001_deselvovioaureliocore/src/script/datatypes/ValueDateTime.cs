@@ -1,6 +1,6 @@
 namespace de.selvovio.aurelio.core.script.datatypes {
-	using Context = de.selvovio.aurelio.core.script.context.Context;
-	using Scope = de.selvovio.aurelio.core.script.context.Scope;
+	using Context = de.selvovio.aurelio.core.script.Context;
+	using Scope = de.selvovio.aurelio.core.script.Scope;
 	using NumberFormatter = de.selvovio.aurelio.core.util.NumberFormatter;
 	using ValueParser = de.selvovio.aurelio.core.script.parser.ValueParser;
 

@@ -1,6 +1,6 @@
 namespace de.selvovio.aurelio.core.script.datatypes {
-	using Scope = de.selvovio.aurelio.core.script.context.Scope;
-	using Context = de.selvovio.aurelio.core.script.context.Context;
+	using Scope = de.selvovio.aurelio.core.script.Scope;
+	using Context = de.selvovio.aurelio.core.script.Context;
 
 	/// <summary>
 	/// An error result passed along like any other value; evaluating it returns itself so the error

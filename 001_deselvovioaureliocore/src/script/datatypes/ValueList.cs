@@ -1,6 +1,6 @@
 namespace de.selvovio.aurelio.core.script.datatypes {
-	using Scope = de.selvovio.aurelio.core.script.context.Scope;
-	using Context = de.selvovio.aurelio.core.script.context.Context;
+	using Scope = de.selvovio.aurelio.core.script.Scope;
+	using Context = de.selvovio.aurelio.core.script.Context;
 
 	/// <summary>
 	/// Keeps insertion order in itemList and keyed lookup in itemMap; items without a key live only

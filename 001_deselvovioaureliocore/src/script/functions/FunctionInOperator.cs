@@ -37,7 +37,7 @@ namespace de.selvovio.aurelio.core.script.functions {
             if (val is ValueNumeric) {
                 ValueNumeric nmbr = (ValueNumeric)val;
                 // A bare number gets the unit attached as is, with no conversion.
-                return new ValueMeasurement(nmbr.getVal(), ValueMeasurement.MeasurementFlag.NONE, unitToConvert);
+                return new ValueMeasurement(nmbr.getVal(), ValueMeasurement.MeasurementFlag.NONE, unitToConvert, nmbr.getLocation());
             }
             if (val is ValueString) {
                 String numberStr = ((ValueString)val).getVal().Trim();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using de.selvovio.aurelio.core.script.datatypes;
 using de.selvovio.aurelio.core.util;
-using de.selvovio.aurelio.core.util.error;
 
 namespace de.selvovio.aurelio.core.script.proxy
 {

@@ -4,7 +4,6 @@ using System.Text;
 using log4net;
 using de.selvovio.compatibility.collections;
 using de.selvovio.aurelio.core.connectivity.highlevel.freeform;
-using de.selvovio.aurelio.core.conversion;
 using de.selvovio.aurelio.core.mapping;
 using de.selvovio.aurelio.core.script;
 using de.selvovio.aurelio.core.script.datatypes;

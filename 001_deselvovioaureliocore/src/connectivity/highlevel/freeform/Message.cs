@@ -1,5 +1,4 @@
 using de.selvovio.aurelio.core.connectivity.highlevel.freeform;
-using de.selvovio.aurelio.core.connectivity.bytestream;
 
 namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 {

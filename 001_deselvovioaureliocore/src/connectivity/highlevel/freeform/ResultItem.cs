@@ -197,7 +197,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 		public IDictionary<string, Value> collectFields(string sLimitToName, ResultItem excludeChild)
         {
 			int size = this.subItems.Count;
-			IDictionary<string, Value>[] maps = new Dictionary<string, Value>[size];
+			IDictionary<string, Value>[] maps = new IDictionary<string, Value>[size];
 
 			int i = 0;
 
@@ -206,7 +206,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
                 if (excludeChild == null || !entry.Value.Contains(excludeChild))
 				{
 					int subSize = entry.Value.Count;
-					Dictionary<string, Value>[] subMaps = new Dictionary<string, Value>[subSize];
+					IDictionary<string, Value>[] subMaps = new IDictionary<string, Value>[subSize];
 					int j = 0;
 
 					foreach (Value subItem in entry.Value) {

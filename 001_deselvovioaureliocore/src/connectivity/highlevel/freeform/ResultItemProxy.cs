@@ -112,7 +112,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
             return this.messagePart.getId();
         }
 
-        public String ToString()
+        public override String ToString()
         {
             StringBuilder result = new StringBuilder();
             result.Append("<proxy val=\"");

@@ -321,9 +321,10 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 			
 			// The loop repeats only when rounding carried into the integer part, so the new
 			// integer length is checked again against digitsBeforePoint.
+			bool addInt;
 			do
 			{
-				bool addInt = false;
+				addInt = false;
 				
 				// Do rounding
 				if (valInt.Length > digitsBeforePoint && (exponentDigits > 0))

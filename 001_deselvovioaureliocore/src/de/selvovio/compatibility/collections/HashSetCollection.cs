@@ -7,7 +7,7 @@ namespace de.selvovio.compatibility.collections {
 	/// Set built on dictionary keys; the bool values are unused. Adding a duplicate only overwrites
 	/// its entry, and a null item throws. Iteration order follows the dictionary.
 	/// </summary>
-	public class HashSetCollection<T> : ISetCollection<T>, ICloneable {
+	public class HashSetCollection<T> : ISetCollection<T>, ISetCollection, ICloneable {
 		private Dictionary<T, bool> items = new Dictionary<T, bool>();
 		#region Konstruktoren
 
