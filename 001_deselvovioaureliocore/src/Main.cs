@@ -80,9 +80,8 @@ namespace de.selvovio.aurelio.core {
 				dialog.ExpectedLicensePrefix = LicensePrefix;
 				DialogResult result = dialog.ShowDialog();
 				if (result != DialogResult.OK) {
-					// Application.Exit does not end this method, so startup continues after a
-					// cancelled licence dialog.
 					Application.Exit();
+					Environment.Exit(1);
 				}
 			}
 		}

@@ -6,6 +6,7 @@ using log4net.Core;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.compatibility.collections;
 
+using Thread = System.Threading.Thread;
 namespace de.selvovio.aurelio.core.logging
 {
 /// <summary>

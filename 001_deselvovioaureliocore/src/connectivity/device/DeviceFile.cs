@@ -13,6 +13,7 @@ using de.selvovio.aurelio.core.util;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
+using Thread = System.Threading.Thread;
 namespace de.selvovio.aurelio.core.connectivity.device
 {
     /// <summary>

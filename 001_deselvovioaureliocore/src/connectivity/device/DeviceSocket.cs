@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Collections.Generic;
+using Thread = System.Threading.Thread;
 namespace de.selvovio.aurelio.core.connectivity.device
 {
 	

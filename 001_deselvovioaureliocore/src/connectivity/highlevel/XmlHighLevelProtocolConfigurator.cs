@@ -172,7 +172,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel
 
                 // The message is created first so that its parts can be attached to it while they
                 // are parsed.
-                Message message = new Message(name, bPoll, bStartup, pHigh, priority, bOptional, bRepeatPoll);
+                freeform.Message message = new freeform.Message(name, bPoll, bStartup, pHigh, priority, bOptional, bRepeatPoll);
                 if (!parseMessageParts(pHigh, message, xMessage, classMap))
                 {
                     return;

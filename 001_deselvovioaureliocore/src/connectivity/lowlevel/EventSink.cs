@@ -6,6 +6,7 @@ using de.selvovio.aurelio.core.util;
 
 using log4net;
 
+using Thread = System.Threading.Thread;
 namespace de.selvovio.aurelio.core.connectivity.lowlevel
 {
 	/// <summary> The link between Devices and LowLevelProtocols.

@@ -76,7 +76,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel {
             recordScope.setValue("remove",        new FunctionRemove(this),          null);
             recordScope.setValue("send",          new FunctionSendData(this),        null);
             recordScope.setValue("setdestination",new FunctionSetDestination(this),  null);
-            recordScope.setValue("sum",           new FunctionSum(this),             null);
+            recordScope.setValue("sum",           new functions.FunctionSum(this),             null);
             recordScope.setValue("wait",          new FunctionWait(this),            null);
             recordScope.setValue("xsum",          new FunctionXSum(this),            null);
             recordScope.setValue("sendfailed",    new FunctionSendFailed(this),      null);

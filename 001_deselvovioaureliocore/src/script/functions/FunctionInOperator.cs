@@ -43,7 +43,7 @@ namespace de.selvovio.aurelio.core.script.functions {
                 String numberStr = ((ValueString)val).getVal().Trim();
                 // Strings are trimmed, then parsed as a number in the given unit; null means
                 // parsing failed.
-                ValueMeasurement m = ValueMeasurement.create(numberStr, unitToConvert);
+                ValueMeasurement m = ValueMeasurement.create(numberStr, unitToConvert, val.getLocation());
                 if (m == null) {
                     return new ValueInvalid(location, 1, "Cannot convert {1} into a measurement", val);
                 }
