@@ -1,0 +1,36 @@
+using de.selvovio.aurelio.core.script;
+using de.selvovio.aurelio.core.script.datatypes;
+using de.selvovio.aurelio.core.script.parser;
+using de.selvovio.aurelio.core.script.ruleengine;
+using Xunit;
+
+namespace labM.Tests
+{
+    public class ScriptTests
+    {
+        private static Value Eval(string text, Scope scope)
+        {
+            Value parsed = new ValueParser().parse(text);
+            Assert.IsNotType<ValueInvalid>(parsed);
+            return parsed.evaluate(scope, new Context(), null);
+        }
+
+        [Fact]
+        public void ParsedExpressionIsEvaluated()
+        {
+            Value result = Eval("x := 3; if x > 2 then 'big' else 'small'", new VariableScope(VariableScopeRoot.rootScope));
+            Assert.Equal("big", ((ValueString)result).getVal());
+        }
+
+        [Fact]
+        public void RulePackageRunsItsRulesWithItsParameters()
+        {
+            RulePackage package = new RulePackage("limits");
+            package.addRulePackageParameter(new RulePackageParameter("limit", new ValueNumeric(10, null)));
+            package.addRule(new Rule("double", new ValueParser().parse("y := limit * 2")));
+            package.addRule(new Rule("check", new ValueParser().parse("if y > 15 then 'high' else 'low'")));
+            Value result = package.evaluate(new VariableScope(VariableScopeRoot.rootScope), new Context(), null);
+            Assert.Equal("high", ((ValueString)result).getVal());
+        }
+    }
+}
