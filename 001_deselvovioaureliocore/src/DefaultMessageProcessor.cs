@@ -229,6 +229,11 @@ namespace de.selvovio.aurelio.core
         protected virtual WorkflowState executeWorkflow(Workflow workflow, Object message,
             String actualWorkflowName, Record receivedRecord)
         {
+            // A notification without a configured workflow (none of the six names found) is not run.
+            if (workflow == null)
+            {
+                return null;
+            }
             return serviceContainer.getWorkflowManager().executeWorkflow(workflow, message,
                 new WorkflowTriggerConnectivity(connection, receivedRecord), actualWorkflowName);
         }

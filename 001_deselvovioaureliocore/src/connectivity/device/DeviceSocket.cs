@@ -391,6 +391,8 @@ namespace de.selvovio.aurelio.core.connectivity.device
                         {
                             logger.Debug("Creating IPv6 server socket on port " + deviceSocket.port);
 						    serverSocketIPv6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+						    // IPv6 only, as on Windows: a dual-stack socket (Linux' default) clashes with the IPv4 one on the port.
+						    serverSocketIPv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
                             serverSocketIPv6.Bind(new IPEndPoint(System.Net.IPAddress.IPv6Any, deviceSocket.port));
 						    serverSocketIPv6.Listen(10);
 						    beginAcceptResultIPv6 = serverSocketIPv6.BeginAccept(null, null);

@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using de.selvovio.aurelio.core;
+using de.selvovio.aurelio.core.connectivity;
+using de.selvovio.aurelio.core.script;
+using de.selvovio.aurelio.core.script.datatypes;
+using de.selvovio.aurelio.core.workflow;
+using Xunit;
+using Record = de.selvovio.aurelio.core.connectivity.Record;
+
+namespace labM.Tests
+{
+    /// <summary>
+    /// Collects what reaches a workflow, so a test can wait for it.
+    /// </summary>
+    public class CaptureStep : WorkflowStep
+    {
+        public readonly BlockingCollection<object> Items = new BlockingCollection<object>();
+
+        public object execute(object _object_, WorkflowContext workflowContext)
+        {
+            Items.Add(_object_);
+            return _object_;
+        }
+
+        public object Take(int millis = 10000)
+        {
+            object item;
+            Assert.True(Items.TryTake(out item, millis), "nothing reached the workflow in time");
+            return item;
+        }
+
+        /// <summary>The record a received-record workflow gets (wrapped in the mapped list).</summary>
+        public Record TakeRecord(int millis = 10000)
+        {
+            object item = Take(millis);
+            if (item is IList<object> list)
+            {
+                item = list[0];
+            }
+            return Assert.IsType<Record>(item);
+        }
+    }
+
+    /// <summary>
+    /// Joins an Instance, an XmlSource and a ConnectivityService the way the backend's spring.xml
+    /// does, on a startup file written into a temp folder, with the shipped protocol files.
+    /// </summary>
+    public sealed class ConnectivityRig : IDisposable
+    {
+        public readonly string Dir;
+        public readonly XmlSource Source = new XmlSource();
+        public readonly ConnectivityService Service = new ConnectivityService();
+        public readonly Instance Instance = new Instance();
+
+        public static string RepoRoot
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "labM.slnx")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+                }
+                return dir;
+            }
+        }
+
+        public static string BackendEtc
+        {
+            get { return Path.Combine(RepoRoot, "002_deselvovioaureliolabMbackend", "etc"); }
+        }
+
+        public ConnectivityRig()
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "labm-conn-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+        }
+
+        /// <summary>
+        /// Writes the startup file ({dir} stands for the temp folder), adds the workflows and starts
+        /// the instance.
+        /// </summary>
+        public ConnectivityRig Start(string startupXml, params Workflow[] workflows)
+        {
+            string startup = Path.Combine(Dir, "startup.xml");
+            File.WriteAllText(startup, startupXml.Replace("{dir}", Dir));
+            Source.ConfigFiles = new List<string> { startup };
+            Source.ProtocolDirectory = Path.Combine(BackendEtc, "protocols");
+            foreach (ProtocolLoader loader in Source.ProtocolLoaders)
+            {
+                if (loader is XmlFileProtocolLoader)
+                {
+                    ((XmlFileProtocolLoader)loader).TranslationDirectory = Path.Combine(BackendEtc, "translations");
+                }
+            }
+            foreach (Workflow workflow in workflows)
+            {
+                Source.Workflows.Add(workflow);
+            }
+            Instance.WorkflowSource = Source;
+            Instance.WorkflowExecutor = new SimpleWorkflowExecutor();
+            Service.ConnectionSource = Source;
+            Instance.Services = new List<Service> { Service };
+            Instance.start();
+            return this;
+        }
+
+        public static Workflow Flow(string name, params WorkflowStep[] steps)
+        {
+            return new Workflow(name, steps.ToList());
+        }
+
+        public string PathOf(string name)
+        {
+            return Path.Combine(Dir, name);
+        }
+
+        public static void WaitFor(Func<bool> condition, int millis = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(millis);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "condition not met in time");
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Instance.stop();
+            }
+            finally
+            {
+                try { Directory.Delete(Dir, true); } catch (IOException) { }
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// The instrument side of a socket connection on loopback: connects to the backend's port,
+    /// sends and reads raw bytes, and frames ASTM the way E1381 says.
+    /// </summary>
+    public sealed class SocketPeer : IDisposable
+    {
+        public const byte STX = 2, ETX = 3, EOT = 4, ENQ = 5, ACK = 6, LF = 10, CR = 13, NAK = 21;
+        private readonly System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient();
+        private readonly System.Net.Sockets.NetworkStream stream;
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public SocketPeer(int port)
+        {
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (true)
+            {
+                try
+                {
+                    client.Connect(System.Net.IPAddress.Loopback, port);
+                    break;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    Assert.True(DateTime.Now < end, "backend does not listen on port " + port);
+                    Thread.Sleep(100);
+                }
+            }
+            stream = client.GetStream();
+            stream.ReadTimeout = 10000;
+        }
+
+        public void Send(params byte[] data)
+        {
+            stream.Write(data, 0, data.Length);
+        }
+
+        public void Send(string text)
+        {
+            Send(System.Text.Encoding.ASCII.GetBytes(text));
+        }
+
+        public int Read()
+        {
+            return stream.ReadByte();
+        }
+
+        /// <summary>STX FN text ETX CS CR LF; the checksum is the sum from FN through ETX, mod 256, in hex.</summary>
+        public static byte[] Frame(int frameNo, string text, bool wrongChecksum = false)
+        {
+            List<byte> frame = new List<byte> { STX };
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes((frameNo % 8) + text));
+            frame.Add(ETX);
+            int sum = frame.Skip(1).Sum(b => (int)b) + (wrongChecksum ? 1 : 0);
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes((sum & 0xFF).ToString("X2")));
+            frame.Add(CR);
+            frame.Add(LF);
+            return frame.ToArray();
+        }
+
+        /// <summary>Reads one ASTM message sent by the backend (after its ENQ), ACKing each frame; returns the text.</summary>
+        public string ReceiveAstm()
+        {
+            Assert.Equal(ENQ, Read());
+            Send(ACK);
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            int c;
+            while ((c = Read()) != EOT)
+            {
+                Assert.Equal(STX, c);
+                Read(); // frame number
+                while ((c = Read()) != ETX && c != 23)
+                {
+                    text.Append((char)c);
+                }
+                Read(); Read(); Read(); Read(); // checksum, CR, LF
+                Send(ACK);
+            }
+            return text.ToString();
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+        }
+    }
+
+    [Collection("connectivity")]
+    public class ConnectivityTests
+    {
+        static ConnectivityTests()
+        {
+            if (Environment.GetEnvironmentVariable("LABM_TEST_LOG") != null)
+            {
+                log4net.Config.BasicConfigurator.Configure();
+            }
+        }
+
+        private static string Text(Record record, string field)
+        {
+            return ((ValueString)record.getFields()[field]).getVal();
+        }
+
+        private static string SocketStartup(string protocol, int port, string extra = "")
+        {
+            return @"<configuration>
+  <connectiongroup name=""analyzers"" talkingto=""instrument"">
+    <connection senderid=""AN1"" name=""Analyzer"" protocol=""" + protocol + @""" " + extra + @">
+      <device><socket port=""" + port + @""" server=""true"" /></device>
+    </connection>
+  </connectiongroup>
+</configuration>";
+        }
+
+        [Fact]
+        public void AstmPeerIsAckedNakedOnBadChecksumAndRecordReachesWorkflowTranslated()
+        {
+            CaptureStep capture = new CaptureStep();
+            int port = SocketPeer.FreePort();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(SocketStartup("astm", port), ConnectivityRig.Flow("result", capture)))
+            using (SocketPeer peer = new SocketPeer(port))
+            {
+                peer.Send(SocketPeer.ENQ);
+                Assert.Equal(SocketPeer.ACK, peer.Read());
+                string[] lines = { "H|\\^&|||ANALYZER\r", "P|1|PAT7\r", "O|1|S100\r", "R|1|GLU|5.5|mmol/L\r", "R|2|NA|140|mmol/L\r", "L|1|N\r" };
+                peer.Send(SocketPeer.Frame(1, lines[0], wrongChecksum: true));
+                Assert.Equal(SocketPeer.NAK, peer.Read());
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    peer.Send(SocketPeer.Frame(i + 1, lines[i]));
+                    Assert.Equal(SocketPeer.ACK, peer.Read());
+                }
+                peer.Send(SocketPeer.EOT);
+
+                Record record = capture.TakeRecord();
+                Assert.Equal("result", record.getName());
+                Assert.Equal("S100", Text(record, "sampleid"));
+                Assert.Equal("{\"glucose\",\"sodium\"}", record.getFields()["test"].ToString());
+                Assert.Equal("{\"5.5\",\"140\"}", record.getFields()["value"].ToString());
+            }
+        }
+
+        [Fact]
+        public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
+        {
+            CaptureStep capture = new CaptureStep();
+            using (ConnectivityRig rig = new ConnectivityRig())
+            {
+                rig.Start(@"<configuration>
+  <connectiongroup name=""files"" talkingto=""instrument"">
+    <connection senderid=""FILE1"" name=""File device"" protocol=""labfile"">
+      <device><file path=""{dir}"" pollinterval=""100"" /></device>
+    </connection>
+  </connectiongroup>
+</configuration>", ConnectivityRig.Flow("result", capture));
+
+                File.WriteAllText(rig.PathOf("a.res"), "R|S100|GLU|5.5\n");
+                Record record = capture.TakeRecord();
+                Assert.Equal("result", record.getName());
+                Assert.Equal("S100", Text(record, "sampleid"));
+                Assert.Equal("5.5", Text(record, "value"));
+                ConnectivityRig.WaitFor(() => !File.Exists(rig.PathOf("a.res")));
+            }
+        }
+    }
+}
