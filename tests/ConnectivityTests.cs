@@ -294,6 +294,31 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void StateMachineFramesAreCheckedAndAnswered()
+        {
+            CaptureStep capture = new CaptureStep();
+            int port = SocketPeer.FreePort();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(SocketStartup("stxetx", port), ConnectivityRig.Flow("result", capture)))
+            using (SocketPeer peer = new SocketPeer(port))
+            {
+                peer.Send(Stx("S7|NA|139", wrongChecksum: true));
+                Assert.Equal(SocketPeer.NAK, peer.Read());
+                peer.Send(Stx("S7|NA|139"));
+                Assert.Equal(SocketPeer.ACK, peer.Read());
+
+                Record record = capture.TakeRecord();
+                Assert.Equal("S7", Text(record, "sampleid"));
+                Assert.Equal("139", Text(record, "value"));
+            }
+        }
+
+        private static byte[] Stx(string text, bool wrongChecksum = false)
+        {
+            int sum = text.Sum(c => (int)c) + SocketPeer.ETX + (wrongChecksum ? 1 : 0);
+            return System.Text.Encoding.ASCII.GetBytes("\u0002" + text + "\u0003" + (sum & 0xFF).ToString("X2"));
+        }
+
+        [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
             CaptureStep capture = new CaptureStep();
