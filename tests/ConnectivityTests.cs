@@ -211,6 +211,19 @@ namespace labM.Tests
             return frame.ToArray();
         }
 
+        /// <summary>Reads what the backend sends up to and with the given end byte.</summary>
+        public string ReadUntil(byte end)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            int c;
+            while ((c = Read()) != end)
+            {
+                Assert.NotEqual(-1, c);
+                text.Append((char)c);
+            }
+            return text.ToString();
+        }
+
         /// <summary>Reads one ASTM message sent by the backend (after its ENQ), ACKing each frame; returns the text.</summary>
         public string ReceiveAstm()
         {
@@ -316,6 +329,48 @@ namespace labM.Tests
         {
             int sum = text.Sum(c => (int)c) + SocketPeer.ETX + (wrongChecksum ? 1 : 0);
             return System.Text.Encoding.ASCII.GetBytes("\u0002" + text + "\u0003" + (sum & 0xFF).ToString("X2"));
+        }
+
+        [Fact]
+        public void DirectLinkLinesBecomeRecordsAndSubscriptionFiltersWhatIsSent()
+        {
+            CaptureStep received = new CaptureStep();
+            CaptureStep status = new CaptureStep();
+            int port = SocketPeer.FreePort();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(@"<configuration>
+  <connectiongroup name=""lis"" talkingto=""host"">
+    <connection senderid=""DL1"" name=""DirectLink"" protocol=""directlink"">
+      <parameter name=""subscriberecord"" value=""'result'"" />
+      <device><socket port=""" + port + @""" server=""true"" /></device>
+    </connection>
+  </connectiongroup>
+</configuration>", ConnectivityRig.Flow("order", received), ConnectivityRig.Flow("recordstatusnotification", status)))
+            using (SocketPeer peer = new SocketPeer(port))
+            {
+                peer.Send("recordtype=order\nsampleid=S1\ntest=GLU\n\f");
+                Record order = received.TakeRecord();
+                Assert.Equal("S1", Text(order, "sampleid"));
+
+                ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("DL1").isConnected());
+                rig.Service.processCommand("SendObjectToConnection", Fields("order", "sampleid", "S2"), "DL1");
+                Assert.Equal(RecordStatus.NOT_SUPPORTED, ((MessageReportRecordStatus)status.Take()).getStatus());
+                rig.Service.processCommand("SendObjectToConnection", Fields("result", "sampleid", "S1"), "DL1");
+                string sent = peer.ReadUntil(12);
+                Assert.StartsWith("recordType=result\n", sent);
+                Assert.Contains("sampleid=\"S1\"\n", sent);
+                Assert.Equal(RecordStatus.SEND_SUCCESSFUL, ((MessageReportRecordStatus)status.Take()).getStatus());
+            }
+        }
+
+        private static Record Fields(string name, params string[] nameValues)
+        {
+            Record record = new Record(name);
+            record.setFields(new Dictionary<string, Value>());
+            for (int i = 0; i < nameValues.Length; i += 2)
+            {
+                record.getFields()[nameValues[i]] = new ValueString(nameValues[i + 1]);
+            }
+            return record;
         }
 
         [Fact]
