@@ -373,6 +373,49 @@ namespace labM.Tests
             return record;
         }
 
+        private const string FileAndAstm = @"<configuration>
+  <connectiongroup name=""lab"" talkingto=""instrument"">
+    <connection senderid=""FILE1"" name=""File device"" protocol=""labfile"">
+      <device><file path=""{dir}"" pollinterval=""100"" /></device>
+    </connection>
+    <connection senderid=""AN1"" name=""Analyzer"" protocol=""astm"">
+      <device><socket port=""{port}"" server=""true"" /></device>
+    </connection>
+  </connectiongroup>
+</configuration>";
+
+        [Fact]
+        public void WorkflowSendsOrderFramedAsAstmAndStatusComesBack()
+        {
+            CaptureStep status = new CaptureStep();
+            WorkflowStepSendObject send = new WorkflowStepSendObject();
+            send.Destination = "AN1";
+            int port = SocketPeer.FreePort();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(FileAndAstm.Replace("{port}", port.ToString()),
+                ConnectivityRig.Flow("order", send), ConnectivityRig.Flow("recordstatusnotification", status)))
+            using (SocketPeer peer = new SocketPeer(port))
+            {
+                ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("AN1").isConnected());
+                File.WriteAllText(rig.PathOf("o.res"), "O|S200|glucose\n");
+                Assert.Equal("H|\\^&\rO|1|S200|GLU\rL|1|N\r", peer.ReceiveAstm());
+                MessageReportRecordStatus reported = (MessageReportRecordStatus)status.Take();
+                Assert.Equal(RecordStatus.SEND_SUCCESSFUL, reported.getStatus());
+                Assert.Equal("order", reported.getRecord().getName());
+            }
+        }
+
+        [Fact]
+        public void SendObjectToConnectionCommandWritesTheWriteFile()
+        {
+            using (ConnectivityRig rig = new ConnectivityRig().Start(FileAndAstm.Replace("{port}", SocketPeer.FreePort().ToString())))
+            {
+                ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("FILE1").isConnected());
+                rig.Service.processCommand("SendObjectToConnection", Fields("order", "sampleid", "S3", "test", "NA"), "FILE1");
+                ConnectivityRig.WaitFor(() => File.Exists(rig.PathOf("orders.out")) && File.ReadAllText(rig.PathOf("orders.out")).Length > 0);
+                Assert.Equal("O|S3|NA\n", File.ReadAllText(rig.PathOf("orders.out")));
+            }
+        }
+
         [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
