@@ -417,6 +417,35 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void StatusChangesRunNotificationAndCommandsQueryStopAndStartConnections()
+        {
+            CaptureStep status = new CaptureStep();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(FileAndAstm.Replace("{port}", SocketPeer.FreePort().ToString()),
+                ConnectivityRig.Flow("file1.connectionstatusnotification", status)))
+            {
+                Assert.Equal(ConnectionStatus.STARTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                Assert.Equal(ConnectionStatus.CONNECTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+
+                System.Xml.XmlDocument answer = (System.Xml.XmlDocument)rig.Service.processCommand("queryConnections");
+                Assert.Equal(2, answer.SelectNodes("connectiongroups/connectiongroup[@name='lab']/connection").Count);
+                Assert.NotNull(answer.SelectSingleNode("//connection[@senderid='FILE1' and @name='file device']"));
+
+                rig.Service.processCommand("stopConnection", "FILE1");
+                Assert.Equal(ConnectionStatus.DISCONNECTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                Assert.Equal(ConnectionStatus.STOPPED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                File.WriteAllText(rig.PathOf("late.res"), "R|S9|NA|140\n");
+                Thread.Sleep(500);
+                Assert.True(File.Exists(rig.PathOf("late.res")));
+
+                System.Xml.XmlDocument done = (System.Xml.XmlDocument)rig.Service.processCommand("startConnection", "FILE1");
+                Assert.Equal("done", done.DocumentElement.Name);
+                Assert.Equal(ConnectionStatus.STARTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                Assert.Equal(ConnectionStatus.CONNECTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                ConnectivityRig.WaitFor(() => !File.Exists(rig.PathOf("late.res")));
+            }
+        }
+
+        [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
             CaptureStep capture = new CaptureStep();
