@@ -446,6 +446,25 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void ConditionalProcessorDropsMessagesNotMeetingTheCondition()
+        {
+            CaptureStep status = new CaptureStep();
+            using (ConnectivityRig rig = new ConnectivityRig())
+            {
+                ConditionalMessageProcessorFactory factory = new ConditionalMessageProcessorFactory();
+                factory.Conditions = new Dictionary<string, string> { { "Lab.ConnectionStatusNotification", "connectionstatus = 'CONNECTED'" } };
+                rig.Service.MessageProcessorFactory = factory;
+                rig.Start(FileAndAstm.Replace("{port}", SocketPeer.FreePort().ToString()),
+                    ConnectivityRig.Flow("file1.connectionstatusnotification", status));
+
+                Assert.Equal(ConnectionStatus.CONNECTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
+                rig.Service.processCommand("stopConnection", "FILE1");
+                object dropped;
+                Assert.False(status.Items.TryTake(out dropped, 1000));
+            }
+        }
+
+        [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
             CaptureStep capture = new CaptureStep();
