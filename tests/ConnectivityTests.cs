@@ -465,6 +465,31 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void StartupRecordGoesOutOnConnectAndPollRecordEveryCycle()
+        {
+            CaptureStep status = new CaptureStep();
+            int port = SocketPeer.FreePort();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(SocketStartup("stxpoll", port, @"minpollcycle=""100"" maxpollcycle=""300"""),
+                ConnectivityRig.Flow("status", status)))
+            using (SocketPeer peer = new SocketPeer(port))
+            {
+                Assert.Equal("\u0002HELLO", peer.ReadUntil(SocketPeer.ETX));
+                peer.Read(); peer.Read();
+                peer.Send(SocketPeer.ACK);
+                DateTime first = DateTime.Now;
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal("\u0002STATUS?", peer.ReadUntil(SocketPeer.ETX));
+                    peer.Read(); peer.Read();
+                    peer.Send(SocketPeer.ACK);
+                }
+                Assert.True(DateTime.Now - first >= TimeSpan.FromMilliseconds(250), "second poll came before maxpollcycle");
+                peer.Send(Stx("STATUS|READY"));
+                Assert.Equal("READY", Text(status.TakeRecord(), "statustext"));
+            }
+        }
+
+        [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
             CaptureStep capture = new CaptureStep();
