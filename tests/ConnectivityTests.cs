@@ -489,6 +489,85 @@ namespace labM.Tests
             }
         }
 
+        /// <summary>
+        /// Mono's SerialPortStream sets DTR and RTS with ioctl(TIOCMGET/TIOCMSET), which a pty refuses
+        /// (ENOTTY) on some Mono builds, and then SerialPort.Open throws.
+        /// </summary>
+        private static bool MonoOpensPty(string path)
+        {
+            try
+            {
+                using (System.IO.Ports.SerialPort probe = new System.IO.Ports.SerialPort(path))
+                {
+                    probe.Open();
+                }
+                return true;
+            }
+            catch (IOException e)
+            {
+                Console.WriteLine("SerialPort cannot open the pty " + path + ": " + e.Message);
+                return false;
+            }
+        }
+
+        [Fact]
+        public void SerialDeviceReceivesAstmFromTheOtherEndOfAPtyPair()
+        {
+            if (!File.Exists("/usr/bin/socat"))
+            {
+                return; // .ci/run installs socat; without it there is no pty pair to stand in for the line
+            }
+            CaptureStep capture = new CaptureStep();
+            int port = new Random().Next(100, 999);
+            // Mono's SerialPort opens the name DeviceSerial builds ("COM" + port) as a path, relative to the current folder.
+            string comLink = Path.Combine(Environment.CurrentDirectory, "COM" + port);
+            using (ConnectivityRig rig = new ConnectivityRig())
+            using (System.Diagnostics.Process socat = System.Diagnostics.Process.Start("socat",
+                "pty,raw,echo=0,link=" + comLink + " pty,raw,echo=0,link=" + rig.PathOf("peer")))
+            {
+                try
+                {
+                    ConnectivityRig.WaitFor(() => File.Exists(comLink) && File.Exists(rig.PathOf("peer")));
+                    if (!MonoOpensPty(rig.PathOf("peer")))
+                    {
+                        return; // this Mono's SerialPort cannot open a pty at all (see README): nothing stands in for the line
+                    }
+                    rig.Start(@"<configuration>
+  <connectiongroup name=""analyzers"" talkingto=""instrument"">
+    <connection senderid=""SER1"" name=""Serial analyzer"" protocol=""astm"">
+      <device><serial port=""" + port + @""" baudrate=""9600"" /></device>
+    </connection>
+  </connectiongroup>
+</configuration>", ConnectivityRig.Flow("result", capture));
+                    ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("SER1").isConnected());
+                    using (System.IO.Ports.SerialPort peer = new System.IO.Ports.SerialPort(rig.PathOf("peer"), 9600))
+                    {
+                        peer.ReadTimeout = 10000;
+                        peer.Open();
+                        peer.Write(new[] { SocketPeer.ENQ }, 0, 1);
+                        Assert.Equal(SocketPeer.ACK, peer.ReadByte());
+                        string[] lines = { "H|\\^&\r", "P|1|PAT9\r", "O|1|S300\r", "R|1|NA|141|mmol/L\r", "L|1|N\r" };
+                        for (int i = 0; i < lines.Length; i++)
+                        {
+                            byte[] frame = SocketPeer.Frame(i + 1, lines[i]);
+                            peer.Write(frame, 0, frame.Length);
+                            Assert.Equal(SocketPeer.ACK, peer.ReadByte());
+                        }
+                        peer.Write(new[] { SocketPeer.EOT }, 0, 1);
+                        Record record = capture.TakeRecord();
+                        Assert.Equal("S300", Text(record, "sampleid"));
+                        Assert.Equal("sodium", Text(record, "test"));
+                    }
+                }
+                finally
+                {
+                    rig.Instance.stop();
+                    socat.Kill();
+                    File.Delete(comLink);
+                }
+            }
+        }
+
         [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
