@@ -4,16 +4,15 @@ using de.selvovio.aurelio.core;
 using de.selvovio.aurelio.core.connectivity;
 using de.selvovio.aurelio.core.mapping;
 using de.selvovio.aurelio.core.util;
-using de.selvovio.aurelio.core.connectivity.serial;
 using System.ServiceProcess;
 using de.selvovio.aurelio.core.windows.service;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Remoting;
+using de.selvovio.aurelio.core.management;
 using de.selvovio.aurelio.labM.backend.Properties;
 using Spring.Context.Support;
 using Spring.Context;
-using Spring.Objects.Factory;
-using Spring.Util;
 using System.Security.Policy;
 using log4net.Config;
 using log4net.Appender;
@@ -34,12 +33,12 @@ namespace de.selvovio.aurelio.labM.backend
 
         public void go(String[] args)
         {
-            log4net.Appender.ColoredConsoleAppender appender = new ColoredConsoleAppender()
+            log4net.Appender.ManagedColoredConsoleAppender appender = new ManagedColoredConsoleAppender()
             {
                 Name = "Console",
                 Layout = new log4net.Layout.PatternLayout("%date{HH:mm:ss,fff}  %m%n")
             };
-            appender.AddMapping(new ColoredConsoleAppender.LevelColors() { Level = Level.Error, ForeColor = ColoredConsoleAppender.Colors.Blue, BackColor = ColoredConsoleAppender.Colors.Red | ColoredConsoleAppender.Colors.HighIntensity });
+            appender.AddMapping(new ManagedColoredConsoleAppender.LevelColors() { Level = Level.Error, ForeColor = ConsoleColor.DarkBlue, BackColor = ConsoleColor.Red });
             appender.ActivateOptions();
 
             var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
@@ -50,11 +49,11 @@ namespace de.selvovio.aurelio.labM.backend
             root.Repository.Configured = true;
             if (System.Environment.UserInteractive)
             {
-                Start(args, ServiceAction.Run);
+                Start(args, ServiceAction.Console);
             }
             else
             {
-                Start(args, ServiceAction.Start);
+                Start(args, ServiceAction.Service);
             }
         }
 
@@ -73,6 +72,7 @@ namespace de.selvovio.aurelio.labM.backend
 
             // Make TCP port open
             ChannelServices.RegisterChannel(new TcpChannel(Settings.Default.TcpRemotingPort), false);
+            RemotingServices.Marshal((ManagementService)applicationContext.GetObject("managementService"), "ManagementService");
 
             base.startup();
         }

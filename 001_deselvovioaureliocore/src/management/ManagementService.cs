@@ -12,7 +12,7 @@ namespace de.selvovio.aurelio.core.management
     /// Holds the open client sessions and forwards every Error-level log4net event to each of them
     /// as an event notification.
     /// </summary>
-    public class ManagementService : ManagementClientService, de.selvovio.aurelio.core.management.events.EventNotificationService
+    public class ManagementService : MarshalByRefObject, ManagementClientService, de.selvovio.aurelio.core.management.events.EventNotificationService
     {
         private static ManagementService currentManagementService = null;
         private static ILog logger = LogManager.GetLogger(typeof(ManagementService));
@@ -44,6 +44,14 @@ namespace de.selvovio.aurelio.core.management
             // Attached to the root logger, so Error events from every logger in the repository
             // reach the open sessions.
             hierarchy.Root.AddAppender(loggingBridge);
+        }
+
+        /// <summary>
+        /// Published over remoting for the backend's whole run: no lease ends it.
+        /// </summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
         public IList<Instance> getInstances()

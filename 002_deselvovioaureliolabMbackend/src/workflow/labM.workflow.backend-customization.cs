@@ -9,7 +9,6 @@ using de.selvovio.aurelio.core.script;
 using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.connectivity;
 using System.Xml.Schema;
-using de.selvovio.aurelio.core.connectivity.filebased;
 using System.Resources;
 using de.selvovio.aurelio.core.windows.service;
 
