@@ -47,66 +47,46 @@ namespace labM.Tests
     }
 
     /// <summary>
-    /// Joins an Instance, an XmlSource and a ConnectivityService the way the backend's spring.xml
-    /// does, on a startup file written into a temp folder, with the shipped protocol files.
+    /// The backend's objects as its shipped etc/spring.xml joins them (Instance, XmlSource with the
+    /// shipped protocol and translation folders, ConnectivityService with the backend's
+    /// MessageProcessorFactory), switched to a startup file written into a temp folder.
     /// </summary>
     public sealed class ConnectivityRig : IDisposable
     {
         public readonly string Dir;
-        public readonly XmlSource Source = new XmlSource();
-        public readonly ConnectivityService Service = new ConnectivityService();
-        public readonly Instance Instance = new Instance();
-
-        public static string RepoRoot
-        {
-            get
-            {
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(dir, "labM.slnx")))
-                {
-                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-                }
-                return dir;
-            }
-        }
-
-        public static string BackendEtc
-        {
-            get { return Path.Combine(RepoRoot, "002_deselvovioaureliolabMbackend", "etc"); }
-        }
+        public readonly XmlSource Source;
+        public readonly ConnectivityService Service;
+        public readonly Instance Instance;
+        private readonly Spring.Context.Support.XmlApplicationContext context;
 
         public ConnectivityRig()
         {
             Dir = Path.Combine(Path.GetTempPath(), "labm-conn-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            context = new Spring.Context.Support.XmlApplicationContext("etc\\spring.xml");
+            Instance = (Instance)context.GetObject("instance");
+            Source = (XmlSource)context.GetObject("xmlSource");
+            Service = (ConnectivityService)context.GetObject("connectivityService");
         }
 
         /// <summary>
-        /// Writes the startup file ({dir} stands for the temp folder), adds the workflows and starts
-        /// the instance.
+        /// Writes the startup file ({dir} stands for the temp folder), adds the workflows and
+        /// (re)starts the connections the way WorkflowStepRefreshConnections does.
         /// </summary>
         public ConnectivityRig Start(string startupXml, params Workflow[] workflows)
         {
             string startup = Path.Combine(Dir, "startup.xml");
             File.WriteAllText(startup, startupXml.Replace("{dir}", Dir));
             Source.ConfigFiles = new List<string> { startup };
-            Source.ProtocolDirectory = Path.Combine(BackendEtc, "protocols");
-            foreach (ProtocolLoader loader in Source.ProtocolLoaders)
-            {
-                if (loader is XmlFileProtocolLoader)
-                {
-                    ((XmlFileProtocolLoader)loader).TranslationDirectory = Path.Combine(BackendEtc, "translations");
-                }
-            }
             foreach (Workflow workflow in workflows)
             {
                 Source.Workflows.Add(workflow);
             }
-            Instance.WorkflowSource = Source;
-            Instance.WorkflowExecutor = new SimpleWorkflowExecutor();
-            Service.ConnectionSource = Source;
-            Instance.Services = new List<Service> { Service };
-            Instance.start();
+            Instance.getWorkflowManager().refrehsWorkflows();
+            Service.requestStopAllConnections();
+            Service.refreshConnections();
+            Service.startAllConnections();
             return this;
         }
 
@@ -135,6 +115,7 @@ namespace labM.Tests
             try
             {
                 Instance.stop();
+                context.Dispose();
             }
             finally
             {
@@ -251,7 +232,7 @@ namespace labM.Tests
         }
     }
 
-    [Collection("connectivity")]
+    [Collection("global state")]
     public class ConnectivityTests
     {
         static ConnectivityTests()
@@ -344,7 +325,7 @@ namespace labM.Tests
       <device><socket port=""" + port + @""" server=""true"" /></device>
     </connection>
   </connectiongroup>
-</configuration>", ConnectivityRig.Flow("order", received), ConnectivityRig.Flow("recordstatusnotification", status)))
+</configuration>", ConnectivityRig.Flow("order", received), ConnectivityRig.Flow("dl1.recordstatusnotification", status)))
             using (SocketPeer peer = new SocketPeer(port))
             {
                 peer.Send("recordtype=order\nsampleid=S1\ntest=GLU\n\f");
@@ -392,7 +373,7 @@ namespace labM.Tests
             send.Destination = "AN1";
             int port = SocketPeer.FreePort();
             using (ConnectivityRig rig = new ConnectivityRig().Start(FileAndAstm.Replace("{port}", port.ToString()),
-                ConnectivityRig.Flow("order", send), ConnectivityRig.Flow("recordstatusnotification", status)))
+                ConnectivityRig.Flow("order", send), ConnectivityRig.Flow("an1.recordstatusnotification", status)))
             using (SocketPeer peer = new SocketPeer(port))
             {
                 ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("AN1").isConnected());
