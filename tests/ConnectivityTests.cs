@@ -243,12 +243,12 @@ namespace labM.Tests
             }
         }
 
-        private static string Text(Record record, string field)
+        internal static string Text(Record record, string field)
         {
             return ((ValueString)record.getFields()[field]).getVal();
         }
 
-        private static string SocketStartup(string protocol, int port, string extra = "")
+        internal static string SocketStartup(string protocol, int port, string extra = "")
         {
             return @"<configuration>
   <connectiongroup name=""analyzers"" talkingto=""instrument"">
@@ -423,6 +423,33 @@ namespace labM.Tests
                 Assert.Equal(ConnectionStatus.STARTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
                 Assert.Equal(ConnectionStatus.CONNECTED, ((MessageConnectionStatus)status.Take()).getConnectionStatus());
                 ConnectivityRig.WaitFor(() => !File.Exists(rig.PathOf("late.res")));
+            }
+        }
+
+        [Fact]
+        public void RefreshConnectionsWorkflowRereadsTheStartupFileAndStartsNewConnections()
+        {
+            CaptureStep capture = new CaptureStep();
+            using (ConnectivityRig rig = new ConnectivityRig().Start(SocketStartup("astm", SocketPeer.FreePort()), ConnectivityRig.Flow("result", capture)))
+            {
+                string startup = rig.PathOf("startup.xml");
+                Directory.CreateDirectory(rig.PathOf("in"));
+                File.WriteAllText(startup, File.ReadAllText(startup).Replace("</connectiongroup>", @"</connectiongroup>
+  <connectiongroup name=""files"" talkingto=""instrument"">
+    <connection senderid=""FILE2"" name=""Second file device"" protocol=""labfile"">
+      <device><file path=""" + rig.PathOf("in") + @""" pollinterval=""100"" /></device>
+    </connection>
+  </connectiongroup>"));
+                File.SetLastWriteTime(startup, DateTime.Now.AddSeconds(5));
+                Assert.Null(rig.Service.getConnectionBySenderID("FILE2"));
+
+                Workflow refresh = rig.Instance.getWorkflowManager().getWorkflow("refreshconnections");
+                rig.Instance.getWorkflowManager().executeWorkflow(refresh, null).waitUntilDone();
+
+                Assert.True(rig.Service.getConnectionBySenderID("FILE2").isStarted());
+                Assert.True(rig.Service.getConnectionBySenderID("AN1").isStarted());
+                File.WriteAllText(Path.Combine(rig.PathOf("in"), "b.res"), "R|S5|GLU|4.1\n");
+                Assert.Equal("S5", Text(capture.TakeRecord(), "sampleid"));
             }
         }
 
