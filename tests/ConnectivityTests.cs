@@ -49,44 +49,54 @@ namespace labM.Tests
     /// <summary>
     /// The backend's objects as its shipped etc/spring.xml joins them (Instance, XmlSource with the
     /// shipped protocol and translation folders, ConnectivityService with the backend's
-    /// MessageProcessorFactory), switched to a startup file written into a temp folder.
+    /// MessageProcessorFactory), on a copy of the shipped etc/ folder in a temp folder whose
+    /// etc/startup.xml is the test's.
     /// </summary>
     public sealed class ConnectivityRig : IDisposable
     {
         public readonly string Dir;
-        public readonly XmlSource Source;
-        public readonly ConnectivityService Service;
-        public readonly Instance Instance;
-        private readonly Spring.Context.Support.XmlApplicationContext context;
+        public XmlSource Source;
+        public ConnectivityService Service;
+        public Instance Instance;
+        public MessageProcessorFactory Factory;
+        private Spring.Context.Support.XmlApplicationContext context;
 
         public ConnectivityRig()
         {
             Dir = Path.Combine(Path.GetTempPath(), "labm-conn-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Dir);
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string etc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etc");
+            foreach (string file in Directory.GetFiles(etc, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(Dir, "etc", file.Substring(etc.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+        }
+
+        /// <summary>
+        /// Writes etc/startup.xml ({dir} stands for the temp folder), builds the objects from
+        /// etc/spring.xml (which starts the instance) and adds the workflows.
+        /// </summary>
+        public ConnectivityRig Start(string startupXml, params Workflow[] workflows)
+        {
+            File.WriteAllText(PathOf("etc/startup.xml"), startupXml.Replace("{dir}", Dir));
+            // The instance is started here rather than by its init-method, after the test's workflows are in.
+            string spring = PathOf("etc/spring.xml");
+            File.WriteAllText(spring, File.ReadAllText(spring).Replace(" init-method=\"start\"", ""));
+            Environment.CurrentDirectory = Dir;
             context = new Spring.Context.Support.XmlApplicationContext("etc\\spring.xml");
             Instance = (Instance)context.GetObject("instance");
             Source = (XmlSource)context.GetObject("xmlSource");
             Service = (ConnectivityService)context.GetObject("connectivityService");
-        }
-
-        /// <summary>
-        /// Writes the startup file ({dir} stands for the temp folder), adds the workflows and
-        /// (re)starts the connections the way WorkflowStepRefreshConnections does.
-        /// </summary>
-        public ConnectivityRig Start(string startupXml, params Workflow[] workflows)
-        {
-            string startup = Path.Combine(Dir, "startup.xml");
-            File.WriteAllText(startup, startupXml.Replace("{dir}", Dir));
-            Source.ConfigFiles = new List<string> { startup };
             foreach (Workflow workflow in workflows)
             {
                 Source.Workflows.Add(workflow);
             }
-            Instance.getWorkflowManager().refrehsWorkflows();
-            Service.requestStopAllConnections();
-            Service.refreshConnections();
-            Service.startAllConnections();
+            if (Factory != null)
+            {
+                Service.MessageProcessorFactory = Factory;
+            }
+            Instance.start();
             return this;
         }
 
@@ -114,8 +124,11 @@ namespace labM.Tests
         {
             try
             {
-                Instance.stop();
-                context.Dispose();
+                if (Instance != null)
+                {
+                    Instance.stop();
+                    context.Dispose();
+                }
             }
             finally
             {
@@ -432,7 +445,7 @@ namespace labM.Tests
             CaptureStep capture = new CaptureStep();
             using (ConnectivityRig rig = new ConnectivityRig().Start(SocketStartup("astm", SocketPeer.FreePort()), ConnectivityRig.Flow("result", capture)))
             {
-                string startup = rig.PathOf("startup.xml");
+                string startup = rig.PathOf("etc/startup.xml");
                 Directory.CreateDirectory(rig.PathOf("in"));
                 File.WriteAllText(startup, File.ReadAllText(startup).Replace("</connectiongroup>", @"</connectiongroup>
   <connectiongroup name=""files"" talkingto=""instrument"">
@@ -461,7 +474,7 @@ namespace labM.Tests
             {
                 ConditionalMessageProcessorFactory factory = new ConditionalMessageProcessorFactory();
                 factory.Conditions = new Dictionary<string, string> { { "Lab.ConnectionStatusNotification", "connectionstatus = 'CONNECTED'" } };
-                rig.Service.MessageProcessorFactory = factory;
+                rig.Factory = factory;
                 rig.Start(FileAndAstm.Replace("{port}", SocketPeer.FreePort().ToString()),
                     ConnectivityRig.Flow("file1.connectionstatusnotification", status));
 
@@ -527,12 +540,13 @@ namespace labM.Tests
             }
             CaptureStep capture = new CaptureStep();
             int port = new Random().Next(100, 999);
-            // Mono's SerialPort opens the name DeviceSerial builds ("COM" + port) as a path, relative to the current folder.
-            string comLink = Path.Combine(Environment.CurrentDirectory, "COM" + port);
             using (ConnectivityRig rig = new ConnectivityRig())
             using (System.Diagnostics.Process socat = System.Diagnostics.Process.Start("socat",
-                "pty,raw,echo=0,link=" + comLink + " pty,raw,echo=0,link=" + rig.PathOf("peer")))
+                "pty,raw,echo=0,link=" + rig.PathOf("COM" + port) + " pty,raw,echo=0,link=" + rig.PathOf("peer")))
             {
+                // Mono's SerialPort opens the name DeviceSerial builds ("COM" + port) as a path, relative to the
+                // current folder, which is the backend's folder.
+                string comLink = rig.PathOf("COM" + port);
                 try
                 {
                     ConnectivityRig.WaitFor(() => File.Exists(comLink) && File.Exists(rig.PathOf("peer")));
@@ -569,7 +583,6 @@ namespace labM.Tests
                 }
                 finally
                 {
-                    rig.Instance.stop();
                     socat.Kill();
                     File.Delete(comLink);
                 }

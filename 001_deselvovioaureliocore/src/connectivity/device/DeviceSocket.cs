@@ -625,6 +625,9 @@ namespace de.selvovio.aurelio.core.connectivity.device
                     serverSocketIPv6.Close();
                     serverSocketIPv6 = null;
                 }
+				// Closing the sockets wakes WaitAny. Mono aborts the process when Thread.Interrupt hits a
+				// thread waiting in WaitAny, so the thread gets time to leave it before it is interrupted.
+				Join(2000);
 				base.requestStop();
 			}
 		}
