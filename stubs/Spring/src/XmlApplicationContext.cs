@@ -128,6 +128,8 @@ namespace Spring.Context.Support
                     return CreateObject(element);
                 case "list":
                     return MakeList(element, targetType);
+                case "dictionary":
+                    return MakeDictionary(element, targetType);
                 default:
                     throw new InvalidOperationException("Unknown element <" + element.LocalName + ">");
             }
@@ -169,6 +171,24 @@ namespace Spring.Context.Support
                 return array;
             }
             return list;
+        }
+
+        /// <summary>
+        /// A dictionary property (e.g. ConditionalMessageProcessorFactory.Conditions) gets a
+        /// Dictionary of the property's key and value types from entry key="..." value="...".
+        /// </summary>
+        private object MakeDictionary(XmlElement dictionaryElement, Type targetType)
+        {
+            Type[] types = targetType.IsGenericType ? targetType.GetGenericArguments() : new[] { typeof(object), typeof(object) };
+            IDictionary dictionary = (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(types));
+            foreach (XmlNode node in dictionaryElement.ChildNodes)
+            {
+                if (node is XmlElement entry && entry.LocalName == "entry")
+                {
+                    dictionary[Convert(entry.GetAttribute("key"), types[0])] = PropertyValue(entry, types[1]);
+                }
+            }
+            return dictionary;
         }
 
         private static object Convert(string text, Type targetType)
