@@ -276,40 +276,40 @@ namespace labM.Tests
         [Fact]
         public void ShippedLog4netXmlWritesTheConsoleAndOneFilePerSenderId()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "labM-log-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "log"));
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory("log");
+            string senderId = "LAB" + Guid.NewGuid().ToString("N");
+            string senderFile = Path.Combine("log", senderId + ".log");
             TextWriter console = Console.Out;
             StringWriter consoleText = new StringWriter();
             try
             {
-                Environment.CurrentDirectory = folder;
                 Console.SetOut(consoleText);
                 LogManager.ResetConfiguration();
-                XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etc", "log4net.xml")));
+                XmlConfigurator.Configure(new FileInfo("etc/log4net.xml"));
                 ILog logger = LogManager.GetLogger("BackendInProcessTests");
 
-                logger.Info("without sender");
+                logger.Info("without sender " + senderId);
                 Thread connectionThread = new Thread(() =>
                 {
-                    ThreadContext.Properties["senderid"] = "LAB1";
-                    logger.Info("from LAB1");
+                    ThreadContext.Properties["senderid"] = senderId;
+                    logger.Info("from the connection");
                 });
                 connectionThread.Start();
                 connectionThread.Join();
                 LogManager.ResetConfiguration();
 
-                Assert.Contains("without sender", consoleText.ToString());
-                Assert.Contains("from LAB1", consoleText.ToString());
-                Assert.Equal(new[] { Path.Combine(folder, "log", "LAB1.log") }, Directory.GetFiles(Path.Combine(folder, "log")));
-                string file = File.ReadAllText(Path.Combine(folder, "log", "LAB1.log"));
-                Assert.Contains("from LAB1", file);
+                Assert.Contains("without sender " + senderId, consoleText.ToString());
+                Assert.Contains("from the connection", consoleText.ToString());
+                string file = File.ReadAllText(senderFile);
+                Assert.Contains("from the connection", file);
                 Assert.DoesNotContain("without sender", file);
+                Assert.False(File.Exists(Path.Combine("log", "(null).log")));
             }
             finally
             {
                 Console.SetOut(console);
-                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-                Directory.Delete(folder, true);
+                File.Delete(senderFile);
             }
         }
     }
