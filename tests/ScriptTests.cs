@@ -32,5 +32,12 @@ namespace labM.Tests
             Value result = package.evaluate(new VariableScope(VariableScopeRoot.rootScope), new Context(), null);
             Assert.Equal("high", ((ValueString)result).getVal());
         }
+        [Fact]
+        public void TokenLeftAfterTheExpressionIsAnError()
+        {
+            Value parsed = new ValueParser().parse("1 + 2 3");
+            Assert.IsType<ValueInvalid>(parsed);
+            Assert.Contains("unexpected token '3' after expression", parsed.ToString());
+        }
     }
 }
