@@ -32,6 +32,7 @@ namespace labM.Tests
             Value result = package.evaluate(new VariableScope(VariableScopeRoot.rootScope), new Context(), null);
             Assert.Equal("high", ((ValueString)result).getVal());
         }
+
         [Fact]
         public void TokenLeftAfterTheExpressionIsAnError()
         {
