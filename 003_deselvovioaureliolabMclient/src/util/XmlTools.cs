@@ -31,6 +31,15 @@ namespace de.selvovio.aurelio.labM.client.util
 		}
 		
 		/**
+		 * Läd ein XML-Dokument aus einer Datei, ohne Schema.
+		 * @param fileName Dateiname
+		 */
+		public static XmlDocument loadDocumentFromFile(String fileName) 
+		{
+			return loadDocumentFromFile(fileName, null);
+		}
+
+		/**
 		 * Läd ein XML-Dokument aus einem String.
 		 * @param xml String
 		 * @param schemaName wird nicht ausgewertet
@@ -120,6 +129,17 @@ namespace de.selvovio.aurelio.labM.client.util
 			return attributeValue;
 		}
 		
+		/**
+		 * Liefert den Inhalt eines Attribut eines Elements unverändert als String.
+		 * @param element Element
+		 * @param attribute Attribut
+		 * @return Attributwert oder null, wenn das Attribut fehlt
+		 */
+		public static String getElementAttribute(XmlElement element, String attribute) 
+		{
+			return getElementAttribute(element, attribute, false);
+		}
+
 		/**
 		 * Erzeugt ein neues Element und hängt es beim aktuellen als letztes Kind ein.
 		 * @param name Name des neuen Elements

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using de.selvovio.aurelio.labM.client.util;
-using de.selvovio.aurelio.util;
 using System.Xml.Serialization;
 using System.ComponentModel;
 

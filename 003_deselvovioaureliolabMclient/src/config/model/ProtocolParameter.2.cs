@@ -2,7 +2,7 @@ using de.selvovio.aurelio.labM.client.util;
 
 namespace de.selvovio.aurelio.labM.client.config.model
 {
-    public class ProtocolParameter
+    public partial class ProtocolParameter
     {
         /// <summary>
         /// The short form sets no documentation and UNDEFINED visibility.

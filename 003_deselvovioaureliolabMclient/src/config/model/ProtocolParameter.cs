@@ -5,19 +5,11 @@ namespace de.selvovio.aurelio.labM.client.config.model
     /// <summary>
     /// One named protocol setting with its default value and visibility.
     /// </summary>
-    public class ProtocolParameter
+    public partial class ProtocolParameter
     {
-        public String Name { get; set; }
+        // Name, Visibility and the constructor are declared in ProtocolParameter.2.cs, which keeps
+        // the value in Value and the text in Documentation; these two names are not read.
         public String Description { get; set; }
         public string DefaultVal { get; set; }
-        public ProtocolParameterVisibility Visibility { get; set; }
-
-        public ProtocolParameter(String name, String defaultVal, string description, ProtocolParameterVisibility visibility)
-        {
-            this.Name = name;
-            this.DefaultVal = defaultVal;
-            this.Description = description;
-            this.Visibility = visibility;
-        }
     }
 }

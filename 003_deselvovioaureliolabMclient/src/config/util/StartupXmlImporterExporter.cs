@@ -128,8 +128,8 @@ namespace de.selvovio.aurelio.labM.client.config.util
 						{
 							XmlElement paramsElement = XmlTools.addElement(connectionElement, "parameter");
 							addAttribute(paramsElement, "name", param.Name);
-							// DefaultVal is written as the parameter value.
-							addAttribute(paramsElement, "value", param.DefaultVal);
+							// Value is written as the parameter value, which import reads back.
+							addAttribute(paramsElement, "value", param.Value);
 						}
 					}
 

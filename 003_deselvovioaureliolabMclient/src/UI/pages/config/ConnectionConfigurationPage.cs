@@ -2048,7 +2048,7 @@ namespace de.selvovio.aurelio.labM.client.UI.pages.config
 				return false;
 			}
 			foreach (ProtocolParameter parameter in protocol.Parameters) {
-				if (parameter.Visibility == ProtocolParameterVisibility.Public) {
+				if (parameter.Visibility == ProtocolParameterVisibility.PUBLIC) {
 					return true;
 				}
 			}
@@ -2080,7 +2080,7 @@ namespace de.selvovio.aurelio.labM.client.UI.pages.config
                 panel7.Controls.Clear();
                 foreach (ProtocolParameter parameter in selectedProtocol.Parameters)
                 {
-                    if (parameter.Visibility == ProtocolParameterVisibility.Public)
+                    if (parameter.Visibility == ProtocolParameterVisibility.PUBLIC)
                     {
                         ProtocolParameter existingParameter = null;
                         if (connection != null && connection.Parameters != null && connection.Parameters.Count > 0)

@@ -1,0 +1,398 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using de.selvovio.aurelio.core.connectivity.device;
+using de.selvovio.aurelio.labM.client.config.model;
+using de.selvovio.aurelio.labM.client.config.util;
+using de.selvovio.aurelio.labM.client.cs.de.selvovio.aurelio.labM.client.UI.components;
+using de.selvovio.aurelio.labM.client.UI.components;
+using de.selvovio.aurelio.labM.client.UI.pages.config;
+using de.selvovio.aurelio.labM.client.util;
+using Xunit;
+
+namespace labM.Tests
+{
+    /// <summary>
+    /// The client's importers, its model rules and its configuration page. The client keeps its
+    /// translations and stylesheet in statics, so these tests run one at a time.
+    /// </summary>
+    [Collection("client statics")]
+    public class ClientTests : IDisposable
+    {
+        private static readonly string dataDir = Path.Combine(AppContext.BaseDirectory, "data", "client");
+        private readonly string tempDir = Path.Combine(Path.GetTempPath(), "labm-client-" + Guid.NewGuid().ToString("N"));
+
+        public ClientTests()
+        {
+            Directory.CreateDirectory(tempDir);
+            I18NDictionary.CurrentI18NDictionary = loadI18N(Path.Combine(dataDir, "i18n.txt"));
+            StyleSheetManager.CurrentStyleSheet = null;
+        }
+
+        public void Dispose()
+        {
+            StyleSheetManager.CurrentStyleSheet = null;
+            Directory.Delete(tempDir, true);
+        }
+
+        private static I18NDictionary loadI18N(string fileName)
+        {
+            using (StreamReader reader = new StreamReader(fileName))
+            {
+                return I18NDictionary.Load(reader);
+            }
+        }
+
+        private static ProtocolDictionary loadProtocols()
+        {
+            ProtocolDictionary dictionary = new ProtocolDictionary();
+            dictionary.Add(XMLProtocolImporter.import(Path.Combine(dataDir, "protocols", "labanalyzer.xml")));
+            dictionary.Add(XMLProtocolImporter.import(Path.Combine(dataDir, "protocols", "hostlink.xml")));
+            return dictionary;
+        }
+
+        private static XmlElement element(string xml)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(xml);
+            return document.DocumentElement;
+        }
+
+        /// <summary>
+        /// Everything import reads, one line per connection, for comparing configurations.
+        /// </summary>
+        private static string dump(Configuration configuration)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (ConnectionGroup group in configuration.ConnectionGroups)
+            {
+                foreach (Connection c in group.Connections)
+                {
+                    sb.Append(group.Name).Append('|').Append(c.ConnectionGroup.Name).Append('|').Append(c.Name)
+                        .Append('|').Append(c.SenderNo).Append('|').Append(c.TalkingTo)
+                        .Append('|').Append(c.Protocol == null ? "-" : c.Protocol.Name)
+                        .Append('|').Append(c.Device == null ? "-" : c.Device.ToString());
+                    foreach (ProtocolParameter p in c.Parameters ?? new List<ProtocolParameter>())
+                    {
+                        sb.Append('|').Append(p.Name).Append('=').Append(p.Value);
+                    }
+                    sb.Append('\n');
+                }
+            }
+            return sb.ToString();
+        }
+
+        [Fact]
+        public void ProtocolFileIsImported()
+        {
+            Protocol p = XMLProtocolImporter.import(Path.Combine(dataDir, "protocols", "labanalyzer.xml"));
+
+            Assert.Equal("labanalyzer", p.Name);
+            Assert.Equal("Lab Analyzer ASTM", p.Description);
+            Assert.Equal("Example Instruments", p.Vendor);
+            Assert.Equal("yes", p.Features["orders"]);
+            Assert.Equal(new[] { "Analyzer A / Batch", "Analyzer B" }, p.Models.Select(m => m.Description));
+            Assert.All(p.Models, m => Assert.Same(p, m.Protocol));
+            Assert.Equal("Analyzer A / Batch (Example Instruments)", p.Models[0].FullDescription);
+
+            Assert.Equal(new[] { "replytimeout", "checksum", "trace" }, p.Parameters.Select(x => x.Name));
+            Assert.Equal("30", p.Parameters[0].Value);
+            Assert.Equal("Seconds to wait for a reply", p.Parameters[0].Documentation);
+            Assert.Equal(new[] { ProtocolParameterVisibility.PUBLIC, ProtocolParameterVisibility.PRIVATE, ProtocolParameterVisibility.PUBLIC },
+                p.Parameters.Select(x => x.Visibility).ToArray());
+
+            Assert.Equal(new[] { "serial", "socket", "file" }, p.SupportedDevices.Keys);
+            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)p.SupportedDevices["serial"];
+            Assert.Equal("(Serial Port=2 BaudRate=9600 DataBits=8 Parity=none StopBits=1 Handshake=rtscts+dtr)", serial.ToString());
+        }
+
+        [Fact]
+        public void ProtocolFileWithoutModelsOrDevicesIsStandaloneAndSupportsEveryDevice()
+        {
+            Protocol p = XMLProtocolImporter.import(Path.Combine(dataDir, "protocols", "hostlink.xml"));
+
+            Assert.Equal("hostlink", p.Name);
+            Model model = Assert.Single(p.Models);
+            Assert.Equal("Host link", model.Description);
+            Assert.Equal(new[] { "file", "socket", "serial" }, p.SupportedDevices.Keys);
+
+            string other = Path.Combine(tempDir, "other.xml");
+            File.WriteAllText(other, "<configuration/>");
+            Exception e = Assert.Throws<Exception>(() => XMLProtocolImporter.import(other));
+            Assert.Contains("is not a protocol xml file", e.Message);
+        }
+
+        [Fact]
+        public void StartupFileSurvivesExportAndImport()
+        {
+            ProtocolDictionary protocols = loadProtocols();
+            Configuration first = StartupXmlImporterExporter.import(Path.Combine(dataDir, "startup.xml"), protocols);
+
+            string expected =
+                "host|host|Host link|LIS|Host|hostlink|(Socket Port=19001 Server=False IP=localhost)\n" +
+                "instrument|instrument|Analyzer A / Batch|AN1|Instrument|labanalyzer|(Serial Port=3 Handshake=xonxoff)|replytimeout=45\n" +
+                "instrument|instrument|Analyzer B|AN2|Instrument|labanalyzer|(file Write=(WriteFile Name=orders2.txt) Read=(ReadFile Path=/data/in2))\n";
+            Assert.Equal(expected, dump(first));
+            // the protocol's device values stand in for those the startup file leaves out
+            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)first.ConnectionGroups[1].Connections[0].Device;
+            Assert.Equal(9600, serial.BaudRateOrDefault);
+            Assert.Equal(3, serial.PortOrDefault);
+
+            string exported = Path.Combine(tempDir, "startup.xml");
+            StartupXmlImporterExporter.export(first, exported);
+            Configuration second = StartupXmlImporterExporter.import(exported, protocols);
+
+            Assert.Equal(expected, dump(second));
+        }
+
+        [Fact]
+        public void ExportGivesMissingSenderIdsUniqueNamesAfterTheProtocol()
+        {
+            ProtocolDictionary protocols = loadProtocols();
+            Configuration configuration = StartupXmlImporterExporter.import(Path.Combine(dataDir, "startup.xml"), protocols);
+            ConnectionGroup group = configuration.ConnectionGroups[1];
+            Connection a = new Connection { Model = protocols.GetModelByName("Analyzer B", "labanalyzer") };
+            Connection b = new Connection { Model = protocols.GetModelByName("Analyzer B", "labanalyzer") };
+            group.Connections.Add(a);
+            group.Connections.Add(b);
+            a.SenderNo = "";
+
+            StartupXmlImporterExporter.export(configuration, Path.Combine(tempDir, "out.xml"));
+
+            Assert.Equal("labanalyzer", a.SenderNo);
+            Assert.Equal("labanalyzer1", b.SenderNo);
+            Configuration again = StartupXmlImporterExporter.import(Path.Combine(tempDir, "out.xml"), protocols);
+            Assert.Equal(new[] { "AN1", "AN2", "labanalyzer", "labanalyzer1" },
+                again.ConnectionGroups[1].Connections.Select(c => c.SenderNo));
+        }
+
+        [Fact]
+        public void ImportRejectsAFileThatIsNoConfiguration()
+        {
+            string file = Path.Combine(tempDir, "protocol.xml");
+            File.WriteAllText(file, "<protocol/>");
+            Exception e = Assert.Throws<Exception>(() => StartupXmlImporterExporter.import(file, new ProtocolDictionary()));
+            Assert.Contains("is not a configuration XML file", e.Message);
+        }
+
+        /// <summary>
+        /// The exported device elements are read by the backend's own device configurator.
+        /// </summary>
+        [Fact]
+        public void BackendReadsTheExportedDevices()
+        {
+            Configuration configuration = new Configuration();
+            ConnectionGroup group = new ConnectionGroup("instrument");
+            configuration.ConnectionGroups.Add(group);
+            Model model = loadProtocols().GetModelByName("Analyzer A / Batch", null);
+            group.Connections.Add(new Connection
+            {
+                Model = model, SenderNo = "S1",
+                Device = new ConnectionDeviceSerial { Port = 4, BaudRate = 19200, DataBits = 7, Parity = "even", StopBits = "2", Handshake = ConfigValueProvider.CombineHandshakeModes(new[] { "rtscts", "dtr" }) }
+            });
+            group.Connections.Add(new Connection { Model = model, SenderNo = "S2", Device = new ConnectionDeviceSocket { Port = 18002, Server = true } });
+            string file = Path.Combine(tempDir, "startup.xml");
+            StartupXmlImporterExporter.export(configuration, file);
+
+            XmlDocument document = new XmlDocument();
+            document.Load(file);
+            XmlDeviceConfigurator configurator = new XmlDeviceConfigurator();
+            DeviceSerial serial = new DeviceSerial();
+            configurator.configure(serial, (XmlElement)document.SelectSingleNode("//connection[@senderid='S1']/device/serial"));
+            DeviceSocket socket = new DeviceSocket();
+            configurator.configure(socket, (XmlElement)document.SelectSingleNode("//connection[@senderid='S2']/device/socket"));
+
+            Assert.Equal(new object[] { 4, 19200, 7, "even", "2", "rtscts+dtr" },
+                new object[] { serial.getPort(), serial.getBaudRate(), serial.getDataBits(), serial.getParity(), serial.getStopBits(), serial.getHandshake() });
+            Assert.Equal(18002, socket.getPort());
+            Assert.True(socket.isSocketServer());
+        }
+
+        [Fact]
+        public void DeviceElementsAreImported()
+        {
+            ConnectionDeviceFile file = (ConnectionDeviceFile)DeviceImporter.load(element(
+                "<file><writefile path='/out' name='o.txt'/><readfile path='/in'/><readfile name='b.txt'/></file>"));
+            Assert.Equal("(file Write=(WriteFile Path=/out Name=o.txt) Read=(ReadFile Path=/in) Read=(ReadFile Name=b.txt))", file.ToString());
+
+            ConnectionDeviceSocket socket = (ConnectionDeviceSocket)DeviceImporter.load(element("<socket port='18001' server='TRUE' ip='localhost'/>"));
+            Assert.Equal("(Socket Port=18001 Server=True IP=localhost)", socket.ToString());
+
+            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)DeviceImporter.load(element(
+                "<serial port='1' baudrate='115200' databits='8' parity='Odd' stopbits='1.5' handshake='XonXoff'/>"));
+            Assert.Equal("(Serial Port=1 BaudRate=115200 DataBits=8 Parity=odd StopBits=1.5 Handshake=xonxoff)", serial.ToString());
+
+            Assert.Null(((ConnectionDeviceSerial)DeviceImporter.load(element("<serial/>"))).Port);
+            Assert.Throws<FormatException>(() => DeviceImporter.load(element("<socket port='x'/>")));
+            Exception e = Assert.Throws<Exception>(() => DeviceImporter.load(element("<usb/>")));
+            Assert.Equal("no valid device child found", e.Message);
+        }
+
+        [Fact]
+        public void TranslationsAreLoaded()
+        {
+            I18NDictionary i18n = loadI18N(Path.Combine(dataDir, "i18n.txt"));
+
+            Assert.Equal("Seriell", i18n.getI18N("SERIAL"));
+            Assert.Equal("Netzwerk", i18n.getI18N("socket"));
+            Assert.Equal("Hallo Ana, a=b", i18n.getI18N("greeting", "Ana"));
+            Assert.Equal("unknown", i18n.getI18N("unknown"));
+            // a line starting with '=' has no key and is skipped
+            Assert.Equal("", i18n.getI18N(""));
+
+            using (StreamReader twice = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes("a=1\nA=2\n"))))
+            {
+                Assert.Throws<ArgumentException>(() => I18NDictionary.Load(twice));
+            }
+        }
+
+        /// <summary>
+        /// A device takes its unset values from the protocol's device of its kind, and storing a
+        /// value equal to the default stores none, so that only deviations get exported.
+        /// </summary>
+        [Fact]
+        public void DevicesFallBackToTheProtocolDefaults()
+        {
+            Model model = loadProtocols().GetModelByName("Analyzer A / Batch", null);
+
+            Connection serialConnection = new Connection { Model = model, Device = new ConnectionDeviceSerial() };
+            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)serialConnection.Device;
+            Assert.Equal(new object[] { 2, 9600L, 8, "none", "1", "rtscts+dtr" },
+                new object[] { serial.PortOrDefault, serial.BaudRateOrDefault, serial.DataBitsOrDefault, serial.ParityOrDefault, serial.StopBitsOrDefault, serial.HandshakeOrDefault });
+            serial.BaudRateOrDefault = 19200;
+            serial.ParityOrDefault = "none";
+            Assert.Equal("(Serial BaudRate=19200)", serial.ToString());
+            serial.BaudRateOrDefault = 9600;
+            Assert.Null(serial.BaudRate);
+
+            Connection fileConnection = new Connection { Model = model, Device = new ConnectionDeviceFile() };
+            ConnectionDeviceFile file = (ConnectionDeviceFile)fileConnection.Device;
+            file.WriteFile = new WriteFile();
+            file.AddReadFile(new ReadFile());
+            file.AddReadFile(new ReadFile { Path = "/own" });
+            file.AddReadFile(new ReadFile());
+            Assert.Equal("/var/lab/out", file.WriteFile.PathOrDefault);
+            Assert.Equal(new[] { "results.txt", "status.txt", null }, file.ReadFiles.Select(r => r.NameOrDefault));
+            Assert.Equal(new[] { "/var/lab/in", "/own", null }, file.ReadFiles.Select(r => r.PathOrDefault));
+            file.WriteFile.NameOrDefault = "orders.txt";
+            Assert.Null(file.WriteFile.Name);
+
+            // another model replaces the device, whose defaults belonged to the old protocol
+            serialConnection.Model = loadProtocols().GetModelByName("Host link", null);
+            Assert.Null(serialConnection.Device);
+        }
+
+        [Fact]
+        public void HandshakeModesAreSplitAndJoinedInTheBackendsWords()
+        {
+            Assert.Equal(new[] { "xonxoff", "rtscts", "dtr" }, ConfigValueProvider.SplitHandshakeModes("xonxoff + RTSCTS+dtr"));
+            Assert.Empty(ConfigValueProvider.SplitHandshakeModes(null));
+            Assert.Equal("xonxoff+dtr", ConfigValueProvider.CombineHandshakeModes(new[] { "xonxoff", "dtr" }));
+            Assert.Null(ConfigValueProvider.CombineHandshakeModes(new string[0]));
+        }
+
+        [Fact]
+        public void StylesheetIsAppliedOverTheDesignerValues()
+        {
+            StyleSheetManager.CurrentStyleSheet = StyleSheet.Load(Path.Combine(dataDir, "style.xml"));
+            using (PageNavigationView view = new PageNavigationView())
+            {
+                Control footerTop = view.Controls.Find("footerPanelTop", true).Single();
+                Control commands = view.Controls.Find("panelCommands", true).Single();
+                Assert.Equal(System.Drawing.Color.SteelBlue, footerTop.BackColor);
+                Assert.Equal(new Padding(4), commands.Padding);
+            }
+
+            StyleSheetManager.CurrentStyleSheet.Styles.RemoveAt(1);
+            Exception e = Assert.Throws<Exception>(() => new PageNavigationView());
+            Assert.Equal("style 'footerPanelTop' not defined", e.Message);
+        }
+
+        /// <summary>
+        /// The group viewer loads its image from the resources and offers adding only below the
+        /// group's maximum from the settings: one connection for the host, ten for others.
+        /// </summary>
+        [Fact]
+        public void GroupViewerShowsAddOnlyBelowTheSettingsMaximum()
+        {
+            Configuration configuration = StartupXmlImporterExporter.import(Path.Combine(dataDir, "startup.xml"), loadProtocols());
+            using (ConnectionGroupViewer host = new ConnectionGroupViewer())
+            using (ConnectionGroupViewer instruments = new ConnectionGroupViewer())
+            {
+                host.ConnectionGroup = configuration.ConnectionGroups[0];
+                instruments.ConnectionGroup = configuration.ConnectionGroups[1];
+
+                PictureBox picture = find<PictureBox>(host, "pictureAddConnection");
+                Assert.NotNull(picture.Image);
+                // the host group is full with its one connection, so it has no add footer
+                int card = host.Controls.Find("panelConnections", true).Single().Controls.OfType<ConnectionViewer>().Single().Height;
+                int footer = find<Panel>(host, "footerPanel").Height;
+                Assert.Equal(host.Height + card + footer, instruments.Height);
+                Assert.Equal(new[] { "Seriell COM3", "Datei schreibt orders2.txt liest /data/in2 " },
+                    instruments.Controls.Find("labelDevice", true).Select(l => l.Text));
+            }
+        }
+
+        private static T find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// The page as the client opens it: the device list offers the protocol's devices, the
+        /// serial settings show the protocol's defaults, and OK stores only what differs.
+        /// </summary>
+        [Fact]
+        public void ConfigurationPageEditsAConnection()
+        {
+            ProtocolDictionary protocols = loadProtocols();
+            Connection connection = new Connection { Model = protocols.GetModelByName("Analyzer A / Batch", null), TalkingTo = Connection.ConnectionMode.Instrument };
+            using (Form form = new Form())
+            {
+                PageNavigationView navigation = new PageNavigationView { Dock = DockStyle.Fill };
+                form.Controls.Add(navigation);
+                form.Show();
+                ConnectionConfigurationPage page = new ConnectionConfigurationPage();
+                Assert.True(navigation.NavigateTo(page, connection, protocols, "instrument"));
+                Application.DoEvents();
+
+                ComboBox models = find<ComboBox>(page, "selectProtocol");
+                Assert.Equal(new[] { "Analyzer A / Batch (Example Instruments)", "Analyzer B (Example Instruments)" },
+                    models.Items.Cast<TranslatedList<Model>.TranslatedListItem>().Select(i => i.Label));
+                ComboBox devices = find<ComboBox>(page, "selectDevice");
+                Assert.Equal(new[] { "Seriell", "Netzwerk", "Datei" },
+                    devices.Items.Cast<TranslatedList<ConnectionDevice>.TranslatedListItem>().Select(i => i.Label));
+
+                ConnectionDeviceSerial serial = Assert.IsType<ConnectionDeviceSerial>(connection.Device);
+                Assert.Equal("COM2", find<ComboBox>(page, "selectSerialPort").Text);
+                Assert.Equal("9600", find<ComboBox>(page, "selectSerialBaudRate").Text);
+                CheckedListBox handshakes = find<CheckedListBox>(page, "multiselectSerialHandshake");
+                Assert.Equal(new[] { "rtscts", "dtr" }, handshakes.CheckedItems.Cast<object>().Select(i => i.ToString()));
+
+                List<ProtocolParameterEditor> editors = find<Panel>(page, "panel7").Controls.OfType<ProtocolParameterEditor>().ToList();
+                Assert.Equal(2, editors.Count);
+                TextBox timeout = editors.Select(ed => find<TextBox>(ed, "editValue")).Single(t => t.Text == "30");
+                timeout.Text = "45";
+
+                Button ok = navigation.Controls.Find("panelCommands", true).Single().Controls.OfType<Button>().Single();
+                Assert.Equal("OK", ok.Text);
+                ok.PerformClick();
+
+                ProtocolParameter stored = Assert.Single(connection.Parameters);
+                Assert.Equal("replytimeout=45", stored.Name + "=" + stored.Value);
+                Assert.Equal("(Serial)", serial.ToString());
+
+                // "none" excludes every other handshake mode
+                handshakes.SetItemChecked(0, true);
+                ok.PerformClick();
+                Assert.Equal("none", serial.Handshake);
+                Assert.Same(serial, connection.Device);
+                form.Close();
+            }
+        }
+    }
+}
