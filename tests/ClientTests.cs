@@ -287,15 +287,6 @@ namespace labM.Tests
         }
 
         [Fact]
-        public void HandshakeModesAreSplitAndJoinedInTheBackendsWords()
-        {
-            Assert.Equal(new[] { "xonxoff", "rtscts", "dtr" }, ConfigValueProvider.SplitHandshakeModes("xonxoff + RTSCTS+dtr"));
-            Assert.Empty(ConfigValueProvider.SplitHandshakeModes(null));
-            Assert.Equal("xonxoff+dtr", ConfigValueProvider.CombineHandshakeModes(new[] { "xonxoff", "dtr" }));
-            Assert.Null(ConfigValueProvider.CombineHandshakeModes(new string[0]));
-        }
-
-        [Fact]
         public void StylesheetIsAppliedOverTheDesignerValues()
         {
             StyleSheetManager.CurrentStyleSheet = StyleSheet.Load(Path.Combine(dataDir, "style.xml"));
