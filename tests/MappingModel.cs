@@ -112,4 +112,16 @@ namespace labM.Tests.MappingModel
             get { return failure; }
         }
     }
+
+    /// <summary>A test that needs the database; skipped, with the reason, when no server is reachable.</summary>
+    public sealed class DatabaseFactAttribute : Xunit.FactAttribute
+    {
+        public DatabaseFactAttribute()
+        {
+            if (Database.Factory == null)
+            {
+                Skip = Database.Failure;
+            }
+        }
+    }
 }
