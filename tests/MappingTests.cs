@@ -229,6 +229,17 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void ImportDocumentWithAnUnknownPropertyOrADanglingReferenceIsRejected()
+        {
+            XmlDocument unknown = new XmlDocument();
+            unknown.LoadXml("<root package='labM.Tests.MappingModel'><Sample id='s'><colour>red</colour></Sample></root>");
+            Assert.Contains("'colour' is not a property", Assert.ThrowsAny<Exception>(() => Importer().doImport(unknown)).Message);
+            XmlDocument dangling = new XmlDocument();
+            dangling.LoadXml("<root package='labM.Tests.MappingModel'><Result id='r'><sample><ref to='s'/></sample></Result></root>");
+            Assert.Contains("non-existing object with id s", Assert.ThrowsAny<Exception>(() => Importer().doImport(dangling)).Message);
+        }
+
+        [Fact]
         public void MappingFileTheSchemaRejectsRegistersNoRecord()
         {
             Assert.NotEmpty(LoadMapping("lab.xml").getReceiveRecords());
@@ -320,6 +331,25 @@ namespace labM.Tests
                 Result foundResult = Assert.IsType<Result>(resolver.getExistingObject(result, resolver, result, null));
                 Assert.Equal(stored.Results[0].ResultId, foundResult.ResultId);
                 Assert.Same(unknown, resolver.getExistingObject(unknown, resolver, unknown, null));
+            }
+            finally
+            {
+                open.closeSession();
+            }
+        }
+
+        [DatabaseFact]
+        public void UniqueKeyMatchingTwoStoredObjectsIsAnError()
+        {
+            Store("S-700");
+            Store("S-700");
+            HibernateObjectResolver resolver = Resolver();
+            Sample incoming = new Sample { Barcode = "S-700" };
+            OpenSession open = new OpenSession(Database.Factory);
+            try
+            {
+                LocalizedRuntimeException e = Assert.Throws<LocalizedRuntimeException>(() => resolver.getExistingObject(incoming, resolver, incoming, null));
+                Assert.Contains("AU-OR-E002", e.ToString());
             }
             finally
             {
