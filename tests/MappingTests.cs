@@ -16,6 +16,7 @@ using de.selvovio.aurelio.core.util;
 using de.selvovio.aurelio.core.workflow;
 using labM.Tests.MappingModel;
 using NHibernate;
+using Spring.Context.Support;
 using Xunit;
 using Record = de.selvovio.aurelio.core.connectivity.Record;
 
@@ -59,7 +60,7 @@ namespace labM.Tests
 
         /// <summary>A device side for the test: records put in come out of the connection's
         /// message queue, records sent are kept.</summary>
-        private class TestConnection : BaseConnection
+        internal class TestConnection : BaseConnection
         {
             public readonly BlockingCollection<Record> Sent = new BlockingCollection<Record>();
             public void receive(Record record) { outgoingMessages.put(new MessageRecordReceived(record)); }
@@ -70,59 +71,10 @@ namespace labM.Tests
             public override bool IsIdle { get { return true; } }
         }
 
-        private class CaptureStep : WorkflowStep
+        internal class CaptureStep : WorkflowStep
         {
             public readonly BlockingCollection<object> Seen = new BlockingCollection<object>();
             public object execute(object o, WorkflowContext workflowContext) { Seen.Add(o); return o; }
-        }
-
-        [Fact]
-        public void RecordOfAGroupWithMappingReachesItsWorkflowAsObjectsAndObjectsGoOutThroughTheOutputMapping()
-        {
-            Instance instance = new Instance();
-            instance.setWorkflowExecutor(new SimpleWorkflowExecutor());
-            instance.setMappingService(new MappingService { ObjectReplacer = new DefaultObjectReplacer { ObjectResolver = new StandardObjectResolver() } });
-            CaptureStep capture = new CaptureStep();
-            WorkflowStepSendObject send = new WorkflowStepSendObject { Destination = "lab" };
-            instance.getWorkflowManager().getWorkflows()["lab.result"] = new Workflow("lab.result", new List<WorkflowStep> { capture, send });
-            instance.getWorkflowManager().getWorkflows()["lab.status"] = new Workflow("lab.status", new List<WorkflowStep> { capture });
-
-            XmlSource source = new XmlSource { MappingDirectory = Data + Path.DirectorySeparatorChar };
-            ConnectivityService connectivity = new ConnectivityService();
-            connectivity.setConnectionSource(source);
-            instance.setServices(new List<Service> { connectivity });
-            connectivity.configure(instance);
-
-            TestConnection connection = new TestConnection();
-            connection.setSenderID("analyser1");
-            ConnectionGroup group = new ConnectionGroup("lab");
-            group.addConnection(connection);
-            connection.setConnectionGroup(group);
-            connectivity.addConnectionGroup("lab", group, null);
-            try
-            {
-                connection.receive(MakeRecord("result", ("barcode", new ValueString("S-100")),
-                    ("code", List("GLU", "NA")), ("value", List("5.4", "140"))));
-                Assert.True(capture.Seen.TryTake(out object mapped, 20000));
-                Sample sample = Assert.IsType<Sample>(Assert.Single((IList<object>)mapped));
-                Assert.Equal("S-100", sample.Barcode);
-                Assert.Equal(new[] { "GLU", "NA" }, sample.Results.Select(r => r.Code));
-                Assert.Equal(new double?[] { 5.4, 140 }, sample.Results.Select(r => r.Value));
-                Assert.All(sample.Results, r => Assert.Same(sample, r.Sample));
-
-                Assert.True(connection.Sent.TryTake(out Record sent, 20000));
-                Assert.Equal("S-100", ((ValueString)sent.getFields()["barcode"]).getVal());
-                Assert.Equal(2, ((ValueList)sent.getFields()["test"]).getCount());
-
-                Record status = MakeRecord("status", ("state", new ValueString("ready")));
-                connection.receive(status);
-                Assert.True(capture.Seen.TryTake(out object raw, 20000));
-                Assert.Same(status, Assert.Single((IList<object>)raw));
-            }
-            finally
-            {
-                connectivity.requestStopAllConnections();
-            }
         }
 
         internal static XmlDocument LoadXml(string file)
@@ -387,6 +339,68 @@ namespace labM.Tests
         private class FailingStep : WorkflowStep
         {
             public object execute(object o, WorkflowContext workflowContext) { throw new InvalidOperationException("step failed"); }
+        }
+    }
+
+    /// <summary>
+    /// Job 1 from the backend's start: its shipped etc/spring.xml builds the instance in this
+    /// process (where the test model is loaded), in a folder of its own that also holds the mapping
+    /// of the group "lab" in etc/mapping/lab.xml.
+    /// </summary>
+    [Collection("global state")]
+    public class MappingBackendTests
+    {
+        [Fact]
+        public void RecordOfAGroupWithMappingReachesItsWorkflowAsObjectsAndObjectsGoOutThroughTheOutputMapping()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "labM-mapping-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "etc", "mapping"));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etc")))
+            {
+                File.Copy(file, Path.Combine(folder, "etc", Path.GetFileName(file)));
+            }
+            File.Copy(Path.Combine(MappingTests.Data, "lab.xml"), Path.Combine(folder, "etc", "mapping", "lab.xml"));
+            Environment.CurrentDirectory = folder;
+            XmlApplicationContext context = new XmlApplicationContext("etc\\spring.xml");
+            Instance instance = (Instance)context.GetObject("instance");
+            try
+            {
+                MappingTests.CaptureStep capture = new MappingTests.CaptureStep();
+                WorkflowStepSendObject send = new WorkflowStepSendObject { Destination = "lab" };
+                instance.getWorkflowManager().getWorkflows()["lab.result"] = new Workflow("lab.result", new List<WorkflowStep> { capture, send });
+                instance.getWorkflowManager().getWorkflows()["lab.status"] = new Workflow("lab.status", new List<WorkflowStep> { capture });
+                MappingTests.TestConnection connection = new MappingTests.TestConnection();
+                connection.setSenderID("analyser1");
+                ConnectionGroup group = new ConnectionGroup("lab");
+                group.addConnection(connection);
+                connection.setConnectionGroup(group);
+                ((ConnectivityService)context.GetObject("connectivityService")).addConnectionGroup("lab", group, null);
+
+                connection.receive(MappingTests.MakeRecord("result", ("barcode", new ValueString("S-100")),
+                    ("code", MappingTests.List("GLU", "NA")), ("value", MappingTests.List("5.4", "140"))));
+                Assert.True(capture.Seen.TryTake(out object mapped, 20000));
+                Sample sample = Assert.IsType<Sample>(Assert.Single((IList<object>)mapped));
+                Assert.Equal("S-100", sample.Barcode);
+                Assert.Equal(new[] { "GLU", "NA" }, sample.Results.Select(r => r.Code));
+                Assert.Equal(new double?[] { 5.4, 140 }, sample.Results.Select(r => r.Value));
+                Assert.All(sample.Results, r => Assert.Same(sample, r.Sample));
+
+                Assert.True(connection.Sent.TryTake(out Record sent, 20000));
+                Assert.Equal("S-100", ((ValueString)sent.getFields()["barcode"]).getVal());
+                Assert.Equal(2, ((ValueList)sent.getFields()["test"]).getCount());
+
+                Record status = MappingTests.MakeRecord("status", ("state", new ValueString("ready")));
+                connection.receive(status);
+                Assert.True(capture.Seen.TryTake(out object raw, 20000));
+                Assert.Same(status, Assert.Single((IList<object>)raw));
+            }
+            finally
+            {
+                instance.stop();
+                context.Dispose();
+                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
