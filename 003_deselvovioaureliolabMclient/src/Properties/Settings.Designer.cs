@@ -55,5 +55,46 @@ namespace de.selvovio.aurelio.labM.client.Properties
         {
             get { return ((int)(this["MinConnections"])); }
         }
+
+        /// <summary>
+        /// The startup file the client shows and saves (the backend's etc/startup.xml format).
+        /// Relative paths of this and the other files are taken from the client's folder.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("etc/startup.xml")]
+        public string StartupFile
+        {
+            get { return ((string)(this["StartupFile"])); }
+        }
+
+        /// <summary>
+        /// Folder of the protocol definitions: protocol files (*.xml) and protocol assemblies (*.dll).
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("etc/protocols")]
+        public string ProtocolDirectory
+        {
+            get { return ((string)(this["ProtocolDirectory"])); }
+        }
+
+        /// <summary>
+        /// The translations, key=value lines.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("etc/i18n.txt")]
+        public string I18NFile
+        {
+            get { return ((string)(this["I18NFile"])); }
+        }
+
+        /// <summary>
+        /// The style sheet of the controls.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("etc/style.xml")]
+        public string StyleSheetFile
+        {
+            get { return ((string)(this["StyleSheetFile"])); }
+        }
     }
 }

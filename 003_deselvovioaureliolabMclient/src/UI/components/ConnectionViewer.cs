@@ -217,7 +217,9 @@ namespace de.selvovio.aurelio.labM.client.UI.components
             this.linkEdit.TabIndex = 6;
             this.linkEdit.TabStop = true;
             this.linkEdit.Text = "Einstellungen";
-            this.linkEdit.TextAlign = ContentAlignment.MiddleRight;
+            // Top left: Mono draws and hit-tests a link label's text at twice the offset of any
+            // other alignment, which puts right-aligned text outside the label.
+            this.linkEdit.TextAlign = ContentAlignment.TopLeft;
             this.linkEdit.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkEdit_LinkClicked);
             // 
             // linkDelete
@@ -231,7 +233,7 @@ namespace de.selvovio.aurelio.labM.client.UI.components
             this.linkDelete.TabIndex = 7;
             this.linkDelete.TabStop = true;
             this.linkDelete.Text = "Löschen";
-            this.linkDelete.TextAlign = ContentAlignment.MiddleRight;
+            this.linkDelete.TextAlign = ContentAlignment.TopLeft;
             this.linkDelete.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkDelete_LinkClicked);
             // 
             // ConnectionViewer
