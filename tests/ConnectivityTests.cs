@@ -510,34 +510,9 @@ namespace labM.Tests
             }
         }
 
-        /// <summary>
-        /// Mono's SerialPortStream sets DTR and RTS with ioctl(TIOCMGET/TIOCMSET), which a pty refuses
-        /// (ENOTTY) on some Mono builds, and then SerialPort.Open throws.
-        /// </summary>
-        private static bool MonoOpensPty(string path)
-        {
-            try
-            {
-                using (System.IO.Ports.SerialPort probe = new System.IO.Ports.SerialPort(path))
-                {
-                    probe.Open();
-                }
-                return true;
-            }
-            catch (IOException e)
-            {
-                Console.WriteLine("SerialPort cannot open the pty " + path + ": " + e.Message);
-                return false;
-            }
-        }
-
-        [Fact]
+        [SerialFact]
         public void SerialDeviceReceivesAstmFromTheOtherEndOfAPtyPair()
         {
-            if (!File.Exists("/usr/bin/socat"))
-            {
-                return; // .ci/run installs socat; without it there is no pty pair to stand in for the line
-            }
             CaptureStep capture = new CaptureStep();
             int port = new Random().Next(100, 999);
             using (ConnectivityRig rig = new ConnectivityRig())
@@ -550,10 +525,6 @@ namespace labM.Tests
                 try
                 {
                     ConnectivityRig.WaitFor(() => File.Exists(comLink) && File.Exists(rig.PathOf("peer")));
-                    if (!MonoOpensPty(rig.PathOf("peer")))
-                    {
-                        return; // this Mono's SerialPort cannot open a pty at all (see README): nothing stands in for the line
-                    }
                     rig.Start(@"<configuration>
   <connectiongroup name=""analyzers"" talkingto=""instrument"">
     <connection senderid=""SER1"" name=""Serial analyzer"" protocol=""astm"">
@@ -609,6 +580,22 @@ namespace labM.Tests
                 Assert.Equal("S100", Text(record, "sampleid"));
                 Assert.Equal("5.5", Text(record, "value"));
                 ConnectivityRig.WaitFor(() => !File.Exists(rig.PathOf("a.res")));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A test of the serial device over a pty pair: needs socat, and the modem-line stand-in
+    /// (stubs/ptyserial) preloaded, since Mono's SerialPort.Open sets modem lines that a pty lacks.
+    /// </summary>
+    public sealed class SerialFactAttribute : FactAttribute
+    {
+        public SerialFactAttribute()
+        {
+            string preload = Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "";
+            if (!File.Exists("/usr/bin/socat") || !preload.Contains("libmodemlines.so"))
+            {
+                Skip = "needs socat and LD_PRELOAD=stubs/ptyserial/libmodemlines.so (see README)";
             }
         }
     }
