@@ -1,7 +1,7 @@
 // Stand-in for Spring.NET's Spring.Context.Support.XmlApplicationContext (Spring.NET is not served by
 // NuGet). Own code written from its callers: it reads the object definitions that the backend's
 // etc/spring.xml uses (objects/object with id, type and init-method; property with value or ref,
-// nested object, list of value/ref), creates every top-level object by reflection, sets the
+// nested object, list of value/ref, dictionary of entry key/value), creates every top-level object by reflection, sets the
 // properties (converting values to the property types and filling list properties), and calls the
 // init-method once the properties are set.
 using System;
