@@ -50,21 +50,12 @@ namespace labM.Tests
             {
                 File.Copy(file, Path.Combine(Folder, "etc", Path.GetFileName(file)));
             }
-            Port = FreePort();
+            Port = SocketPeer.FreePort();
             string config = Path.Combine(Folder, "labM.backend.exe.config");
             XmlDocument document = new XmlDocument();
             document.Load(config);
             document.SelectSingleNode("//setting[@name='TcpRemotingPort']/value").InnerText = Port.ToString();
             document.Save(config);
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Start(string fileName, string arguments)
