@@ -1,9 +1,10 @@
 // Stand-in for Spring.NET's Spring.Context.Support.XmlApplicationContext (Spring.NET is not served by
 // NuGet). Own code written from its callers: it reads the object definitions that the backend's
-// etc/spring.xml uses (objects/object with id, type and init-method; property with value or ref,
-// nested object, list of value/ref, dictionary of entry key/value), creates every top-level object by reflection, sets the
-// properties (converting values to the property types and filling list properties), and calls the
-// init-method once the properties are set.
+// etc/spring.xml uses (objects/object with id, type and init-method; property with value or
+// ref="id", a nested object, a list of value, ref object="id" or nested object, a dictionary of
+// entry key/value), creates every top-level object by reflection, sets the properties (converting
+// values to the property types and filling list properties), and calls the init-method once the
+// properties are set.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +20,6 @@ namespace Spring.Context.Support
         private readonly IDictionary<string, XmlElement> definitions = new Dictionary<string, XmlElement>();
         private readonly IDictionary<string, object> singletons = new Dictionary<string, object>();
         private readonly List<object> creationOrder = new List<object>();
-        private readonly ISet<string> inCreation = new HashSet<string>();
 
         public XmlApplicationContext(string location)
         {
@@ -51,18 +51,7 @@ namespace Spring.Context.Support
             {
                 throw new ArgumentException("No object named '" + name + "' is defined");
             }
-            if (!inCreation.Add(name))
-            {
-                throw new InvalidOperationException("Object '" + name + "' refers to itself while it is created");
-            }
-            try
-            {
-                instance = CreateObject(definition);
-            }
-            finally
-            {
-                inCreation.Remove(name);
-            }
+            instance = CreateObject(definition);
             singletons[name] = instance;
             creationOrder.Add(instance);
             return instance;
@@ -123,7 +112,7 @@ namespace Spring.Context.Support
                 case "value":
                     return Convert(element.InnerText, targetType);
                 case "ref":
-                    return GetObject(element.HasAttribute("object") ? element.GetAttribute("object") : element.GetAttribute("local"));
+                    return GetObject(element.GetAttribute("object"));
                 case "object":
                     return CreateObject(element);
                 case "list":
@@ -143,11 +132,7 @@ namespace Spring.Context.Support
         {
             Type itemType = typeof(object);
             Type listType = typeof(ArrayList);
-            if (targetType.IsArray)
-            {
-                itemType = targetType.GetElementType();
-            }
-            else if (targetType.IsGenericType)
+            if (targetType.IsGenericType)
             {
                 itemType = targetType.GetGenericArguments()[0];
                 listType = targetType.IsInterface ? typeof(List<>).MakeGenericType(itemType) : targetType;
@@ -163,12 +148,6 @@ namespace Spring.Context.Support
                 {
                     list.Add(ElementValue(element, itemType));
                 }
-            }
-            if (targetType.IsArray)
-            {
-                Array array = Array.CreateInstance(itemType, list.Count);
-                list.CopyTo(array, 0);
-                return array;
             }
             return list;
         }
@@ -196,10 +175,6 @@ namespace Spring.Context.Support
             if (targetType.IsAssignableFrom(typeof(string)))
             {
                 return text;
-            }
-            if (targetType == typeof(Type))
-            {
-                return ResolveType(text);
             }
             TypeConverter converter = TypeDescriptor.GetConverter(targetType);
             if (converter.CanConvertFrom(typeof(string)))
