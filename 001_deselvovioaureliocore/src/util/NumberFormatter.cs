@@ -18,8 +18,8 @@ namespace de.selvovio.aurelio.core.util {
 		/// Formats an int with a .NET numeric pattern using invariant culture. A pattern of zeros
 		/// pads to that many digits: (5, "00") gives "05", (7, "000") gives "007", (2024, "00")
 		/// gives "2024", and a negative value keeps its sign, (-5, "00") gives "-05". Standard
-		/// patterns such as "X2" or "D3" work as well. The names "integer"/"decimal" give plain
-		/// decimal and "hexadecimal"/"hex" give upper-case hex of at least two digits. A null or
+		/// patterns such as "X2" or "D3" work as well. The name "integer" gives plain decimal and
+		/// "hexadecimal" gives upper-case hex of at least two digits. A null or
 		/// empty pattern gives plain decimal.
 		/// </summary>
 		public static string formatInt(int value, string pattern) {
@@ -27,10 +27,10 @@ namespace de.selvovio.aurelio.core.util {
 				return value.ToString(CultureInfo.InvariantCulture);
 			}
 			string named = pattern.Trim().ToLowerInvariant();
-			if (named.Equals("integer") || named.Equals("decimal")) {
+			if (named.Equals("integer")) {
 				return value.ToString(CultureInfo.InvariantCulture);
 			}
-			if (named.Equals("hexadecimal") || named.Equals("hex")) {
+			if (named.Equals("hexadecimal")) {
 				return value.ToString("X2", CultureInfo.InvariantCulture);
 			}
 			return value.ToString(pattern, CultureInfo.InvariantCulture);
