@@ -112,7 +112,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
             return this.messagePart.getId();
         }
 
-        public override String ToString()
+        public String ToString()
         {
             StringBuilder result = new StringBuilder();
             result.Append("<proxy val=\"");
