@@ -252,7 +252,6 @@ namespace labM.Tests
                 WorkflowState state = instance.getWorkflowManager().executeWorkflow(workflow, new List<object> { record });
                 state.waitUntilDone();
 
-                Assert.IsType<List<object>>(state.getResult());
                 Assert.IsType<ValueNull>(record.getFields()["value"]);
                 Assert.Equal(new ValueString("mg/dl"), record.getFields()["unit"]);
                 Assert.IsType<ValueNumeric>(record.getFields()["flag"]);

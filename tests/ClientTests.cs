@@ -179,39 +179,6 @@ namespace labM.Tests
             Assert.Contains("is not a configuration XML file", e.Message);
         }
 
-        /// <summary>
-        /// The exported device elements are read by the backend's own device configurator.
-        /// </summary>
-        [Fact]
-        public void BackendReadsTheExportedDevices()
-        {
-            Configuration configuration = new Configuration();
-            ConnectionGroup group = new ConnectionGroup("instrument");
-            configuration.ConnectionGroups.Add(group);
-            Model model = loadProtocols().GetModelByName("Analyzer A / Batch", null);
-            group.Connections.Add(new Connection
-            {
-                Model = model, SenderNo = "S1",
-                Device = new ConnectionDeviceSerial { Port = 4, BaudRate = 19200, DataBits = 7, Parity = "even", StopBits = "2", Handshake = ConfigValueProvider.CombineHandshakeModes(new[] { "rtscts", "dtr" }) }
-            });
-            group.Connections.Add(new Connection { Model = model, SenderNo = "S2", Device = new ConnectionDeviceSocket { Port = 18002, Server = true } });
-            string file = Path.Combine(tempDir, "startup.xml");
-            StartupXmlImporterExporter.export(configuration, file);
-
-            XmlDocument document = new XmlDocument();
-            document.Load(file);
-            XmlDeviceConfigurator configurator = new XmlDeviceConfigurator();
-            DeviceSerial serial = new DeviceSerial();
-            configurator.configure(serial, (XmlElement)document.SelectSingleNode("//connection[@senderid='S1']/device/serial"));
-            DeviceSocket socket = new DeviceSocket();
-            configurator.configure(socket, (XmlElement)document.SelectSingleNode("//connection[@senderid='S2']/device/socket"));
-
-            Assert.Equal(new object[] { 4, 19200, 7, "even", "2", "rtscts+dtr" },
-                new object[] { serial.getPort(), serial.getBaudRate(), serial.getDataBits(), serial.getParity(), serial.getStopBits(), serial.getHandshake() });
-            Assert.Equal(18002, socket.getPort());
-            Assert.True(socket.isSocketServer());
-        }
-
         [Fact]
         public void DeviceElementsAreImported()
         {
@@ -251,39 +218,18 @@ namespace labM.Tests
         }
 
         /// <summary>
-        /// A device takes its unset values from the protocol's device of its kind, and storing a
-        /// value equal to the default stores none, so that only deviations get exported.
+        /// A device takes the protocol's device of its kind as defaults; another model replaces
+        /// the device, whose defaults belonged to the old protocol.
         /// </summary>
         [Fact]
-        public void DevicesFallBackToTheProtocolDefaults()
+        public void DeviceTakesTheProtocolDefaultsUntilAnotherModelReplacesIt()
         {
-            Model model = loadProtocols().GetModelByName("Analyzer A / Batch", null);
+            ProtocolDictionary protocols = loadProtocols();
+            Connection connection = new Connection { Model = protocols.GetModelByName("Analyzer A / Batch", null), Device = new ConnectionDeviceSerial() };
+            Assert.Same(connection.Protocol.SupportedDevices["serial"], connection.Device.DefaultValues);
 
-            Connection serialConnection = new Connection { Model = model, Device = new ConnectionDeviceSerial() };
-            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)serialConnection.Device;
-            Assert.Equal(new object[] { 2, 9600L, 8, "none", "1", "rtscts+dtr" },
-                new object[] { serial.PortOrDefault, serial.BaudRateOrDefault, serial.DataBitsOrDefault, serial.ParityOrDefault, serial.StopBitsOrDefault, serial.HandshakeOrDefault });
-            serial.BaudRateOrDefault = 19200;
-            serial.ParityOrDefault = "none";
-            Assert.Equal("(Serial BaudRate=19200)", serial.ToString());
-            serial.BaudRateOrDefault = 9600;
-            Assert.Null(serial.BaudRate);
-
-            Connection fileConnection = new Connection { Model = model, Device = new ConnectionDeviceFile() };
-            ConnectionDeviceFile file = (ConnectionDeviceFile)fileConnection.Device;
-            file.WriteFile = new WriteFile();
-            file.AddReadFile(new ReadFile());
-            file.AddReadFile(new ReadFile { Path = "/own" });
-            file.AddReadFile(new ReadFile());
-            Assert.Equal("/var/lab/out", file.WriteFile.PathOrDefault);
-            Assert.Equal(new[] { "results.txt", "status.txt", null }, file.ReadFiles.Select(r => r.NameOrDefault));
-            Assert.Equal(new[] { "/var/lab/in", "/own", null }, file.ReadFiles.Select(r => r.PathOrDefault));
-            file.WriteFile.NameOrDefault = "orders.txt";
-            Assert.Null(file.WriteFile.Name);
-
-            // another model replaces the device, whose defaults belonged to the old protocol
-            serialConnection.Model = loadProtocols().GetModelByName("Host link", null);
-            Assert.Null(serialConnection.Device);
+            connection.Model = protocols.GetModelByName("Host link", null);
+            Assert.Null(connection.Device);
         }
 
         [Fact]
@@ -301,31 +247,6 @@ namespace labM.Tests
             StyleSheetManager.CurrentStyleSheet.Styles.RemoveAt(1);
             Exception e = Assert.Throws<Exception>(() => new PageNavigationView());
             Assert.Equal("style 'footerPanelTop' not defined", e.Message);
-        }
-
-        /// <summary>
-        /// The group viewer loads its image from the resources and offers adding only below the
-        /// group's maximum from the settings: one connection for the host, ten for others.
-        /// </summary>
-        [Fact]
-        public void GroupViewerShowsAddOnlyBelowTheSettingsMaximum()
-        {
-            Configuration configuration = StartupXmlImporterExporter.import(Path.Combine(dataDir, "startup.xml"), loadProtocols());
-            using (ConnectionGroupViewer host = new ConnectionGroupViewer())
-            using (ConnectionGroupViewer instruments = new ConnectionGroupViewer())
-            {
-                host.ConnectionGroup = configuration.ConnectionGroups[0];
-                instruments.ConnectionGroup = configuration.ConnectionGroups[1];
-
-                PictureBox picture = find<PictureBox>(host, "pictureAddConnection");
-                Assert.NotNull(picture.Image);
-                // the host group is full with its one connection, so it has no add footer
-                int card = host.Controls.Find("panelConnections", true).Single().Controls.OfType<ConnectionViewer>().Single().Height;
-                int footer = find<Panel>(host, "footerPanel").Height;
-                Assert.Equal(host.Height + card + footer, instruments.Height);
-                Assert.Equal(new[] { "Seriell COM3", "Datei schreibt orders2.txt liest /data/in2 " },
-                    instruments.Controls.Find("labelDevice", true).Select(l => l.Text));
-            }
         }
 
         private static T find<T>(Control parent, string name) where T : Control

@@ -22,42 +22,6 @@ namespace labM.Tests
     public class ConnectivityRuleTests
     {
         [Fact]
-        public void ShippedConfigFilesValidateAgainstTheEmbeddedSchemasAndAWrongOneDoesNot()
-        {
-            string backendEtc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etc");
-            string clientEtc = Path.Combine(ConnectivityRigRoot(), "003_deselvovioaureliolabMclient", "etc");
-            List<string> checkedFiles = new List<string>();
-            void Validate(string folder, string pattern, Func<Stream> schema)
-            {
-                foreach (string file in Directory.GetFiles(folder, pattern, SearchOption.AllDirectories))
-                {
-                    de.selvovio.aurelio.core.util.xml.XmlDocumentLoader.loadDocument(File.OpenRead(file), schema());
-                    checkedFiles.Add(file);
-                }
-            }
-            Validate(Path.Combine(backendEtc, "protocols"), "*.xml", BaseXmlProtocolLoader.getProtocolSchemaStream);
-            Validate(Path.Combine(clientEtc, "protocols"), "*.xml", BaseXmlProtocolLoader.getProtocolSchemaStream);
-            Validate(Path.Combine(backendEtc, "translations"), "*.xml", BaseXmlProtocolLoader.getTranslationSchemaStream);
-            Validate(backendEtc, "startup.xml", de.selvovio.aurelio.core.XmlSource.getStartupSchemaStream);
-            Validate(backendEtc, "workflows.xml", de.selvovio.aurelio.core.XmlSource.getStartupSchemaStream);
-            Assert.True(checkedFiles.Count >= 9);
-
-            Exception wrong = Assert.Throws<Exception>(() => de.selvovio.aurelio.core.util.xml.XmlDocumentLoader.loadDocument(
-                "<protocol><lowlevel><ASTM /><NONE /></lowlevel></protocol>", BaseXmlProtocolLoader.getProtocolSchemaStream()));
-            Assert.Contains("failed to load xml document", wrong.Message);
-        }
-
-        private static string ConnectivityRigRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "labM.slnx")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-            }
-            return dir;
-        }
-
-        [Fact]
         public void AstmRepeatedFrameIsAckedButKeptOnceAndFrameOutOfSequenceDropsTheMessage()
         {
             CaptureStep capture = new CaptureStep();

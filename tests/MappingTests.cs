@@ -71,12 +71,6 @@ namespace labM.Tests
             public override bool IsIdle { get { return true; } }
         }
 
-        internal class CaptureStep : WorkflowStep
-        {
-            public readonly BlockingCollection<object> Seen = new BlockingCollection<object>();
-            public object execute(object o, WorkflowContext workflowContext) { Seen.Add(o); return o; }
-        }
-
         internal static XmlDocument LoadXml(string file)
         {
             XmlDocument doc = new XmlDocument();
@@ -167,7 +161,7 @@ namespace labM.Tests
             Record record = MakeRecord("result", ("code", new ValueString("GLU")));
             WorkflowAbortedException aborted = Assert.Throws<WorkflowAbortedException>(() => workflow.execute(record, new WorkflowContext(null, workflow)));
             Assert.Contains("AU-OR-E003", aborted.Message + aborted.getLocalizedErrorMessage());
-            Assert.Empty(capture.Seen);
+            Assert.Empty(capture.Items);
         }
 
         [Fact]
@@ -365,7 +359,7 @@ namespace labM.Tests
             Instance instance = (Instance)context.GetObject("instance");
             try
             {
-                MappingTests.CaptureStep capture = new MappingTests.CaptureStep();
+                CaptureStep capture = new CaptureStep();
                 WorkflowStepSendObject send = new WorkflowStepSendObject { Destination = "lab" };
                 instance.getWorkflowManager().getWorkflows()["lab.result"] = new Workflow("lab.result", new List<WorkflowStep> { capture, send });
                 instance.getWorkflowManager().getWorkflows()["lab.status"] = new Workflow("lab.status", new List<WorkflowStep> { capture });
@@ -378,7 +372,7 @@ namespace labM.Tests
 
                 connection.receive(MappingTests.MakeRecord("result", ("barcode", new ValueString("S-100")),
                     ("code", MappingTests.List("GLU", "NA")), ("value", MappingTests.List("5.4", "140"))));
-                Assert.True(capture.Seen.TryTake(out object mapped, 20000));
+                Assert.True(capture.Items.TryTake(out object mapped, 20000));
                 Sample sample = Assert.IsType<Sample>(Assert.Single((IList<object>)mapped));
                 Assert.Equal("S-100", sample.Barcode);
                 Assert.Equal(new[] { "GLU", "NA" }, sample.Results.Select(r => r.Code));
@@ -391,7 +385,7 @@ namespace labM.Tests
 
                 Record status = MappingTests.MakeRecord("status", ("state", new ValueString("ready")));
                 connection.receive(status);
-                Assert.True(capture.Seen.TryTake(out object raw, 20000));
+                Assert.True(capture.Items.TryTake(out object raw, 20000));
                 Assert.Same(status, Assert.Single((IList<object>)raw));
             }
             finally
