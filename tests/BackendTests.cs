@@ -10,6 +10,7 @@ using System.Threading;
 using System.Xml;
 using de.selvovio.aurelio.core;
 using de.selvovio.aurelio.core.connectivity;
+using de.selvovio.aurelio.core.logging;
 using de.selvovio.aurelio.core.management;
 using de.selvovio.aurelio.core.management.events;
 using de.selvovio.aurelio.core.script;
@@ -285,6 +286,11 @@ namespace labM.Tests
                 {
                     ThreadContext.Properties["senderid"] = senderId;
                     logger.Info("from the connection");
+                    // Traffic, logged a byte at a time as the devices do, is merged into one line.
+                    foreach (string part in new[] { "R", "|", "S1" })
+                    {
+                        logger.Info(InlineLogMessage.create("file(1) RECV:", part));
+                    }
                 });
                 connectionThread.Start();
                 connectionThread.Join();
@@ -292,8 +298,10 @@ namespace labM.Tests
 
                 Assert.Contains("without sender " + senderId, consoleText.ToString());
                 Assert.Contains("from the connection", consoleText.ToString());
+                Assert.Contains("file(1) RECV: R|S1", consoleText.ToString());
                 string file = File.ReadAllText(senderFile);
                 Assert.Contains("from the connection", file);
+                Assert.Contains("file(1) RECV: R|S1", file);
                 Assert.DoesNotContain("without sender", file);
                 Assert.False(File.Exists(Path.Combine("log", "(null).log")));
             }

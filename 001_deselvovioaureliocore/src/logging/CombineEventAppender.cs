@@ -55,8 +55,10 @@ public class CombineEventAppender :	AppenderSkeleton, IAppenderAttachable
             LoggingEventData eventData = _event_.GetLoggingEventData();
             // A copy of the message is stored so later appends do not change the caller's message
             // object.
-            lastInlineEvent = new LoggingEvent(null, null, eventData.LoggerName, eventData.Level,
+            lastInlineEvent = new LoggingEvent(null, _event_.Repository, eventData.LoggerName, eventData.Level,
                                                (Object) InlineLogMessage.duplicate(inline), null);
+            foreach (string key in eventData.Properties.GetKeys())
+                lastInlineEvent.Properties[key] = eventData.Properties[key];
         }
         else
         {
