@@ -561,6 +561,19 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void ProtocolAssemblyInTheProtocolFolderGivesTheConnectionItsClass()
+        {
+            using (ConnectivityRig rig = new ConnectivityRig())
+            {
+                File.Copy(typeof(MappingTests).Assembly.Location, rig.PathOf("etc/protocols/labM.Tests.dll"));
+                rig.Start(SocketStartup("labM.Tests.dll", SocketPeer.FreePort()));
+                BaseConnection connection = rig.Service.getConnectionBySenderID("AN1");
+                Assert.IsType<MappingTests.TestConnection>(connection);
+                Assert.True(connection.isStarted());
+            }
+        }
+
+        [Fact]
         public void FileDroppedInWatchedFolderBecomesRecordAndIsRemoved()
         {
             CaptureStep capture = new CaptureStep();

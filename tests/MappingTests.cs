@@ -59,14 +59,15 @@ namespace labM.Tests
         }
 
         /// <summary>A device side for the test: records put in come out of the connection's
-        /// message queue, records sent are kept.</summary>
+        /// message queue, records sent are kept. The one connection class of this assembly, which
+        /// ConnectivityTests loads as a protocol assembly.</summary>
         internal class TestConnection : BaseConnection
         {
             public readonly BlockingCollection<Record> Sent = new BlockingCollection<Record>();
             public void receive(Record record) { outgoingMessages.put(new MessageRecordReceived(record)); }
             public override void sendRecord(Record record) { Sent.Add(record); }
-            public override void startConnection() { }
-            public override void stopConnection() { }
+            public override void startConnection() { updateConnectionStatusTo(ConnectionStatus.STARTED); }
+            public override void stopConnection() { updateConnectionStatusTo(ConnectionStatus.STOPPED); }
             public override bool isIdle() { return true; }
             public override bool IsIdle { get { return true; } }
         }
