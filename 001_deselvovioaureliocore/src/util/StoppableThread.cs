@@ -73,9 +73,10 @@ namespace de.selvovio.aurelio.core.util
             while (( DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond) < stopTime && this.getStatus() != ThreadStatus.STOPPED) {
                 try {
                     // Interrupting again on each pass catches a worker that entered a new blocking
-                    // call after the first interrupt.
-                    Interrupt();
+                    // call after the first interrupt. The join comes first: Mono aborts the process
+                    // when a second interrupt hits a thread still raising the first one.
                     Join(10);
+                    Interrupt();
               } 
               catch (ThreadInterruptedException) {
                     logger.Debug("Interrupted while waiting for child thread to stop");
