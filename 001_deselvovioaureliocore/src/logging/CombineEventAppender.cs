@@ -58,7 +58,9 @@ public class CombineEventAppender :	AppenderSkeleton, IAppenderAttachable
             lastInlineEvent = new LoggingEvent(null, _event_.Repository, eventData.LoggerName, eventData.Level,
                                                (Object) InlineLogMessage.duplicate(inline), null);
             foreach (string key in eventData.Properties.GetKeys())
+            {
                 lastInlineEvent.Properties[key] = eventData.Properties[key];
+            }
         }
         else
         {
