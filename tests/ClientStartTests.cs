@@ -65,9 +65,9 @@ namespace labM.Tests
             return Program.LoadProtocols(Path.Combine(clientEtc, "protocols"));
         }
 
-        private void open(string startup)
+        private void open(string startup, string protocolDirectory = null)
         {
-            form = Program.CreateMainForm(startup, Path.Combine(clientEtc, "protocols"),
+            form = Program.CreateMainForm(startup, protocolDirectory ?? Path.Combine(clientEtc, "protocols"),
                 Path.Combine(clientEtc, "i18n.txt"), Path.Combine(clientEtc, "style.xml"));
             form.Show();
             Application.DoEvents();
@@ -141,16 +141,23 @@ namespace labM.Tests
             return configuration.ConnectionGroups.SelectMany(g => g.Connections).SingleOrDefault(c => c.SenderNo == senderId);
         }
 
+        /// <summary>
+        /// The client pointed at the backend's own files shows the backend's groups and
+        /// connections with vendor, model and device.
+        /// </summary>
         [Fact]
-        public void MainWindowShowsTheGroupsAndConnectionsOfTheShippedStartupFile()
+        public void MainWindowShowsTheGroupsAndConnectionsOfTheBackendsStartupFile()
         {
+            string backendEtc = Path.Combine(AppContext.BaseDirectory, "etc");
             string shipped = Path.Combine(tempDir, "shipped.xml");
-            File.Copy(Path.Combine(clientEtc, "startup.xml"), shipped);
-            open(shipped);
+            File.Copy(Path.Combine(backendEtc, "startup.xml"), shipped);
+            open(shipped, Path.Combine(backendEtc, "protocols"));
 
             List<ConnectionGroupViewer> viewers = currentPage.Controls.OfType<ConnectionGroupViewer>().OrderBy(v => v.Top).ToList();
-            Assert.Equal(new[] { "Host", "Instruments" }, viewers.Select(v => text(v, "labelConnectionGroupName")));
-            Assert.Equal(new[] { "labM|LIS line link|File writes host/out reads host/in ", "Example Instruments|Chemistry analyzer|Network Port 18001" },
+            Assert.Equal(new[] { "Instruments", "Host" }, viewers.Select(v => text(v, "labelConnectionGroupName")));
+            Assert.Equal(new[] { "Example Instruments|ASTM analyzer|Serial COM1", "Example Instruments|Polled instrument|Network Port 4004",
+                    "Example Instruments|Frame analyzer|Network Port 4002", "Example Instruments|ASTM analyzer|Network Port 4001",
+                    "labM|Order and result files|File writes data\\files reads data\\files ", "labM|LIS over DirectLink|Network Port 4003" },
                 viewers.SelectMany(cards).Select(c => text(c, "labelVendor") + "|" + text(c, "labelProtocol") + "|" + text(c, "labelDevice")));
 
             // on the first page the window may close
@@ -225,44 +232,51 @@ namespace labM.Tests
         }
 
         /// <summary>
-        /// What the client saves is read by the backend's XmlSource (against the core's
-        /// StartupSchema; a file that fails it gives no connections) and configures the backend's
-        /// connections with the protocol files the client ships.
+        /// The client edits the backend's own files: its importers read the backend's shipped
+        /// startup file with the backend's protocol files, its exporter saves it, and the backend's
+        /// XmlSource reads the saved file with the same connections, protocols, devices and
+        /// parameters as the shipped one.
         /// </summary>
         [Fact]
-        public void SavedStartupFileConfiguresTheBackendsConnections()
+        public void BackendsShippedStartupFileIsReadAndSavedByTheClientAndReadBackByTheBackend()
         {
-            ProtocolDictionary protocols = shippedProtocols();
-            Configuration configuration = StartupXmlImporterExporter.import(Path.Combine(clientEtc, "startup.xml"), protocols);
-            ConnectionGroup instruments = configuration.ConnectionGroups[1];
-            Connection serial = new Connection { Model = protocols.GetModelByName("Hematology analyzer / Batch", null), TalkingTo = Connection.ConnectionMode.Instrument };
-            serial.Device = new ConnectionDeviceSerial { Port = 4, Handshake = "rtscts" };
-            serial.Parameters = new List<ProtocolParameter> { new ProtocolParameter("receiver", "'HEMA'") };
-            instruments.Connections.Add(serial);
-            Connection file = new Connection { Model = protocols.GetModelByName("Line analyzer", null), TalkingTo = Connection.ConnectionMode.Instrument };
-            file.Device = new ConnectionDeviceFile { WriteFile = new WriteFile { Path = tempDir } };
-            instruments.Connections.Add(file);
+            string backendEtc = Path.Combine(AppContext.BaseDirectory, "etc");
+            ProtocolDictionary protocols = Program.LoadProtocols(Path.Combine(backendEtc, "protocols"));
+            Configuration configuration = StartupXmlImporterExporter.import(Path.Combine(backendEtc, "startup.xml"), protocols);
+            Assert.Equal(new[] { "FILE1 labfile", "AN1 astm", "SM1 stxetx", "POLL1 stxpoll", "SER1 astm", "DL1 directlink" },
+                configuration.ConnectionGroups.SelectMany(g => g.Connections).Select(c => c.SenderNo + " " + c.Protocol.Name));
             StartupXmlImporterExporter.export(configuration, startupFile);
 
+            string shipped = backendConnections(Path.Combine(backendEtc, "startup.xml"), backendEtc);
+            Assert.Contains("instrument|FILE1|Order and result files|Connection LowLevelProtocolNone|DeviceFile data\\files data\\files|TALKING_TO_INSTRUMENT|\n", shipped);
+            Assert.Contains("host|DL1|LIS over DirectLink|Connection LowLevelProtocolDirectLink|DeviceSocket 4003 True|TALKING_TO_HOST|\"result\"\n", shipped);
+            Assert.Equal(shipped, backendConnections(startupFile, backendEtc));
+        }
+
+        private static string backendConnections(string startupFile, string backendEtc)
+        {
             XmlSource source = new XmlSource();
             source.ConfigFiles = new List<string> { startupFile };
-            source.ProtocolDirectory = Path.Combine(clientEtc, "protocols");
-            Dictionary<string, BaseDevice> devices = new Dictionary<string, BaseDevice>();
+            source.ProtocolDirectory = Path.Combine(backendEtc, "protocols");
+            // absolute, since other tests change the current folder
+            source.ProtocolLoader = new XmlFileProtocolLoader { TranslationDirectory = Path.Combine(backendEtc, "translations") };
+            string result = "";
             foreach (ConnectionInfo info in source.getConnections())
             {
                 BaseConnection connection = source.makeNewConnection(info);
                 connection.setSenderID(info.getSenderID());
                 source.configureConnection(connection);
-                devices[info.getSenderID()] = (BaseDevice)((de.selvovio.aurelio.core.connectivity.Connection)connection).getLowLevelProtocol().getDevice();
+                result += info.getGroupName() + "|" + info.getSenderID() + "|" + info.getName() + "|" + connection.GetType().Name;
+                if (connection is de.selvovio.aurelio.core.connectivity.Connection withDevice)
+                {
+                    object device = withDevice.getLowLevelProtocol().getDevice();
+                    result += " " + withDevice.getLowLevelProtocol().GetType().Name + "|" + device.GetType().Name + " " + (device is DeviceSocket socket
+                        ? socket.getPort() + " " + socket.isSocketServer() : device is DeviceSerial serial ? serial.getPort() + " " + serial.getBaudRate()
+                        : ((DeviceFile)device).getFilesToRead()[0].getFilePathPattern() + " " + ((DeviceFile)device).getWriteFile().getFilePathPattern());
+                }
+                result += "|" + connection.getMode() + "|" + connection.getScope().getValue("subscriberecord", null) + "\n";
             }
-
-            Assert.Equal(new[] { "CHEM1", "LIS", "astm", "lines" }, devices.Keys.OrderBy(k => k, StringComparer.Ordinal));
-            Assert.Equal(18001, ((DeviceSocket)devices["CHEM1"]).getPort());
-            Assert.True(((DeviceSocket)devices["CHEM1"]).isSocketServer());
-            DeviceSerial serialDevice = (DeviceSerial)devices["astm"];
-            Assert.Equal(new object[] { 4, 9600, "rtscts" }, new object[] { serialDevice.getPort(), serialDevice.getBaudRate(), serialDevice.getHandshake() });
-            Assert.IsType<DeviceFile>(devices["LIS"]);
-            Assert.IsType<DeviceFile>(devices["lines"]);
+            return result;
         }
 
         /// <summary>

@@ -62,30 +62,6 @@ namespace labM.Tests
             return document.DocumentElement;
         }
 
-        /// <summary>
-        /// Everything import reads, one line per connection, for comparing configurations.
-        /// </summary>
-        private static string dump(Configuration configuration)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (ConnectionGroup group in configuration.ConnectionGroups)
-            {
-                foreach (Connection c in group.Connections)
-                {
-                    sb.Append(group.Name).Append('|').Append(c.ConnectionGroup.Name).Append('|').Append(c.Name)
-                        .Append('|').Append(c.SenderNo).Append('|').Append(c.TalkingTo)
-                        .Append('|').Append(c.Protocol == null ? "-" : c.Protocol.Name)
-                        .Append('|').Append(c.Device == null ? "-" : c.Device.ToString());
-                    foreach (ProtocolParameter p in c.Parameters ?? new List<ProtocolParameter>())
-                    {
-                        sb.Append('|').Append(p.Name).Append('=').Append(p.Value);
-                    }
-                    sb.Append('\n');
-                }
-            }
-            return sb.ToString();
-        }
-
         [Fact]
         public void ProtocolFileIsImported()
         {
@@ -124,29 +100,6 @@ namespace labM.Tests
             File.WriteAllText(other, "<configuration/>");
             Exception e = Assert.Throws<Exception>(() => XMLProtocolImporter.import(other));
             Assert.Contains("is not a protocol xml file", e.Message);
-        }
-
-        [Fact]
-        public void StartupFileSurvivesExportAndImport()
-        {
-            ProtocolDictionary protocols = loadProtocols();
-            Configuration first = StartupXmlImporterExporter.import(Path.Combine(dataDir, "startup.xml"), protocols);
-
-            string expected =
-                "host|host|Host link|LIS|Host|hostlink|(Socket Port=19001 Server=False IP=localhost)\n" +
-                "instrument|instrument|Analyzer A / Batch|AN1|Instrument|labanalyzer|(Serial Port=3 Handshake=xonxoff)|replytimeout=45\n" +
-                "instrument|instrument|Analyzer B|AN2|Instrument|labanalyzer|(file Write=(WriteFile Name=orders2.txt) Read=(ReadFile Path=/data/in2))\n";
-            Assert.Equal(expected, dump(first));
-            // the protocol's device values stand in for those the startup file leaves out
-            ConnectionDeviceSerial serial = (ConnectionDeviceSerial)first.ConnectionGroups[1].Connections[0].Device;
-            Assert.Equal(9600, serial.BaudRateOrDefault);
-            Assert.Equal(3, serial.PortOrDefault);
-
-            string exported = Path.Combine(tempDir, "startup.xml");
-            StartupXmlImporterExporter.export(first, exported);
-            Configuration second = StartupXmlImporterExporter.import(exported, protocols);
-
-            Assert.Equal(expected, dump(second));
         }
 
         [Fact]
