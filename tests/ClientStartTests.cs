@@ -17,7 +17,6 @@ using de.selvovio.aurelio.labM.client.UI.components;
 using de.selvovio.aurelio.labM.client.UI.pages.config;
 using Xunit;
 using Connection = de.selvovio.aurelio.labM.client.config.model.Connection;
-using ConnectionGroup = de.selvovio.aurelio.labM.client.config.model.ConnectionGroup;
 
 namespace labM.Tests
 {

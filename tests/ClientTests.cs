@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using de.selvovio.aurelio.core.connectivity.device;
 using de.selvovio.aurelio.labM.client.config.model;
 using de.selvovio.aurelio.labM.client.config.util;
 using de.selvovio.aurelio.labM.client.cs.de.selvovio.aurelio.labM.client.UI.components;
