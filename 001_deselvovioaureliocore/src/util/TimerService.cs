@@ -74,6 +74,10 @@ namespace de.selvovio.aurelio.core.util {
 			lock (syncObject) {
 				Monitor.PulseAll(syncObject);
 			}
+			// The pulse wakes the thread, which then ends by itself; the base interrupts it only
+			// if it has not (a listener still busy). Mono can hang in Thread.Interrupt on a thread
+			// that is ending.
+			Join(2000);
 			base.requestStop();
 		}
 
