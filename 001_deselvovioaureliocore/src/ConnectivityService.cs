@@ -289,7 +289,7 @@ namespace de.selvovio.aurelio.core {
                 object rootObject, MappingFilter mappingFilter) {
 	        // Requires connectionSource to be set; unlike makeConnectionClient, this method does
 	        // not check it for null.
-	        MappingInformation mappingInformation = this.connectionSource.getMappingInformation(connection);
+	        MappingInformation mappingInformation = getMappingInformation(connection);
 	        IDictionary<string, de.selvovio.aurelio.core.script.Value> fieldsMap = getInstance().getMappingService()
 			        .objectsToMap(rootObject, recordName, mappingInformation, mappingFilter);
 
@@ -391,6 +391,9 @@ namespace de.selvovio.aurelio.core {
                 // already running for the old group's connections are not stopped here.
                 connectionGroups[name] = connectionGroup;
                 foreach (BaseConnection connection in connectionGroup.getConnections()) {
+                    if (mapi != null) {
+                        mappingOverrides[connection] = mapi;
+                    }
                     ConnectionClient connectionClient = makeConnectionClient(connection);
                     connectionClient.start();
                     // A connection that already had a client gets a new client started for it, and
@@ -553,6 +556,17 @@ namespace de.selvovio.aurelio.core {
         }
 
         public void start() {
+            lock (connectionClients) {
+                foreach (ConnectionGroup cg in connectionGroups.Values) {
+                    foreach (BaseConnection c in cg.getConnections()) {
+                        if (!connectionClients.ContainsKey(c)) {
+                            ConnectionClient cc = makeConnectionClient(c);
+                            cc.start();
+                            connectionClients[c] = cc;
+                        }
+                    }
+                }
+            }
             startAllConnections();
         }
 
@@ -564,8 +578,8 @@ namespace de.selvovio.aurelio.core {
                 foreach (ConnectionClient cc in connectionClients.Values) {
                     cc.requestStop();
                 }
-                // Groups stay registered after the clients are cleared, so startAllConnections can
-                // start their connections again, but no new clients are created for them.
+                // Groups stay registered after the clients are cleared, so start can create new
+                // clients for them and start their connections again.
                 connectionClients.Clear();
             }
         }
@@ -689,12 +703,23 @@ namespace de.selvovio.aurelio.core {
             }
         }
 
-        private ConnectionClient makeConnectionClient(BaseConnection connection) {
-            MappingInformation mappingInformation = null;
-            // With no source set, the processor gets null mapping information.
-            if (this.connectionSource != null) {
-	            mappingInformation = this.connectionSource.getMappingInformation(connection);
+        /// <summary>
+        /// Mapping information given to addConnectionGroup, keyed by connection. It overrides the
+        /// source's mapping for incoming and outgoing records, also after a stop and start.
+        /// </summary>
+        private readonly IDictionary<BaseConnection, MappingInformation> mappingOverrides = new Dictionary<BaseConnection, MappingInformation>();
+
+        private MappingInformation getMappingInformation(BaseConnection connection) {
+            MappingInformation mappingInformation;
+            if (!mappingOverrides.TryGetValue(connection, out mappingInformation) && this.connectionSource != null) {
+                mappingInformation = this.connectionSource.getMappingInformation(connection);
             }
+            return mappingInformation;
+        }
+
+        private ConnectionClient makeConnectionClient(BaseConnection connection) {
+            // With no source set and no override, the processor gets null mapping information.
+            MappingInformation mappingInformation = getMappingInformation(connection);
             MessageProcessor messageProcessor = messageProcessorFactory.createMessageProcessor(connection, mappingInformation, instance);
             return new ConnectionClient(connection, messageProcessor);
         }
