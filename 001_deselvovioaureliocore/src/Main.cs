@@ -63,7 +63,7 @@ namespace de.selvovio.aurelio.core {
 			} catch (Exception ex) {
 				onException(ex);
 			}
-			if (this.Instance != null) {
+			if (this.Instance != null && !isInstanceShutdown) {
 				this.Instance.stop();
 			}
 			shutdown();
