@@ -255,12 +255,11 @@ namespace de.selvovio.aurelio.core.connectivity
             XmlNodeList protocolNodes = rootElement.SelectNodes("lowlevel");
             foreach (XmlElement node in protocolNodes)
             {
-                lowLevelProtocolElement = node;
-                string deviceTypesValue = XmlTools.safeGetAttrib(lowLevelProtocolElement, "device", true);
-                // When no block matches, the loop ends on the last block, which is then used
-                // anyway.
+                string deviceTypesValue = XmlTools.safeGetAttrib(node, "device", true);
+                // When no block matches, no block is selected.
                 if (deviceTypesValue.Equals("") || forDevice == null || deviceTypesValue.Contains(forDevice))
                 {
+                    lowLevelProtocolElement = node;
                     break;
                 }
             }
