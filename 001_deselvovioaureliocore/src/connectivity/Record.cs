@@ -319,7 +319,7 @@ namespace de.selvovio.aurelio.core.connectivity
     	    // batched wizard and a common hashmap (container/collection as such). This means that a series of
     	    // records will use a common context in which each record is the atom of the the atomic unit
     	    // but the loop (array/hashmap/list) is the scope (or the context if you will)
-    	    foreach (KeyValuePair<string, Value> e in fromRecord.getFields()) {
+    	    foreach (KeyValuePair<string, Value> e in fromRecord.getFields() ?? new Dictionary<string, Value>()) {
     		    fields[e.Key] = e.Value;
     	    }
 	    }
