@@ -839,7 +839,19 @@ namespace de.selvovio.aurelio.core.connectivity.device
                 logger.Error(new LocalizedErrorMessage("AU-DF-E004", "Error writing to file {0}: {1}", writeFile.getFilename(),
                             e));
                 // Dropping the stream makes the next byte reopen the file from scratch.
+                if (currentOutputStream != null)
+                {
+                    try
+                    {
+                        currentOutputStream.Close();
+                    }
+                    catch (IOException)
+                    {
+                        // the stream is dropped anyway
+                    }
+                }
                 currentOutputStream = null;
+                releaseWriteFile();
                 throw e;
             }
         }
@@ -876,6 +888,8 @@ namespace de.selvovio.aurelio.core.connectivity.device
                     if (!FileUtil.createNew(currentLockFile.FullName, true))
                     {
                         logger.Error(new LocalizedErrorMessage("AU-DF-E003", "Could not create lock-file"));
+                        currentLockFile = null;
+                        releaseWriteFile();
                         return;
                     }
                 }
@@ -918,8 +932,29 @@ namespace de.selvovio.aurelio.core.connectivity.device
         }
 
         /// <summary>
-        /// Finishes one buffer. The stream is closed first so the data is complete; the semaphore
-        /// is then created for external readers, the temp file is renamed to the target, and only
+        /// Removes the lock file of the current output and ends its impersonation, if any.
+        /// </summary>
+        private void releaseWriteFile()
+        {
+            if (currentLockFile != null)
+            {
+                if (!FileUtil.delete(currentLockFile.FullName))
+                {
+                    logger.Error(new LocalizedErrorMessage("AU-DF-E009", "Could not delete lock file {0}", currentLockFile.FullName));
+                }
+                currentLockFile = null;
+            }
+            if (currentDeviceFileCredentials != null)
+            {
+                DeviceFileCredentials login = currentDeviceFileCredentials;
+                currentDeviceFileCredentials = null;
+                login.Logout();
+            }
+        }
+
+        /// <summary>
+        /// Finishes one buffer. The stream is closed first so the data is complete; the temp file
+        /// is then renamed to the target, the semaphore is created for external readers, and only
         /// then is the lock file removed. The order means a reader waiting for the semaphore or for
         /// the lock to go away finds the final content.
         /// </summary>
@@ -937,6 +972,17 @@ namespace de.selvovio.aurelio.core.connectivity.device
             {
                 currentOutputStream.Close();
                 currentOutputStream = null;
+
+                //Rename temp file to real name
+                if (writeFile.getWritemode() == WriteMode.TEMP)
+                {
+                    FileUtil.createDirectoriesIfNecessary(currentWriteFile.FullName);
+                    if (!FileUtil.rename(currentTempFile.FullName, currentWriteFile.FullName))
+                    {
+                        logger.Error(new LocalizedErrorMessage("AU-DF-E006", "Could not rename temp file {0} to {1} after writing",
+                                    currentTempFile.FullName, currentWriteFile.FullName));
+                    }
+                }
 
                 //Create semaphore file
                 if (writeFile.useSemaphoreFile())
@@ -957,17 +1003,6 @@ namespace de.selvovio.aurelio.core.connectivity.device
                     }
                 }
 
-                //Rename temp file to real name
-                if (writeFile.getWritemode() == WriteMode.TEMP)
-                {
-                    FileUtil.createDirectoriesIfNecessary(currentWriteFile.FullName);
-                    if (!FileUtil.rename(currentTempFile.FullName, currentWriteFile.FullName))
-                    {
-                        logger.Error(new LocalizedErrorMessage("AU-DF-E006", "Could not rename temp file {0} to {1} after writing",
-                                    currentTempFile.FullName, currentWriteFile.FullName));
-                    }
-                }
-
                 if (currentLockFile != null)
                 {
                     if (!FileUtil.delete(currentLockFile.FullName))
@@ -984,14 +1019,12 @@ namespace de.selvovio.aurelio.core.connectivity.device
                     managementService.fireEventNotification(new EventNotificationMessage("AU-DF-V001", "closed write file {0}",
                             currentWriteFile.FullName));
                 }
-                if (currentDeviceFileCredentials != null)
-                {
-                    currentDeviceFileCredentials.Logout();
-                }
+                releaseWriteFile();
             }
             catch (IOException e1)
             {
                 logger.Error(new LocalizedErrorMessage("AU-DF-E010", "Error finishing output file: {0}", e1));
+                releaseWriteFile();
             }
 
         }
@@ -1365,40 +1398,46 @@ namespace de.selvovio.aurelio.core.connectivity.device
                         // impersonation covers the listing and processing of every match for this
                         // read-file.
                         login = DeviceFileCredentials.LoginIfNeeded(actualFilename, out actualFilename);
-                        readFiles = FileUtil.listFiles(actualFilename);
-                        // Oldest files are processed first.
-                        Array.Sort(readFiles, fileNameComparator);
-                        foreach (FileInfo file in readFiles)
+                        try
                         {
-                            if (stopRequested)
+                            readFiles = FileUtil.listFiles(actualFilename);
+                            // Oldest files are processed first.
+                            Array.Sort(readFiles, fileNameComparator);
+                            foreach (FileInfo file in readFiles)
                             {
-                                break;
-                            }
-                            if (!deviceFile.isAlreadyProcessed(file))
-                            {
-                                // Delays each new file by its wait-before-read, giving a writer
-                                // time to finish.
-                                Thread.Sleep(readFile.getWaitBeforeRead());
-                                if (deviceFile.processFile(readFile, file))
+                                if (stopRequested)
                                 {
-                                    // The timestamp is cached only for DO_NOTHING without a
-                                    // semaphore, since such a file stays in place and would
-                                    // otherwise be read on every poll. After rename or remove the
-                                    // name is left out of the cache, so a new file with the same
-                                    // name is picked up; with a semaphore, its absence already
-                                    // prevents rereading.
-                                    if (readFile.getAfterRead() == AfterRead.DO_NOTHING && !readFile.useSemaphoreFile())
+                                    break;
+                                }
+                                if (!deviceFile.isAlreadyProcessed(file))
+                                {
+                                    // Delays each new file by its wait-before-read, giving a writer
+                                    // time to finish.
+                                    Thread.Sleep(readFile.getWaitBeforeRead());
+                                    if (deviceFile.processFile(readFile, file))
                                     {
-                                        // If we do anything to the file and the old file disppear, then we want a new file watched with the same names, so we just do not safe the time
-                                        deviceFile.lastModifiedTime[file.FullName] = file.LastWriteTime;
-                                    }
+                                        // The timestamp is cached only for DO_NOTHING without a
+                                        // semaphore, since such a file stays in place and would
+                                        // otherwise be read on every poll. After rename or remove the
+                                        // name is left out of the cache, so a new file with the same
+                                        // name is picked up; with a semaphore, its absence already
+                                        // prevents rereading.
+                                        if (readFile.getAfterRead() == AfterRead.DO_NOTHING && !readFile.useSemaphoreFile())
+                                        {
+                                            // If we do anything to the file and the old file disppear, then we want a new file watched with the same names, so we just do not safe the time
+                                            deviceFile.lastModifiedTime[file.FullName] = file.LastWriteTime;
+                                        }
 
+                                    }
                                 }
                             }
                         }
-                        if (login != null)
+                        finally
                         {
-                            login.Logout();
+                            if (login != null)
+                            {
+                                login.Logout();
+                            }
                         }
                     }
                 }
