@@ -412,6 +412,11 @@ namespace de.selvovio.aurelio.core.connectivity.device
 							{
 								serverSocketIPv4.Close();
 							    serverSocketIPv4 = null;
+								if (beginAcceptResultIPv4 != null)
+								{
+									selector.Remove(beginAcceptResultIPv4.AsyncWaitHandle);
+									beginAcceptResultIPv4 = null;
+								}
 							}
                             if (serverSocketIPv6 != null)
                             {
