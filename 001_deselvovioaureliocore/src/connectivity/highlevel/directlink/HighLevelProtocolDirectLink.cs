@@ -847,6 +847,11 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
                     if (c == 'n') c = '\n';
                     escapeCharDetected = false;
                 }
+                else if (inString && c == Escape)
+                {
+                    escapeCharDetected = true;
+                    wasStringChar = false;
+                }
                 else if (!inString)
                 {
                     if (c == Escape)
