@@ -167,7 +167,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
 
         /// <summary>
         /// Walks the path one index per level. A scalar met before the path is used up is returned
-        /// as is, so a single value is shared by every list position.
+        /// as is, so a single value is shared by every list position; so is a one-element list, and
+        /// an empty list gives null.
         /// </summary>
         private static Value getValue(Value v, IList<int> path)
         {
@@ -181,7 +182,15 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
                 ValueCollection vc = (ValueCollection)v;
                 if (current >= vc.getCount())
                 {
-                    throw new ArgumentOutOfRangeException("No value at position " + current + " of collection " + vc);
+                    if (vc.getCount() > 1)
+                    {
+                        throw new ArgumentOutOfRangeException("No value at position " + current + " of collection " + vc);
+                    }
+                    if (vc.getCount() == 0)
+                    {
+                        return null;
+                    }
+                    current = 0;
                 }
                 Value vv = vc.getValueAt(current);
                 return getValue(vv, path);
