@@ -243,7 +243,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
         /// <summary>
         /// Replaces ResultItemProxy children with the items they resolve to, walking the tree depth
         /// first. When a resolved or rewritten child has to be linked elsewhere, the relation is
-        /// rebuilt through setRelation and the walk restarts or returns the new root.
+        /// rebuilt through setRelation and the walk restarts on the returned root.
         /// </summary>
         private Value postProcessResultItemProxy(Value v) 
 		{
@@ -274,7 +274,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 							if (ResultItemProxy.isNestedList(nc)) {
 		            iv.getSubItems().Remove(key);
 								Value r = setRelation(v, nc, true, -1);
-								return r;
+								return postProcessResultItemProxy(r);
 							} else {
 		            fc.Add(nc);
 		            continue;
@@ -293,12 +293,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
                 vl.Remove(cv);
               }
 							Value r = setRelation(v, o, false, position);
-              // If the relation keeps the same root, the tree has changed under it, so it is
-              // processed again from the top.
-              if (v == r) {
-                return postProcessResultItemProxy(v);
-              }
-              return r;
+              // The tree has changed, so the returned root is processed again from the top.
+              return postProcessResultItemProxy(r);
 						} 
 						else 
 						{
