@@ -147,9 +147,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 		}
 
 		/// <summary>
-		/// Deep copy. Sub-parts are duplicated recursively under the clone, and translations are
-		/// appended after the ones the constructor already loaded for newName. If newName matches
-		/// the original name, translations registered under that name therefore appear twice. An
+		/// Deep copy. Sub-parts are duplicated recursively under the clone, and translations not
+		/// already loaded by the constructor for newName are appended after those. An
 		/// empty newName throws nothing but keeps the constructor's ignore flags (true), and a null
 		/// newName throws on Equals. The scope is not copied.
 		/// </summary>
@@ -189,7 +188,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 				clone.getSubParts().Add(mp.duplicate(mp.name, clone));
 			}
 			foreach(Translation t in translations) {
-				clone.addTranslation(t);
+				if (!clone.getTranslations().Contains(t)) {
+					clone.addTranslation(t);
+				}
 			}
 			return clone;
 		}
@@ -577,6 +578,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 					&& ((end >= start || (n_ == 0 && requiresNoDataToMatch())))
 					&& ! requiredFailed) {
 				n_++;
+				theString = fullString;
 				// try to match one repetition of this messagePart
 				ResultItem r = null;
 				bool matchToEnd = false;
@@ -671,8 +673,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 					int len = (int) ((ValueNumeric) lengthVal).getVal();
 					// A length of zero or less consumes nothing. With calculate, the calculated
 					// value (or an empty item for ValueNull) is recorded for this repetition.
-					// Without calculate, the repetition is dropped. Either way the loop continues
-					// without advancing start.
+					// Without calculate, the repetition is dropped. Either way start does not
+					// advance, so an unbounded repetition stops once minRepeat is reached.
 					if (len <= 0) {
 						if (calculate != null) {
 							// empty string was indicated in schema with
@@ -691,6 +693,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 								rr.setIsEmpty();
 							}
 							singleOccurances.Add(rr);
+						}
+						if (repeatSettings.maxRepeat == int.MaxValue && n_ >= repeatSettings.minRepeat) {
+							break;
 						}
 						continue;
 					}
@@ -779,6 +784,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 						takeEndIndex = index - 1 + del.Length;
 						dataEndIndex = index - 1;
 						if (quotesChar != null
+								&& dataEndIndex - quotesChar.Length + 1 >= 0
 								&& theString.Substring(dataEndIndex - quotesChar.Length + 1, quotesChar.Length).Equals(quotesChar)) {
 							// the closing quotes character is not part of the data
 							dataEndIndex -= quotesChar.Length;
@@ -923,7 +929,11 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 								}
 								// Advance past the consumed data, including the delimiter. Done
 								// only when the repetition passed all checks.
+								int repetitionStart = start;
 								start = takeEndIndex + 1;
+								if (start <= repetitionStart && repeatSettings.maxRepeat == int.MaxValue && n_ >= repeatSettings.minRepeat) {
+									break;
+								}
 							}
 						}
 					}
