@@ -167,7 +167,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 			}
 			else 
 			{
-				txt.Append(getObjectID(v)).Append(" [ label=\"").Append(v.ToString()).Append("\"]");
+				txt.Append(getObjectID(v)).Append(" [ label=\"").Append(doEscape(v.ToString())).Append("\"]");
 			}
 
 			return txt.ToString();
@@ -178,9 +178,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 			char[] chars = val.ToCharArray();
             foreach (char c in chars)
 			{
-				if (c == '|')
+				if (c == '|' || c == '"' || c == '{' || c == '}' || c == '<' || c == '>')
 				{
-					valNew.Append("\\|");
+					valNew.Append('\\').Append(c);
 				}
 				else
 				{
