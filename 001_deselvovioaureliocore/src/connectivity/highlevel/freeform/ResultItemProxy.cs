@@ -67,7 +67,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
         {
             if (val is ValueCollection)
             {
-                return ((ValueCollection)val).getValueAt(i);
+                ValueCollection vc = (ValueCollection)val;
+                return vc.getValueAt(vc.getCount() == 1 ? 0 : i);
             }
             else
             {
