@@ -36,29 +36,38 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 		public override int translateExternToIntern(StringBuilder s, Scope scope)
 		{
 			int retVal = 0;
-			retVal += StringUtil.replace(s, "&F&", "|");
-			retVal += StringUtil.replace(s, "&S&", "^");
-			retVal += StringUtil.replace(s, "&R&", "\\");
-
-			//Convert character codes ...
+			//Convert escape sequences and character codes in a single left-to-right pass ...
 			int p = 0;
 			int q;
-			while ((p = s.ToString().IndexOf("&X", p)) >= 0)
+			while ((p = s.ToString().IndexOf("&", p)) >= 0)
 			{
 				if ((q = s.ToString().IndexOf("&", (p + 1))) >= 0)
 				{
-					string subst = s.ToString().Substring(p + 2, q - p - 2);
-					try
+					string subst = s.ToString().Substring(p + 1, q - p - 1);
+					string repl = subst == "F" ? "|" : subst == "S" ? "^" : subst == "R" ? "\\" : subst == "E" ? "&" : null;
+					if (repl == null && subst.StartsWith("X"))
 					{
-						int c = System.Convert.ToInt32(subst, 16);
-						char newChar = (char) c;
-						StringUtil.replace(s, p, q + 1, newChar.ToString());
-						retVal++;
+						subst = subst.Substring(1);
+						try
+						{
+							int c = System.Convert.ToInt32(subst, 16);
+							char newChar = (char) c;
+							repl = newChar.ToString();
+						}
+						catch (Exception)
+						{
+							log.Error(new LocalizedErrorMessage("AU-TA-E001", "TranslationASTM: invalid character code {0}. Cannot replace", new object[] { subst }));
+						}
 					}
-					catch (Exception)
+					if (repl != null)
 					{
-						log.Error(new LocalizedErrorMessage("AU-TA-E001", "TranslationASTM: invalid character code {0}. Cannot replace", new object[] { subst }));
-						break;
+						StringUtil.replace(s, p, q + 1, repl);
+						retVal++;
+						p += repl.Length;
+					}
+					else
+					{
+						p++;
 					}
 				}
 				else
@@ -66,10 +75,6 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 					break;
 				}
 			}
-			
-			// "&E&" is restored last so that an escaped "&" does not combine with following text
-			// into a sequence decoded above.
-			retVal += StringUtil.replace(s, "&E&", "&");
 		
 			return retVal;
 		}
