@@ -68,6 +68,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation {
 			string stringToConvert = stringBuilder.ToString().Trim();
 			long i = 0;
 			//conversion to decimal (intermediate result)
+			try {
 			if (stringToConvert.Length == 0) {
 				i = 0;
 			} else if (convertFrom == IntegerFormat.DECIMAL) {
@@ -80,6 +81,13 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation {
 				i = Convert.ToInt64(StringUtil.reverse(stringBuilder.ToString().Trim()), 2);
 			} else if ((convertFrom == IntegerFormat.HEX_UPPERCASE) || (convertFrom == IntegerFormat.HEX_LOWERCASE)) {
 				i = Convert.ToInt64(stringToConvert, 16);
+			}
+			} catch (FormatException) {
+				return 0;
+			} catch (OverflowException) {
+				return 0;
+			} catch (ArgumentException) {
+				return 0;
 			}
 
 			//from decimal to target format
