@@ -67,15 +67,15 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
                         "WARNING: validation failed for expression {0}. Assuming {1} as default",
                         new Object[] {condition, defaultVal.ToString()}));
 
-                // A null or string default empties the buffer instead of inserting the default's
-                // text; only other value types are written out via ToString.
+                // A null default empties the buffer; a string default is written as its text,
+                // other value types via ToString.
                 if (defaultVal is ValueNull)
                 {
                     s.Length = 0;
                 }
                 else if (defaultVal is ValueString)
                 {
-                    s.Length = 0;
+                    StringUtil.replace(s, ((ValueString) defaultVal).getVal());
                 }
                 else
                 {
