@@ -27,11 +27,11 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel {
 			if (condition != null) {
 				Value conditionResult = condition.evaluate(lowLevelProtocolStateMachine.getRecordScope(), null, typeof(ValueBoolean));
 				if (logger.IsDebugEnabled) logger.Debug("Condition " + condition);
-				// A non-boolean result is logged, but the cast below will still throw
-				// InvalidCastException.
+				// A non-boolean result is logged and the edge is treated as inactive.
 				if (!typeof(ValueBoolean).IsAssignableFrom(conditionResult.GetType())) {
 					logger.Error(new LocalizedErrorMessage(
 						"AU-ED-E001", "Expected ValueBoolean, got {0}", new object[] { conditionResult.ToString() }));
+					return false;
 				}
 				if (!((ValueBoolean)conditionResult).isTrue()) {
 					return false;
