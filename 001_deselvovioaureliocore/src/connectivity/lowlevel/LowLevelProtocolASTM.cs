@@ -639,7 +639,8 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 									if (lowLevelProtocolASTM.implicitFrameDelim && chars[chars.Length - 1] == Chars.CR)
 									{
 										// In implicit mode the CR that ends a record is not sent.
-										// The receiving side puts a CR back after each frame (see
+										// The receiving side puts a CR back after each frame ending
+										// in ETX, or after every frame with useetb allbutlast (see
 										// the WAIT_CHECKSUM step).
 										byte[] charsNoDelim = new byte[chars.Length - 1];
 										Array.Copy(chars, 0, charsNoDelim, 0, chars.Length - 1);
@@ -777,6 +778,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 				DynamicRingBuffer frameData = null;
 				String checksum = "";
 				bool ignoreFrame = false;
+				bool intermediateFrame = false;
 				
 				int calcChecksum = 0;
 				// Starts at 0, so the first frame must be numbered 1.
@@ -903,6 +905,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 								// The ETX/ETB itself is part of the checksum, as on the sending
 								// side.
 								calcChecksum += (c & 0xFF);
+								intermediateFrame = c == Chars.ETB;
 								checksum = "";
 								newState = AstmState.WAIT_CHECKSUM;
 							}
@@ -926,7 +929,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 									// A repeated frame is still ACKed so the sender moves on, but
 									// its number is not counted again.
 									completeData.write(frameData);
-									if (lowLevelProtocolASTM.implicitFrameDelim)
+									if (lowLevelProtocolASTM.implicitFrameDelim && (!intermediateFrame || lowLevelProtocolASTM.useETB == EtbMode.ALL_BUT_LAST))
 									{
 										completeData.write((byte) Chars.CR);
 									}
