@@ -56,7 +56,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel.functions
                 startIndex--;
                 if (startIndex>inputString.Length)
                 {
-                    ((ValueString) args[0]).setVal("");
+                    ((ValueString) args[0]).setVal(inputString);
                     return args[0];                    
                 }
             }
