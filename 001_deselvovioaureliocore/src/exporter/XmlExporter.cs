@@ -253,6 +253,8 @@ namespace de.selvovio.aurelio.core.exporter {
 				return ((float) ret).ToString(NumberFormatInfo.InvariantInfo);
 			} else if (typeof(double).IsAssignableFrom(ret.GetType())) {
 				return ((double) ret).ToString(NumberFormatInfo.InvariantInfo);
+			} else if (typeof(decimal).IsAssignableFrom(ret.GetType())) {
+				return ((decimal) ret).ToString(NumberFormatInfo.InvariantInfo);
 			} else {
 				return ret.ToString();
 			}
