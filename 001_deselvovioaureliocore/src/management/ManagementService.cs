@@ -130,8 +130,11 @@ namespace de.selvovio.aurelio.core.management
         public EventNotification getNextEvent(string sessionID)
         {
             ClientSession clientSession;
-            // Read without syncRoot, while other threads may add or remove sessions.
-            clientSessions.TryGetValue(sessionID, out clientSession);
+            // Read under syncRoot, since other threads may add or remove sessions.
+            lock (syncRoot)
+            {
+                clientSessions.TryGetValue(sessionID, out clientSession);
+            }
             if (clientSession == null)
             {
                 logger.Error(new LocalizedErrorMessage("AU-MX-E002", "no such session {0}", new object[] { sessionID }));
