@@ -187,10 +187,10 @@ namespace labM.Tests
         }
 
         [Fact]
-        public void MappingFileTheSchemaRejectsRegistersNoRecord()
+        public void MappingFileTheSchemaRejectsFailsToLoad()
         {
             Assert.NotEmpty(LoadMapping("lab.xml").getReceiveRecords());
-            Assert.Empty(LoadMapping("invalid.xml").getReceiveRecords());
+            Assert.ThrowsAny<Exception>(() => LoadMapping("invalid.xml"));
         }
     }
 

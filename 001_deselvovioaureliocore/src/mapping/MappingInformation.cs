@@ -52,9 +52,8 @@ namespace de.selvovio.aurelio.core.mapping {
 		/// <param name="f"> Stream which contains the mapping definition as textual XML. </param>
 		public void load (Stream f)
 		{
-			// All failures, including schema validation and unresolvable types, are only logged;
-			// the caller gets no exception and keeps whatever records were registered before the
-			// failure.
+			// All failures, including schema validation and unresolvable types, are logged and
+			// rethrown to the caller; records registered before the failure stay in place.
 			try
 			{
 				XmlDocument doc = XmlDocumentLoader.loadDocument(f, getMappingSchemaStream());
@@ -64,6 +63,7 @@ namespace de.selvovio.aurelio.core.mapping {
 			{
 				logger.Error(new LocalizedErrorMessage("AU-MI-E001", "Error reading mapping from {0}: {1}", f.ToString(),
 				                                       e.Message));
+				throw;
 			}
 		}
 
