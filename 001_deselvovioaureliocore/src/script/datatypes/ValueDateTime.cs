@@ -353,6 +353,10 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 			return (dateTime.getVal().Ticks / 10000);
 		}
 
+		private static bool isOneLetterField(string part) {
+			return part.Equals("Y") || part.Equals("M") || part.Equals("X");
+		}
+
 		// Return new position in buffer after parsing
 		public int setFromString(string val, string format, int beginIndex) {
 			// Splits the format into parts first, then reads the input part by part starting at
@@ -429,7 +433,7 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 						n = newPos;
 					} catch (System.Exception) {
 					}
-				} else if (part.Length == 1) {
+				} else if (part.Length == 1 && !isOneLetterField(part)) {
 					// this token must be present in buffer
 					if (part.Equals(val.Substring(n, 1))) {
 						n++;
@@ -441,10 +445,10 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 					// When the next part is a literal or the end, the field reads as many digits
 					// as follow; when another field follows directly, it reads exactly its own
 					// width.
-					if (nextPart == null || nextPart.Length == 1) {
+					if (nextPart == null || (nextPart.Length == 1 && !isOneLetterField(nextPart))) {
 						// nextPart is not format: read digits
 						System.Text.StringBuilder b = new System.Text.StringBuilder();
-						while (n < val.Length && char.IsDigit(val[n])) {
+						while (n < val.Length && (char.IsDigit(val[n]) || (part.Equals("X") && System.Uri.IsHexDigit(val[n])))) {
 							b.Append(val[n]);
 							n++;
 						}
