@@ -28,8 +28,8 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 					mult = -1;
 					s = s.Substring(3);
 				}
-				// Hex must fit a 32-bit int, otherwise an exception is thrown.
-				int i = System.Convert.ToInt32(s, 16);
+				// Hex must fit a 32-bit unsigned int, otherwise an exception is thrown.
+				uint i = System.Convert.ToUInt32(s, 16);
 				return mult * i;
 			}
 			return double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
