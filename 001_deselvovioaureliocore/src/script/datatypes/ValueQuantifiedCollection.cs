@@ -85,7 +85,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
                     return true;
                 }
                 //exit if threshold cannot be reached anymore
-                if (found + rest < threshold)
+                if (found + rest < threshold && !v.isTrue())
                 {
                     // Example: threshold 3, found 1, rest 1 means 2 < 3, so the loop stops early.
                     return true;
