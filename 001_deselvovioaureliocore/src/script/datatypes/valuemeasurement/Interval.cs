@@ -177,14 +177,14 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
             // [0.25, +inf].
             if (interval.low.val == 0.0)
             {
-                Interval tmp = new Interval(!interval.high.included, 1 / interval.high.val,
+                Interval tmp = new Interval(interval.high.included, 1 / interval.high.val,
                 double.PositiveInfinity, true);
                 return this.multiply(tmp);
             }
             else if (interval.high.val == 0.0)
             {
                 Interval tmp = new Interval(true, double.NegativeInfinity,
-                1 / interval.low.val, !interval.low.included);
+                1 / interval.low.val, interval.low.included);
                 return this.multiply(tmp);
             }
 
@@ -275,8 +275,8 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
         }
 
         /// <summary>
-        /// rt selects the relation: 1 lt, 2 gt, 3 le, 4 ge, 5 in, 6 notin. Returns 1 or -1 when the
-        /// result is settled and 0 when the ranges overlap so it cannot be decided.
+        /// rt is a FunctionRelation code: 1 ==, 2 !=, 3 >=, 4 <=, 5 <, 6 >. Returns 1 when the
+        /// relation holds, -1 when it does not, and 0 when overlapping ranges leave it undecided.
         /// </summary>
         public static int compare(Interval a, int rt, Interval b)
         {
@@ -286,7 +286,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
             {
                 // |
                 // 	 |
-                // a < b --> lt
+                // a == b
                 case 1:
                     // touching is not accepted
                     if (a.low.val == b.high.val && a.high.val == b.low.val)
@@ -297,7 +297,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
                     break;
                 // 	 |
                 // |
-                // a > b --> gt
+                // a != b
                 case 2:
                     // touching is not accepted
                     if (a.low.val == b.high.val && a.high.val == b.low.val)
@@ -308,7 +308,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
                     break;
                 //  |
                 // 	  |
-                // a <= b --> le
+                // a >= b
                 case 3:
                     if (a.low.val >= b.high.val)
                         return 1;
@@ -318,7 +318,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
                     break;
                 // 	  |
                 //  |
-                // a >= b --> ge
+                // a <= b
                 case 4:
                     if (a.high.val <= b.low.val)
                         return 1;
@@ -328,7 +328,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
                     break;
                 // 	  |
                 //  |
-                // a || b --> in
+                // a < b
                 case 5:
                     // not overlapping
                     if ((a.high.val < b.low.val) || (a.high.val == b.low.val && (!a.high.included || !b.low.included)))
@@ -338,7 +338,7 @@ namespace de.selvovio.aurelio.core.script.datatypes.valuemeasurement
                     break;
                 // 	  |
                 //		|
-                // a ~/~ b --> notin
+                // a > b
                 case 6:
                     // not overlapping
                     if ((a.low.val > b.high.val) || (a.low.val == b.high.val && (!a.low.included || !b.high.included)))
