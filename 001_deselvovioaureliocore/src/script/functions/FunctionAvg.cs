@@ -42,10 +42,10 @@ namespace de.selvovio.aurelio.core.script.functions
                 else
                 {
                     Value result = FunctionBasicMath.add(lastValue, newValue);
-                    // An invalid sum returns the running total so far rather than an error.
+                    // An invalid sum is returned as the error.
                     if (result is ValueInvalid)
                     {
-                        return lastValue;
+                        return result;
                     }
                     if (!typeof(ValueNumeric).IsAssignableFrom(result.GetType()))
                     {
