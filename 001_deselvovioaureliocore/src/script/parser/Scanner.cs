@@ -453,7 +453,7 @@ namespace de.selvovio.aurelio.core.script.parser
                             }
                             return yyReturnTok(NUMBER);
                         }
-                        else if (myIsDigit((char)c) || ('A' <= c && c <= 'F' ))
+                        else if (myIsHexDigit((char)c))
                         {
                             yytext += Convert.ToString((char)c);
                         }
