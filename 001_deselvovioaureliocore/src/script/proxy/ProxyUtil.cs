@@ -171,12 +171,17 @@ namespace de.selvovio.aurelio.core.script.proxy
 				Object result = ReflectionUtil.CreateCollectionObjectFromInterface(preferredClass);
 				Type elementPreferredClass = null;
 				
-				// Order matters: non-generic IList is checked first, so its elements are converted
-				// with no preferred type.
+				// Order matters: non-generic IList is checked first; its elements take the element
+				// type of a generic list interface it also implements, if any other than object.
 				if (typeof(IList).IsAssignableFrom(preferredClass))
 				{
 					/* IList handling */
 					elementPreferredClass = null;
+					Type genericListInterface = preferredClass.GetInterface("IList`1");
+					if (genericListInterface != null && genericListInterface.GetGenericArguments()[0] != typeof(object))
+					{
+						elementPreferredClass = genericListInterface.GetGenericArguments()[0];
+					}
 					IList list = (IList) result;
 					foreach (ValueCollectionItem aurelioItem in vc)
 					{
