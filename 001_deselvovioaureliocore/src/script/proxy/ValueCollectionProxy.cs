@@ -75,9 +75,9 @@ namespace de.selvovio.aurelio.core.script.proxy
 			{
 				throw new System.Exception("key not supported in normal collections");
 			}
-		    var temp = ProxyUtil.convertValueToJavaObject(v, null);
-            // The element is converted with no preferred type, so the cast to T throws when the
-            // natural conversion differs, for example a double added to a list of int.
+		    var temp = ProxyUtil.convertValueToJavaObject(v, typeof(T) == typeof(object) ? null : typeof(T));
+            // The element is converted with the element type, unless object, as preferred type
+            // before the cast to T.
             collection.Add((T)temp);
 		}
 		
@@ -95,7 +95,7 @@ namespace de.selvovio.aurelio.core.script.proxy
 	                // Script indices are one-based, so index 1 writes list element 0; a fractional
 	                // index is truncated first.
 	                var i = (int) ((ValueNumeric) index).getVal();
-	                var newVal = ProxyUtil.convertValueToJavaObject(val, null);
+	                var newVal = ProxyUtil.convertValueToJavaObject(val, typeof(T) == typeof(object) ? null : typeof(T));
                     
                     ((IList<T>) collection)[i-1] = (T)newVal;
 	                return val;
