@@ -54,8 +54,11 @@ namespace de.selvovio.aurelio.core.util {
 				logger.Debug("OpenSession: Closing session bound to thread " +
 					Thread.CurrentThread.Name + " (ThreadID:" + Thread.CurrentThread.ManagedThreadId + ")");
 				ISession session = sessionContextManager.unbindSession(sessionFactory);
-				session.Flush();
-				session.Dispose();
+				try {
+					session.Flush();
+				} finally {
+					session.Dispose();
+				}
 			} else {
 				logger.Debug("OpenSession: Not Closing previously existing session bound to thread " +
 					Thread.CurrentThread.Name + " (ThreadID:" + Thread.CurrentThread.ManagedThreadId + ")");
