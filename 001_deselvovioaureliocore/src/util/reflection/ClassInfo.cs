@@ -186,10 +186,14 @@ namespace de.selvovio.aurelio.core.util.reflection
                     {
                         // not a related type
                         Object value = getProperty<Object>(source, p);
-                        // Lists and set collections are copied shallowly into new containers, so
+                        // Arrays, lists and set collections are copied shallowly into new containers, so
                         // source and destination do not share one instance while sharing the
                         // elements. Dictionaries throw.
-                        if (value is IList)
+                        if (value is Array)
+                        {
+                            value = ((Array)value).Clone();
+                        }
+                        else if (value is IList)
                         {
                             var clone = (IList)Activator.CreateInstance(value.GetType());
                             foreach (Object o in (IList)value)
