@@ -170,9 +170,8 @@ namespace de.selvovio.aurelio.core.util.reflection
         }
 
         /// <summary>
-        /// Reads the map without taking the lock. Relation targets not yet cached are added while
-        /// this runs (getAsDot calls getClassInfo), so the map changes while it is being
-        /// enumerated.
+        /// Enumerates a copy of the map taken under the lock. Relation targets not yet cached are
+        /// added while this runs (getAsDot calls getClassInfo), so the map itself may change.
         /// </summary>
         public static string getAsDot()
         {
@@ -180,7 +179,11 @@ namespace de.selvovio.aurelio.core.util.reflection
             var sb = new StringBuilder();
             sb.Append(getPrefix());
 
-            ICollection<ClassInfo> classInfos = classInfoMap.Values;
+            ICollection<ClassInfo> classInfos;
+            lock (typeof(ClassInfoCache))
+            {
+                classInfos = new List<ClassInfo>(classInfoMap.Values);
+            }
             foreach (ClassInfo classInfo in classInfos)
             {
                 sb.Append(getAsDot(classInfo, alreadyProcessed));
