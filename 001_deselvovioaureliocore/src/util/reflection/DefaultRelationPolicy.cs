@@ -143,7 +143,7 @@ namespace de.selvovio.aurelio.core.util.reflection
                 }
                 // Counts as a candidate when the type or collection element type can hold the
                 // source class, so a base-class property also matches.
-                if (fromClass.IsAssignableFrom(propertyType))
+                if (propertyType.IsAssignableFrom(fromClass))
                 {
                     candidates.Add(p);
                 }
@@ -151,7 +151,7 @@ namespace de.selvovio.aurelio.core.util.reflection
                 {
                     // try 1:n relation:
                     Type genericPropertyType = p.getGenericPropertyType();
-                    if (genericPropertyType != null && fromClass.IsAssignableFrom(genericPropertyType))
+                    if (genericPropertyType != null && genericPropertyType.IsAssignableFrom(fromClass))
                     {
                         candidates.Add(p);
                     }
