@@ -179,7 +179,7 @@ namespace de.selvovio.aurelio.core.util.reflection
                                 // in the output.
                                 if (c == 0)
                                 {
-                                    sb.Append("<0>").Append("\\l");
+                                    sb.Append("\\<0\\>").Append("\\l");
                                 }
                                 else
                                 {
@@ -189,9 +189,10 @@ namespace de.selvovio.aurelio.core.util.reflection
                             else
                             {
                                 // A "<" opens a port name in record labels, so it is escaped;
-                                // other special characters such as "|", "{" or a quote are not
-                                // escaped.
-                                String val = oValue.ToString().Replace("<", "\\<");
+                                // ">", "|", braces and quotes are escaped as well.
+                                String val = oValue.ToString().Replace("<", "\\<").Replace(">", "\\>")
+                                    .Replace("|", "\\|").Replace("{", "\\{").Replace("}", "\\}")
+                                    .Replace("\"", "\\\"");
                                 sb.Append(val).Append("\\l");
                             }
                         }
@@ -290,12 +291,11 @@ namespace de.selvovio.aurelio.core.util.reflection
                 return "<null>";
             }
 
-            // The ID is the class name followed by GetHashCode; two different objects with equal
-            // hash codes and class names merge into one node, and a negative hash adds a "-" to
-            // the ID.
+            // The ID is the class name followed by GetHashCode read as unsigned; two different
+            // objects with equal hash codes and class names merge into one node.
             String name = ReflectionUtil.getSimpleName(o.GetType());
             //we use the hashcode as identification since two objects which are the same should end up having the same id
-            return name + o.GetHashCode();
+            return name + (uint)o.GetHashCode();
         }
     }
 }
