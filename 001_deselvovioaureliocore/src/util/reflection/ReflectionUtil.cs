@@ -35,7 +35,7 @@ namespace de.selvovio.aurelio.core.util.reflection
                 Type baseType = t.BaseType;
                 // For other names containing "Proxy", the base class is only taken when the proxy
                 // name starts with the base name, for example "OrderProxy" over "Order".
-                if (typeName.StartsWith(baseType.Name))
+                if (t.Name.StartsWith(baseType.Name))
                 {
                     t = baseType;
                 }
