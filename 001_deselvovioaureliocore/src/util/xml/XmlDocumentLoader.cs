@@ -13,12 +13,17 @@ namespace de.selvovio.aurelio.core.util.xml
     {
         public static XmlDocument loadDocument(String xml, Stream schema)
         {
-            // Encoding.Default is the system ANSI code page, so characters it cannot represent are
-            // lost, and a declared encoding in the XML may disagree with the bytes.
-            return loadDocument( new MemoryStream(System.Text.Encoding.Default.GetBytes(xml)), schema );
+            // The string is read as text, so its characters are taken as they are and a declared
+            // encoding is ignored.
+            return loadDocument(null, new StringReader(xml), schema);
         }
 
         public static XmlDocument loadDocument(Stream input, Stream schema)
+        {
+            return loadDocument(input, null, schema);
+        }
+
+        private static XmlDocument loadDocument(Stream input, TextReader text, Stream schema)
         {
             try
             {
@@ -32,7 +37,7 @@ namespace de.selvovio.aurelio.core.util.xml
                     settings.ValidationType = ValidationType.Schema;
                 }
 
-                XmlReader xr = XmlReader.Create(input, settings);
+                XmlReader xr = text != null ? XmlReader.Create(text, settings) : XmlReader.Create(input, settings);
                 doc = new XmlDocument();
                 doc.Load(xr);
                 return doc;
@@ -46,7 +51,10 @@ namespace de.selvovio.aurelio.core.util.xml
             finally
             {
                 // Both streams are always closed, so callers must not reuse them after this call.
-                input.Close();
+                if (input != null)
+                {
+                    input.Close();
+                }
                 if (schema != null)
                 {
                     schema.Close();
