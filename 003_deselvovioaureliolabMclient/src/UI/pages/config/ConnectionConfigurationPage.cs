@@ -74,7 +74,7 @@ namespace de.selvovio.aurelio.labM.client.UI.pages.config
 				// UI aus Daten aktualisieren
 				if (connection != null && protocolDictionary != null)
 				{
-					updateComboboxSelection(selectProtocol, Connection.Protocol);
+					updateComboboxSelection(selectProtocol, Connection.Model);
 					selectProtocol_SelectionChangeCommitted(null, null);
 				}
 
@@ -2070,6 +2070,7 @@ namespace de.selvovio.aurelio.labM.client.UI.pages.config
             }
             if (!HasPublicParameters(selectedProtocol))
             {
+                panel7.Controls.Clear();
                 panelExtendedSettings.Visible = false;
             }
             else
