@@ -117,11 +117,11 @@ namespace de.selvovio.aurelio.labM.client.config.model
             set
             {
 
-                // Throws if a null device is set while a protocol is present, because device.Kind
-                // is read without a null check.
+                // A null device clears the setting; defaults are only looked up for a non-null
+                // device.
                 this.device = value;
 
-                if (Protocol != null)
+                if (Protocol != null && device != null)
                 {
                     ConnectionDevice defaults;
                     // A kind the protocol does not list leaves DefaultValues as it was; defaults
