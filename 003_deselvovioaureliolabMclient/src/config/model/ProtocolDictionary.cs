@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace de.selvovio.aurelio.labM.client.config.model
 {
@@ -48,12 +49,12 @@ namespace de.selvovio.aurelio.labM.client.config.model
 					return model;
 				}
 			}
-			// With no description match, falls back to the protocol's first model; this throws if
+			// With no description match, falls back to the protocol's first model, or null if
 			// that protocol has no models.
 			var protocol = GetProtocolByName(protocolName);
 			if(protocol != null)
 			{
-				return protocol.Models[0];
+				return protocol.Models.FirstOrDefault();
 			}
 			return null;
 		}
