@@ -114,8 +114,8 @@ namespace de.selvovio.aurelio.labM.client.config.util
 
 					string senderNo = connection.SenderNo;
 					// A missing sender id is generated and written back to the connection, so
-					// export changes the in-memory configuration. This needs a non-null Protocol.
-					if(String.IsNullOrEmpty(senderNo))
+					// export changes the in-memory configuration. Generation is skipped without a Protocol.
+					if(String.IsNullOrEmpty(senderNo) && connection.Protocol != null)
 					{
 						senderNo = makeUniqueSenderID(configuration, connection.Protocol.Name);
 						connection.SenderNo = senderNo;
