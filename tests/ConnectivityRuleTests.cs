@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using de.selvovio.aurelio.core.connectivity;
 using de.selvovio.aurelio.core.connectivity.highlevel;
+using de.selvovio.aurelio.core.connectivity.highlevel.directlink;
 using de.selvovio.aurelio.core.connectivity.highlevel.freeform;
 using de.selvovio.aurelio.core.connectivity.highlevel.translation;
 using de.selvovio.aurelio.core.script;
@@ -124,6 +126,27 @@ namespace labM.Tests
 
             Assert.Null(highLevel.matchRecord(Buffer("H|x\rP|1|P1\rO|1|S1\rL|1|N\r")));
             Assert.Null(highLevel.matchRecord(Buffer("H|x\rP|1|P1\rX|1|S1\rR|1|GLU|5|mmol/L\rL|1|N\r")));
+        }
+
+        [Fact]
+        public void FreeformUnboundedRepeatOfACalculatedPartStopsAtItsMinimum()
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<highlevel><message name='m' acceptextradata='true'><messagepart name='a' length='1' />"
+                + "<messagepart name='c' calculate=\"'X'\" minrepeat='1' /><messagepart name='rest' /></message></highlevel>");
+            HighLevelProtocolFreeForm highLevel = new HighLevelProtocolFreeForm(new VariableScope());
+            new XmlHighLevelProtocolConfigurator().configure(highLevel, document.DocumentElement);
+            Task<Record> match = Task.Run(() => highLevel.matchRecord(Buffer("abc")));
+            Assert.True(match.Wait(5000));
+            Assert.Equal("\"X\"", match.Result.getFields()["c"].ToString());
+            Assert.Equal("\"bc\"", match.Result.getFields()["rest"].ToString());
+        }
+
+        [Fact]
+        public void DirectLinkStringKeepsAnEscapedQuoteAndBackslash()
+        {
+            Record record = new HighLevelProtocolDirectLink().matchRecord(Buffer("recordtype=order\nsampleid=\"S\\\"1\\\\x\"\n"));
+            Assert.Equal("S\"1\\x", ((ValueString)record.getFields()["sampleid"]).getVal());
         }
 
         [Fact]

@@ -411,6 +411,23 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void FailedWriteReleasesTheLockFileSoTheNextOrderIsWritten()
+        {
+            using (ConnectivityRig rig = new ConnectivityRig().Start(FileAndAstm.Replace("{port}", SocketPeer.FreePort().ToString())
+                .Replace(@"pollinterval=""100"" />", @"pollinterval=""100""><writefile name=""orders.out"" writemode=""append"" lockfile=""*.lck"" /></file>")))
+            {
+                ConnectivityRig.WaitFor(() => rig.Service.getConnectionBySenderID("FILE1").isConnected());
+                Directory.CreateDirectory(rig.PathOf("orders.out"));
+                rig.Service.processCommand("SendObjectToConnection", Fields("order", "sampleid", "S3", "test", "NA"), "FILE1");
+                Thread.Sleep(1500);
+                Directory.Delete(rig.PathOf("orders.out"));
+                rig.Service.processCommand("SendObjectToConnection", Fields("order", "sampleid", "S4", "test", "NA"), "FILE1");
+                ConnectivityRig.WaitFor(() => File.Exists(rig.PathOf("orders.out")) && File.ReadAllText(rig.PathOf("orders.out")).Contains("O|S4|NA\n"));
+                Assert.False(File.Exists(rig.PathOf("orders.lck")));
+            }
+        }
+
+        [Fact]
         public void StatusChangesRunNotificationAndCommandsQueryStopAndStartConnections()
         {
             CaptureStep status = new CaptureStep();
@@ -593,6 +610,11 @@ namespace labM.Tests
                 Assert.Equal("S100", Text(record, "sampleid"));
                 Assert.Equal("5.5", Text(record, "value"));
                 ConnectivityRig.WaitFor(() => !File.Exists(rig.PathOf("a.res")));
+
+                rig.Service.stop();
+                rig.Service.start();
+                File.WriteAllText(rig.PathOf("b.res"), "R|S101|GLU|6.1\n");
+                Assert.Equal("S101", Text(capture.TakeRecord(), "sampleid"));
             }
         }
     }

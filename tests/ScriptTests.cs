@@ -40,5 +40,13 @@ namespace labM.Tests
             Assert.IsType<ValueInvalid>(parsed);
             Assert.Contains("unexpected token '3' after expression", parsed.ToString());
         }
+
+        [Fact]
+        public void HexLiteralReadsLowerCaseDigitsAndTheFull32BitRange()
+        {
+            Scope scope = new VariableScope(VariableScopeRoot.rootScope);
+            Assert.Equal(32.0, ((ValueNumeric)Eval("0x1f + 1", scope)).getVal());
+            Assert.Equal(4294967295.0, ((ValueNumeric)Eval("0xFFFFFFFF", scope)).getVal());
+        }
     }
 }
