@@ -7,7 +7,7 @@ namespace de.selvovio.aurelio.labM.client.config.model
     /// </summary>
     public partial class ProtocolParameter
     {
-        // Name, Visibility and the constructor are declared in ProtocolParameter.2.cs, which keeps
+        // Name, Visibility and the constructor are declared in ProtocolParameter.Values.cs, which keeps
         // the value in Value and the text in Documentation; these two names are not read.
         public String Description { get; set; }
         public string DefaultVal { get; set; }

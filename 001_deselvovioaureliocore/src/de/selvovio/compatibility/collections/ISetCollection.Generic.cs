@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace de.selvovio.compatibility.collections
 {
 	/// <summary>
-	/// Summary description for SetCollection1.
+	/// A set of unique items of type T.
 	/// </summary>
 	public interface ISetCollection<T>: ICollection<T>{
         /// <summary>
