@@ -178,7 +178,7 @@ namespace de.selvovio.aurelio.core {
         /// Sends the object to the connection as a (nested) Map, assigning top-level objects
         /// to recordName.
         /// </summary>
-        /// <param name="o">which may or may not be an instance of Record.</param>
+        /// <param name="_object_">which may or may not be an instance of Record.</param>
         /// <param name="destination">may be a Connection, ConnectionGroup, or comma separated sender IDs.</param>
         /// <param name="recordName"></param>
         public void sendObjectToConnection(object _object_, object destination, string recordName, MappingFilterFactory mappingFilterFactory) {
@@ -207,7 +207,7 @@ namespace de.selvovio.aurelio.core {
                         // mapped differently for each sender ID.
                         mappingFilter = mappingFilterFactory.getFilterFor(connection.getSenderID(), recordName, _object_);
                     } 
-                    sendObjectToConnection2(_object_, connection, recordName, mappingFilter, triggerRecord);
+                    sendObjectToOneConnection(_object_, connection, recordName, mappingFilter, triggerRecord);
                 }
             }
         }
@@ -215,9 +215,9 @@ namespace de.selvovio.aurelio.core {
         /// <summary>
         /// Send the object to the connection.
         /// </summary>
-        /// <param name="o">which may or may not be a Record</param>
+        /// <param name="_object_">which may or may not be a Record</param>
         /// <param name="connection">the connection to use for sending</param>
-        private void sendObjectToConnection2(object _object_, BaseConnection connection,
+        private void sendObjectToOneConnection(object _object_, BaseConnection connection,
                 string recordName, MappingFilter mappingFilter, Record originalRecord) {
             Record record;
 

@@ -29,7 +29,7 @@ namespace de.selvovio.aurelio.core {
 		/// manager when they start.
 		/// </summary>
 		public virtual void start() {
-			workflowManager.refrehsWorkflows();
+			workflowManager.refreshWorkflows();
 			workflowManager.start();
 
 			foreach (Service service in services) {

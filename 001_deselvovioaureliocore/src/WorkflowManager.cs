@@ -61,7 +61,7 @@ namespace de.selvovio.aurelio.core
         /// Adds or replaces workflows by name; entries not returned by the source stay in the map.
         /// A later workflow with the same name overwrites an earlier one.
         /// </summary>
-        public void refrehsWorkflows()
+        public void refreshWorkflows()
         {
             logger.Debug("Configuring workflow manager");
 

@@ -238,16 +238,16 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel {
         // wird im Skript aus einer Funktion heraus aufgerufen
         public void reportCurrentRecordAsSentSuccessful() {
             // Called by script functions once the device confirms the record.
-            reprotCurrentRecordAsSent(RecordStatus.SEND_SUCCESSFUL);
+            reportCurrentRecordAsSent(RecordStatus.SEND_SUCCESSFUL);
         }
         public void reportCurrentRecordAsSentFailed() {
-            reprotCurrentRecordAsSent(RecordStatus.SEND_FAILED);
+            reportCurrentRecordAsSent(RecordStatus.SEND_FAILED);
         }
         /// <summary>
         /// Reports at most once per record: recordToSend is cleared, so a repeated call or a call
         /// with no pending record does nothing.
         /// </summary>
-        private void reprotCurrentRecordAsSent(RecordStatus recordStatus) {
+        private void reportCurrentRecordAsSent(RecordStatus recordStatus) {
             if (recordToSend != null) {
                 getLowLevelHandler().reportRecordStatus(recordToSend, recordStatus);
                 recordToSend = null;

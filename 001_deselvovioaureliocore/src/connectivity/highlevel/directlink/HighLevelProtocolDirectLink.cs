@@ -336,9 +336,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
                         try
                         {
                             printFieldsMap("before balancing:", fieldsMap);
-                            MyMappingContext mappingContext = new MyMappingContext(recObj);
+                            BalancingMappingContext mappingContext = new BalancingMappingContext(recObj);
                             IDictionary<String, Value> balancedMap =
-                                MappingService2.balanceMap(fieldsMap, mappingContext.getCurrentObject(), mappingContext);
+                                FieldsMapBalancer.balanceMap(fieldsMap, mappingContext.getCurrentObject(), mappingContext);
 
                             foreach (KeyValuePair<string, Value> item in fieldsMap)
                             {
@@ -374,7 +374,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
         }
 
 
-        class MyMappingContext : BasicMappingContext
+        class BalancingMappingContext : BasicMappingContext
         {
             Stack<PlaceHolder> placeHolders = new Stack<PlaceHolder>();
             Stack<MappingInformation.RecordObject> recordObjects =
@@ -382,7 +382,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
 
             MappingInformation.RecordObject currentObject;
 
-            public MyMappingContext(MappingInformation.RecordObject recordObject)
+            public BalancingMappingContext(MappingInformation.RecordObject recordObject)
             {
                 currentObject = recordObject;
                 recordObjects.Push(recordObject);

@@ -12,7 +12,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
     /// Turns a flat map of field values, where list fields hold one entry per record, into a
     /// placeholder tree and back into a map whose lists follow the nesting of the record objects.
     /// </summary>
-    public class MappingService2
+    public class FieldsMapBalancer
     {
         /// <summary>
         /// Three passes: build placeholders from the flat map, merge directly nested lists, then
@@ -20,13 +20,13 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.directlink
         /// </summary>
         public static IDictionary<String, Value> balanceMap(IDictionary<String, Value> fieldsMap, MappingInformation.RecordObject rootObject, MappingContext mappingContext)
         {
-            PlaceHolder placeHolder = MappingService2.createPlaceHolders(fieldsMap, null, mappingContext);
-            placeHolder = MappingService2.flattenLists(placeHolder, mappingContext);
+            PlaceHolder placeHolder = FieldsMapBalancer.createPlaceHolders(fieldsMap, null, mappingContext);
+            placeHolder = FieldsMapBalancer.flattenLists(placeHolder, mappingContext);
             // Starts empty so top-level properties outside any list are stored as plain values,
             // not lists.
             IList<Pair<int, int>> listPos = new List<Pair<int, int>>();
             IDictionary<String, Value> result = new Dictionary<String, Value>();
-            MappingService2.placeHolderToMap(placeHolder, rootObject, result, listPos, null);
+            FieldsMapBalancer.placeHolderToMap(placeHolder, rootObject, result, listPos, null);
             return result;
         }
 
