@@ -29,18 +29,18 @@ namespace de.selvovio.aurelio.core.mapping
                 PropertyInfo propertyInfo = edge.getPropertyInfo();
                 object newNode;
                 map.TryGetValue(node, out newNode);
-                object newAdjacendNode;
-                map.TryGetValue(adjacentNode, out newAdjacendNode);
+                object newAdjacentNode;
+                map.TryGetValue(adjacentNode, out newAdjacentNode);
                 // Moves the relation from the input pair to the resolved pair only when at least
                 // one end changed and the resolver agrees.
-                bool delete = shouldChangeRelation(node, newNode, adjacentNode, newAdjacendNode, workflowContext);
+                bool delete = shouldChangeRelation(node, newNode, adjacentNode, newAdjacentNode, workflowContext);
                 if (delete)
                 {
                     propertyInfo.getRelationEnd().deleteRelation(node, adjacentNode);
-                    propertyInfo.getRelationEnd().performRelation(newNode, newAdjacendNode);
+                    propertyInfo.getRelationEnd().performRelation(newNode, newAdjacentNode);
                 }
                 copyPropertiesAndAddToGraph(inputGraph, node, newNode, outputGraph);
-                copyPropertiesAndAddToGraph(inputGraph, adjacentNode, newAdjacendNode, outputGraph);
+                copyPropertiesAndAddToGraph(inputGraph, adjacentNode, newAdjacentNode, outputGraph);
                 // A node on several edges is copied once per edge; List.Remove drops just one
                 // occurrence.
                 nodes.Remove(node);

@@ -102,14 +102,14 @@ namespace de.selvovio.aurelio.core.script {
             }
 
             while (sigNo < pSignature.size()) { //while we have signature entries:
-                FunctionArgumentDescriptor ageinfo = pSignature.at(sigNo);
+                FunctionArgumentDescriptor argInfo = pSignature.at(sigNo);
                 Value currentArg;
 
                 if (args.Count > argNo) {
                     currentArg = args[argNo];
                 }
                 else { // need more args
-                    if (ageinfo.isOptional) { // if arg is optional
+                    if (argInfo.isOptional) { // if arg is optional
                         currentArg = new ValueNull(); // then use null
                     }
                     else { // else throw an error
@@ -125,11 +125,11 @@ namespace de.selvovio.aurelio.core.script {
                 //
                 //
                 // Argument Processing
-                if (null != ageinfo.pExpectedType) {
+                if (null != argInfo.pExpectedType) {
                     // ValueNull is passed on as it is, so that an omitted optional argument
                     // reaches the function untouched.
                     if (!(currentArg is ValueNull)) { // do not evaluate null variables against the expected type!
-                        currentArg = currentArg.evaluate(scope, context, ageinfo.pExpectedType);
+                        currentArg = currentArg.evaluate(scope, context, argInfo.pExpectedType);
                     }
                 }
 
@@ -187,7 +187,7 @@ namespace de.selvovio.aurelio.core.script {
             FunctionSignature pSignature = fnc.getSignature();
             bool bDone = false;
             while (false == bDone) {
-                FunctionArgumentDescriptor ageinfo = pSignature.at(sig);
+                FunctionArgumentDescriptor argInfo = pSignature.at(sig);
 
                 //
                 // Will result in recursion
@@ -200,9 +200,9 @@ namespace de.selvovio.aurelio.core.script {
                 //
 
                 if ((currentArg is ValueCollection)
-                    && (ageinfo.pExpectedType != typeof(ValueCollection))
-                    && (ageinfo.pExpectedType != typeof(Value))
-                    && (ageinfo.pExpectedType != null)) {
+                    && (argInfo.pExpectedType != typeof(ValueCollection))
+                    && (argInfo.pExpectedType != typeof(Value))
+                    && (argInfo.pExpectedType != null)) {
                     ValueCollection valcol = (ValueCollection)currentArg;
                     ValueCollection result = new ValueList();
                     // The loop variables are never changed in this branch, so every element starts
@@ -238,9 +238,9 @@ namespace de.selvovio.aurelio.core.script {
                     // Argument Processing
                    
                     if (!(currentArg is ValueNull)) { // do not evaluate null variables against the expected type!
-                        if (null != ageinfo.pExpectedType) {
-                            if (!ageinfo.pExpectedType.IsAssignableFrom(currentArg.GetType())) { // if wrong argument type
-                                Value newCurrentArg = currentArg.evaluate(scope, context, ageinfo.pExpectedType);
+                        if (null != argInfo.pExpectedType) {
+                            if (!argInfo.pExpectedType.IsAssignableFrom(currentArg.GetType())) { // if wrong argument type
+                                Value newCurrentArg = currentArg.evaluate(scope, context, argInfo.pExpectedType);
                                 currentArg = newCurrentArg;
                             }
                         }

@@ -29,7 +29,7 @@ namespace de.selvovio.aurelio.labM.client.logging
 
 		public bool ShouldProcessEventNotification(EventNotification eventNotification)
 		{
-			var shouldProccess = false;
+			var shouldProcess = false;
 
 			// With no configured list, or a null notification, nothing is processed.
 			if (_eventNotificationsToDisplay != null && eventNotification != null)
@@ -39,12 +39,12 @@ namespace de.selvovio.aurelio.labM.client.logging
 					// Exact, case-sensitive match on the runtime type's short name; subclasses of
 					// a listed type don't match.
 					if (eventNotification.GetType().Name != type) continue;
-					shouldProccess = true;
+					shouldProcess = true;
 					break;
 				}
 			}
 
-			return shouldProccess;
+			return shouldProcess;
 		}
 	}
 }

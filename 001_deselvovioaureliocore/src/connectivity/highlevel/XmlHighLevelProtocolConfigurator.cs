@@ -327,10 +327,10 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel
             }
 
             // -- maxlength
-            Value maxLenthExpr = getAttribAsValue(messagePartElement, "maxlength");
-            if (maxLenthExpr != null)
+            Value maxLengthExpr = getAttribAsValue(messagePartElement, "maxlength");
+            if (maxLengthExpr != null)
             {
-                messagePart.setMaxLength(maxLenthExpr);
+                messagePart.setMaxLength(maxLengthExpr);
             }
 
             // -- delimited

@@ -51,16 +51,16 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 		}
 		
 		/// <summary> is called each time an event occurs</summary>
-		protected void  processEvent(Event event_Renamed)
+		protected void  processEvent(Event _event_)
 		{
-			if (event_Renamed == Event.RECV_DATA)
+			if (_event_ == Event.RECV_DATA)
 			{
 				bool endFound = false;
 				DynamicRingBuffer drBuffer = new DynamicRingBuffer();
 				while (endFound == false)
 				{
-					event_Renamed = eventSink.waitForReceiveEvent(60000);
-					if (event_Renamed == Event.RECV_DATA)
+					_event_ = eventSink.waitForReceiveEvent(60000);
+					if (_event_ == Event.RECV_DATA)
 					{
 						byte data = eventSink.getData();
 						if (data == Chars.FF)
@@ -81,19 +81,19 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 							drBuffer.write(data);
 						}
 					}
-					else if (event_Renamed == Event.END_BUFFER)
+					else if (_event_ == Event.END_BUFFER)
 					{
 						onEnd(drBuffer);
 						endFound = true;
 					}
 					else
 					{
-						logger.Warn("Unexpected event while receiving data " + event_Renamed);
+						logger.Warn("Unexpected event while receiving data " + _event_);
 						endFound = true;
 					}
 				}
 			}
-			else if (event_Renamed == Event.DATA_TO_SEND)
+			else if (_event_ == Event.DATA_TO_SEND)
 			{
 				Record recordToSend = getRecordToSend();
 				RecordStatus recordStatus;
@@ -108,24 +108,24 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 				}
 				getLowLevelHandler().reportRecordStatus(recordToSend, recordStatus);
 			}
-			else if (event_Renamed == Event.TIMEOUT)
+			else if (_event_ == Event.TIMEOUT)
 			{
 				if (logger.IsDebugEnabled)
 				{
 					logger.Debug("LowLevelProtocolNone is alive");
 				}
 			}
-			else if (event_Renamed == Event.CONNECT)
+			else if (_event_ == Event.CONNECT)
 			{
 				onConnect();
 			}
-			else if (event_Renamed == Event.DISCONNECT)
+			else if (_event_ == Event.DISCONNECT)
 			{
 				onDisconnect();
 			}
 			else
 			{
-				logger.Debug("Ignoring event " + event_Renamed);
+				logger.Debug("Ignoring event " + _event_);
 			}
 		}
 		
@@ -186,8 +186,8 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 			
 			protected override void  repeatUntilStop()
 			{
-				Event event_Renamed = lowLevelProtocolDirectLink.eventSink.waitForSendOrReceiveEvent(60000);
-				lowLevelProtocolDirectLink.processEvent(event_Renamed);
+				Event _event_ = lowLevelProtocolDirectLink.eventSink.waitForSendOrReceiveEvent(60000);
+				lowLevelProtocolDirectLink.processEvent(_event_);
 			}
 			
 			protected override void  onStart()

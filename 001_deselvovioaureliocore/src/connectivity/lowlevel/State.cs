@@ -88,7 +88,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 
 			}
 
-			Event event_Renamed;
+			Event _event_;
 
 			Edge activeEdge = null;
 
@@ -115,20 +115,20 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
             }
 			
 			logDebug("none of the immediate events was active, checking waitable events,...");
-			event_Renamed = lowLevelProtocolStateMachine.getEventSink().waitForEvent(hasSendingEdges, timeout);
-            if (event_Renamed != Event.RECV_DATA)
+			_event_ = lowLevelProtocolStateMachine.getEventSink().waitForEvent(hasSendingEdges, timeout);
+            if (_event_ != Event.RECV_DATA)
             {
-                logDebug("got event: " + event_Renamed.ToString());
+                logDebug("got event: " + _event_.ToString());
 
             }
 
            
-			switch (event_Renamed)
+			switch (_event_)
 			{
 				
 				case Event.RECV_DATA: 
 					byte data = lowLevelProtocolStateMachine.getEventSink().getData();
-					logDebug("got event: " + event_Renamed.ToString() + "(" + Chars.ToString(data) + ")");
+					logDebug("got event: " + _event_.ToString() + "(" + Chars.ToString(data) + ")");
 					lowLevelProtocolStateMachine.setCurrentRecvChar(data);
 					break;
 				
@@ -155,7 +155,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
 			
 			foreach (Edge chEdge in edges)
 			{
-                if (chEdge.getEventPattern() == null || chEdge.getEventPattern().getEventID() == event_Renamed)
+                if (chEdge.getEventPattern() == null || chEdge.getEventPattern().getEventID() == _event_)
                 {
                     if (chEdge.isActive(lowLevelProtocolStateMachine))
                     {
@@ -165,20 +165,20 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel
                 }
 				
 			}
-			if (event_Renamed != Event.CONNECT &&  
-                event_Renamed != Event.DISCONNECT &&
-                event_Renamed != Event.END_BUFFER &&
-                event_Renamed != Event.TIMEOUT
+			if (_event_ != Event.CONNECT &&  
+                _event_ != Event.DISCONNECT &&
+                _event_ != Event.END_BUFFER &&
+                _event_ != Event.TIMEOUT
                 )
 			{
-				if (event_Renamed == Event.RECV_DATA)
+				if (_event_ == Event.RECV_DATA)
 				{
 					System.String unexpectedChar = Chars.ToString((int) lowLevelProtocolStateMachine.getCurrentRecvChar().getVal()[0]);
 					logger.Error(new LocalizedErrorMessage("AC-LL-E002", "Received unexpected character {0} (state={1})", unexpectedChar, name));
 				}
 				else
 				{
-					logger.Error(new LocalizedErrorMessage("AC-LL-E003", "No active edge found for event {0} (state={1})", event_Renamed, name));
+					logger.Error(new LocalizedErrorMessage("AC-LL-E003", "No active edge found for event {0} (state={1})", _event_, name));
 				}
 			}
 			

@@ -201,27 +201,27 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 
 			// Both sides are compared to the millisecond, so a date-only value counts as midnight
 			// of that day.
-			long kvarDiff = dtVal1.diff(dtVal2, UNIT_MILLISECONDS);
+			long diffMillis = dtVal1.diff(dtVal2, UNIT_MILLISECONDS);
 
 			bool f = false;
 			switch (rt) {
 			case 1:
-				f = kvarDiff == 0;
+				f = diffMillis == 0;
 				break;
 			case 2:
-				f = kvarDiff != 0;
+				f = diffMillis != 0;
 				break;
 			case 3:
-				f = kvarDiff >= 0;
+				f = diffMillis >= 0;
 				break;
 			case 4:
-				f = kvarDiff <= 0;
+				f = diffMillis <= 0;
 				break;
 			case 6:
-				f = kvarDiff > 0;
+				f = diffMillis > 0;
 				break;
 			case 5:
-				f = kvarDiff < 0;
+				f = diffMillis < 0;
 				break;
 			}
 

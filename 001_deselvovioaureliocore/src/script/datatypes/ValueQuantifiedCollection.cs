@@ -140,19 +140,19 @@ namespace de.selvovio.aurelio.core.script.datatypes
         /// Standalone form of the stop test with the counts supplied by the caller; not used by the
         /// comparisons here.
         /// </summary>
-        public bool canReturn(Value v, long found, long rest, long treshhold)
+        public bool canReturn(Value v, long found, long rest, long threshold)
         {
             if (v is ValueInvalid)
             {
                 return true;
             }
-            // if a single value is true and it raises the count to the treshhold return true 
-            if (v.isTrue() && found + 1 >= treshhold)
+            // if a single value is true and it raises the count to the threshold return true 
+            if (v.isTrue() && found + 1 >= threshold)
             {
                 return true;
             }
-            // if a single value is false, and we cannot count high enough to the treshhold, return false
-            if (!v.isTrue() && (found + rest < treshhold))
+            // if a single value is false, and we cannot count high enough to the threshold, return false
+            if (!v.isTrue() && (found + rest < threshold))
             {
                 return true;
             }

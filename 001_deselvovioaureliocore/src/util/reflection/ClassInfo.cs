@@ -165,8 +165,8 @@ namespace de.selvovio.aurelio.core.util.reflection
             }
             try
             {
-                IDictionary<String, PropertyInfo> myProperies = getPropertyInfos();
-                foreach (PropertyInfo p in myProperies.Values)
+                IDictionary<String, PropertyInfo> ownProperties = getPropertyInfos();
+                foreach (PropertyInfo p in ownProperties.Values)
                 {
                     if (p == propertyToIgnore)
                     {

@@ -566,7 +566,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 			}
 			
 			int n_ = 0;
-			IList<ResultItem> singleOccurances = new List<ResultItem>();
+			IList<ResultItem> singleOccurrences = new List<ResultItem>();
 			int savedStart = start;
 			int savedEnd = end;
 			// loop [minrepeat..maxrepeat]
@@ -692,7 +692,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 							} else {
 								rr.setIsEmpty();
 							}
-							singleOccurances.Add(rr);
+							singleOccurrences.Add(rr);
 						}
 						if (repeatSettings.maxRepeat == int.MaxValue && n_ >= repeatSettings.minRepeat) {
 							break;
@@ -925,7 +925,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 									// in the actual data the regarding type will not be added to the protocol
 									requiredFailed = true;
 								} else {
-									singleOccurances.Add(r);
+									singleOccurrences.Add(r);
 								}
 								// Advance past the consumed data, including the delimiter. Done
 								// only when the repetition passed all checks.
@@ -977,7 +977,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 				// so the numbering follows position in the data.
 				if(mode == SubPartMode.index) {
 					int nn = 1;
-					foreach(ResultItem rr in singleOccurances) {
+					foreach(ResultItem rr in singleOccurrences) {
 						rr.setVal((String) null);
 						if(!rr.isAllEmpty()) {
 							StringBuilder ss = new StringBuilder();
@@ -991,7 +991,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 					}
 					
 				} else {
-					foreach (ResultItem rr in singleOccurances) {
+					foreach (ResultItem rr in singleOccurrences) {
 						applyTranslationsExternToIntern(rr, scope);
 						if (!ignoreEmpty || !rr.isAllEmpty()) {
 							// An alternate group adds no node of its own. The first child that

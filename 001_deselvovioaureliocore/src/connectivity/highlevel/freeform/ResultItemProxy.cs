@@ -18,9 +18,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
         private MessagePart messagePart;
         private readonly IDictionary<MessagePart, Value> mappedChildren = new Dictionary<MessagePart, Value>();
 
-        public ResultItemProxy(Value fielsMapVal, MessagePart messagePart)
+        public ResultItemProxy(Value fieldsMapVal, MessagePart messagePart)
         {
-            fieldsMapValues = fielsMapVal;
+            fieldsMapValues = fieldsMapVal;
             this.messagePart = messagePart;
         }
 

@@ -15,12 +15,12 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 	{
 		public const string Wildcard = "{.*}";
 		private string intern;
-		private string extern_Renamed;
+		private string _extern_;
 
 		public TranslationFull(string intern, string _extern_, TranslationContext translationContext) : base(translationContext)
 		{
 			this.intern = intern;
-			this.extern_Renamed = _extern_;
+			this._extern_ = _extern_;
 		}
 
 		public TranslationFull() : this("", "", TranslationContext.DEFAULT)
@@ -33,14 +33,14 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 
 		public override int translateExternToIntern(StringBuilder s, Scope scope)
 		{
-			if (s.ToString().Equals(extern_Renamed) || extern_Renamed.Equals(Wildcard))
+			if (s.ToString().Equals(_extern_) || _extern_.Equals(Wildcard))
 			{
 				if (!intern.Equals(Wildcard))
 				{
 					StringUtil.replace(s, intern);
 					if (log.IsDebugEnabled)
 					{
-						log.Debug("Translated(e->i): '" + extern_Renamed + "' into '" + intern + "'");
+						log.Debug("Translated(e->i): '" + _extern_ + "' into '" + intern + "'");
 					}
 					// Returns -1 after a replacement and 0 when nothing matched.
 					return - 1;
@@ -53,12 +53,12 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 		{
 			if (s.ToString().Equals(intern) || intern.Equals(Wildcard))
 			{
-				if (!extern_Renamed.Equals(Wildcard))
+				if (!_extern_.Equals(Wildcard))
 				{
-					StringUtil.replace(s, extern_Renamed);
+					StringUtil.replace(s, _extern_);
 					if (log.IsDebugEnabled)
 					{
-						log.Debug("Translated(i->e): '" + intern + "' into '" + extern_Renamed + "'");
+						log.Debug("Translated(i->e): '" + intern + "' into '" + _extern_ + "'");
 					}
 					return - 1;
 				}
@@ -76,11 +76,11 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 		}
 		public string getExtern()
 		{
-			return extern_Renamed;
+			return _extern_;
 		}
 		public void setExtern(string _extern_)
 		{
-			this.extern_Renamed = _extern_;
+			this._extern_ = _extern_;
 		}
 
 		public string Extern
