@@ -25,15 +25,15 @@ namespace de.selvovio.aurelio.core.script {
             setValue("null", new ValueNull(), null);
 
             // math functions
-            setValue("abs", new FunctionUnaryMath(9), null); // absolute value
+            setValue("abs", new FunctionUnaryMath(FunctionUnaryMath.FunctionAbs), null); // absolute value
             setValue("any", new FunctionAny(), null);
             setValue("all", new FunctionAll(), null);
             setValue("asc", new FunctionAsc(), null);
             setValue("avg", new FunctionAvg(), null); // average of arguments
             setValue("cat", new FunctionCat(), null);
-            setValue("ceil", new FunctionUnaryMath(10), null);
+            setValue("ceil", new FunctionUnaryMath(FunctionUnaryMath.FunctionCeil), null);
             setValue("chr", new FunctionChr(), null);
-            setValue("cos", new FunctionUnaryMath(3), null);
+            setValue("cos", new FunctionUnaryMath(FunctionUnaryMath.FunctionCos), null);
             setValue("crc", new FunctionCrc16(), null);
             setValue("defined", new FunctionDefined(), null);
             setValue("det", new FunctionDet(), null);
@@ -41,13 +41,13 @@ namespace de.selvovio.aurelio.core.script {
             setValue("either", new FunctionEither(), null);
             setValue("exec", new FunctionExec(), null);
             setValue("filecopy", new FunctionFileCopy(), null);
-            setValue("exp", new FunctionUnaryMath(5), null);
+            setValue("exp", new FunctionUnaryMath(FunctionUnaryMath.FunctionExp), null);
             setValue("find", new FunctionFind(), null);
             setValue("findsort", new FunctionFindSort(), null);
             setValue("first", new FunctionFirst(), null);
             setValue("fit", new FunctionFit(), null);
             setValue("flatten", new FunctionFlatten(), null); // flattens an n-d list to a 1d list
-            setValue("floor", new FunctionUnaryMath(11), null);
+            setValue("floor", new FunctionUnaryMath(FunctionUnaryMath.FunctionFloor), null);
             setValue("formatdatetime", new FunctionFormatDateTime(), null);
             setValue("formatstring", new FunctionFormatString(), null);
             setValue("gauss", new FunctionGauss(), null);
@@ -56,8 +56,8 @@ namespace de.selvovio.aurelio.core.script {
             setValue("join", new FunctionJoin(), null);
             setValue("left", new FunctionLeft(), null);
             setValue("length", new FunctionLength(), null);
-            setValue("ln", new FunctionUnaryMath(7), null);
-            setValue("log", new FunctionUnaryMath(6), null);
+            setValue("ln", new FunctionUnaryMath(FunctionUnaryMath.FunctionLn), null);
+            setValue("log", new FunctionUnaryMath(FunctionUnaryMath.FunctionLog), null);
             setValue("ltrim", new FunctionLTrim(), null);
             setValue("match", new FunctionMatch(), null);
             setValue("max", new FunctionMax(), null);
@@ -73,15 +73,15 @@ namespace de.selvovio.aurelio.core.script {
             setValue("round", new FunctionRound(), null);
             setValue("rtrim", new FunctionRTrim(), null);
             setValue("select", new FunctionSelect(), null);
-            setValue("sin", new FunctionUnaryMath(2), null);
+            setValue("sin", new FunctionUnaryMath(FunctionUnaryMath.FunctionSin), null);
             setValue("sort", new FunctionSort(), null);
-            setValue("sqrt", new FunctionUnaryMath(8), null); // square root
+            setValue("sqrt", new FunctionUnaryMath(FunctionUnaryMath.FunctionSqrt), null); // square root
             setValue("stddev", new FunctionStdDev(), null);
             setValue("strlen", new FunctionStrlen(), null);
             setValue("substr", new FunctionSubStr(), null);
             setValue("sum", new FunctionSum(), null);
             setValue("tail", new FunctionTail(), null);
-            setValue("tan", new FunctionUnaryMath(4), null);
+            setValue("tan", new FunctionUnaryMath(FunctionUnaryMath.FunctionTan), null);
             setValue("tonumeric", new FunctionToNumeric(), null);
             setValue("tostring", new FunctionToString(), null);
             setValue("trim", new FunctionTrim(), null);

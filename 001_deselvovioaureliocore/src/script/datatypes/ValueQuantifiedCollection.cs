@@ -236,7 +236,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
                 if (typeof(de.selvovio.aurelio.core.script.datatypes.ValueBoolean).IsAssignableFrom(preferredReturnType))
                 {
                     ValueBoolean valueBoolean = new ValueBoolean(true);
-                    return compareAll(this, 1, valueBoolean, scope, context);
+                    return compareAll(this, FunctionRelation.EQUAL, valueBoolean, scope, context);
                 }
             }
 

@@ -31,9 +31,9 @@ namespace de.selvovio.aurelio.core.script.functions
 			// array used by the elimination.
 			if (rows.getCount() <= 1)
 				return new ValueInvalid(null, 1, "det: Matrix must contain at least 2 rows");
-			if (rows.getCount() > 100)
+			if (rows.getCount() > FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
 				return new ValueInvalid(null, 1, "det: Matrix must contain less than {1} rows", 
-				                        new ValueNumeric(100));
+				                        new ValueNumeric(FunctionGauss.GAUSS_MAX_MATRIX_ROWS));
 			var cols = rows.getCount();
 			int usedcols = -1;
 			

@@ -24,7 +24,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				Value _vci = vci.getValue();
 				// Operator code 1 is passed to FunctionRelation.compare; a positive result counts
 				// as a match.
-				if (FunctionRelation.compare(_vci, 1, val, scope, context) > 0)
+				if (FunctionRelation.compare(_vci, FunctionRelation.EQUAL, val, scope, context) > 0)
 				{
 					
 					return new ValueNumeric(position);

@@ -27,13 +27,13 @@ namespace de.selvovio.aurelio.core.script.functions
 			{
 				int middle = (end + start) / 2;
 				Value vci = valueCollection.getValueAt(middle);
-				if (FunctionRelation.compare(vci, 1, element, scope, context) > 0)
+				if (FunctionRelation.compare(vci, FunctionRelation.EQUAL, element, scope, context) > 0)
 				{
 					return new ValueNumeric(middle + 1);
 				}
 				// Code 6 asks for an ordering; -99 or 0 here means the values cannot be ordered,
 				// since equality was already handled above.
-				int cmp = FunctionRelation.compare(vci, 6, element, scope, context);
+				int cmp = FunctionRelation.compare(vci, FunctionRelation.GREATER, element, scope, context);
 				if (cmp == -99 || cmp == 0)
 				{
 					return new ValueInvalid(null, 1, "findsort: Cannot compare {1} and {2}", vci, element);

@@ -26,7 +26,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			int curvedegree = (int)n.getVal();
 
 			// The degree limit keeps vars + 1 columns inside the fixed GAUSS_MATRIX_SIZE matrix.
-			if (curvedegree >= 100)
+			if (curvedegree >= FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
 				return new ValueInvalid(null, 1, "fit: degree must be less than 100");
 
 			//Get number of points
@@ -44,7 +44,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			{
 				// Checked inside the loop, but the count does not change, so a list over 100 fails
 				// on the first element.
-				if (list.getCount() > 100)
+				if (list.getCount() > FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
 				{
 					return new ValueInvalid(null, 1, "List must not contain more than 100 entries");
 				}

@@ -33,10 +33,10 @@ namespace de.selvovio.aurelio.core.script.functions
 					largestValue = v;
 					continue;
 				}
-                // The item is kept when FunctionRelation.compare with operator code 1 against the
+                // The item is kept when FunctionRelation.compare with operator EQUAL against the
                 // last kept item returns a value of zero or less. Kept items keep their original
                 // keys.
-                if (FunctionRelation.compare(v , 1 , largestValue , scope , context) <= 0)
+                if (FunctionRelation.compare(v , FunctionRelation.EQUAL , largestValue , scope , context) <= 0)
 				{
 					uniqueValues.add(v , vci.getKey());
 					largestValue = v;

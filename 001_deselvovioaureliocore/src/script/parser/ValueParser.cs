@@ -1126,17 +1126,17 @@ namespace de.selvovio.aurelio.core.script.parser
 	        } else if (op.Equals("or")) {
 	            return (Function)new FunctionAndOr('O');
 	        } else if (op.Equals("<")) {
-	            return (Function)new FunctionRelation(5);
+	            return (Function)new FunctionRelation(FunctionRelation.SMALLER);
 	        } else if (op.Equals(">")) {
-	            return (Function)new FunctionRelation(6);
+	            return (Function)new FunctionRelation(FunctionRelation.GREATER);
 	        } else if (op.Equals(">=")) {
-	            return (Function)new FunctionRelation(3);
+	            return (Function)new FunctionRelation(FunctionRelation.GREATER_EQUAL);
 	        } else if (op.Equals("<=")) {
-	            return (Function)new FunctionRelation(4);
+	            return (Function)new FunctionRelation(FunctionRelation.SMALLER_EQUAL);
 	        } else if (op.Equals("=")) {
-	            return (Function)new FunctionRelation(1);
+	            return (Function)new FunctionRelation(FunctionRelation.EQUAL);
 	        } else if (op.Equals("!=")) {
-	            return (Function)new FunctionRelation(2);
+	            return (Function)new FunctionRelation(FunctionRelation.NOT_EQUAL);
 	        } else if (op.Equals("+")) {
 	            return (Function)new FunctionBasicMath('+');
 	        } else if (op.Equals("-")) {
@@ -1160,7 +1160,7 @@ namespace de.selvovio.aurelio.core.script.parser
 	        } else if (op.Equals("not")) {
 	            return (Function)new FunctionNot();
 	        } else if (op.Equals("uminus")) {
-	            return (Function)new FunctionUnaryMath(1);
+	            return (Function)new FunctionUnaryMath(FunctionUnaryMath.FunctionMinus);
 	        } else if (op.Equals("foreach")) {
 	            return (Function)new FunctionForEach();
 	        } else if (op.Equals("any")) {
