@@ -52,7 +52,7 @@ namespace de.selvovio.aurelio.core.script {
             // The callee may be any value, so this check turns something like calling a number
             // into a script error rather than an invalid cast.
             if (!typeof(Function).IsAssignableFrom(vFunctionValue.GetType())) {
-                return new ValueInvalid(getLocation(), 1, "Function-call on non-function {1}", vFunctionValue);
+                return new ValueInvalid(getLocation(), ValueInvalid.SEV_ERROR, "Function-call on non-function {1}", vFunctionValue);
             }
             Function pFunction = (Function)vFunctionValue;
 
@@ -98,7 +98,7 @@ namespace de.selvovio.aurelio.core.script {
             // Check argument and expected type of function
             //
             if (args.Count > pSignature.size()) { //too many args!
-                return new ValueInvalid(null, 1, "Wrong number of arguments in call to {1}", fnc.ToString());
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Wrong number of arguments in call to {1}", fnc.ToString());
             }
 
             while (sigNo < pSignature.size()) { //while we have signature entries:

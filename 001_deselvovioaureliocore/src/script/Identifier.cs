@@ -21,7 +21,7 @@ namespace de.selvovio.aurelio.core.script {
             // Only null means the name is not bound. A ValueInvalid from the scope is passed on
             // through evaluate.
             if (val == null) {
-                return new ValueInvalid(getLocation(), 1, "Unknown identifier {1}", new ValueString(name));
+                return new ValueInvalid(getLocation(), ValueInvalid.SEV_ERROR, "Unknown identifier {1}", new ValueString(name));
             }
             return val.evaluate(scope, context, preferredReturnType);
         }
@@ -35,7 +35,7 @@ namespace de.selvovio.aurelio.core.script {
             // A null from the scope means nothing accepted the write, for example a CombinedScope
             // with no scopes.
             if (ret == null) {
-                return new ValueInvalid(null, 1, "Error in Assignment");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Error in Assignment");
             }
             return ret;
         }

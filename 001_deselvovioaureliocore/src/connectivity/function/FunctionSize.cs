@@ -38,7 +38,7 @@ namespace de.selvovio.aurelio.core.connectivity.function
 
             if (childMP == null)
             {
-                return new ValueInvalid((Location)null,1, "no such messagepart {0}", childMPName);
+                return new ValueInvalid((Location)null, ValueInvalid.SEV_ERROR, "no such messagepart {0}", childMPName);
             }
 
             // Assumes the scope exposes a ResultItem under "parent"; any other value makes this

@@ -104,7 +104,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
             {
                 return item.getValue();
             }
-            return new ValueInvalid(getLocation(), 1, "ListIndex out of Bounds");
+            return new ValueInvalid(getLocation(), ValueInvalid.SEV_ERROR, "ListIndex out of Bounds");
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
             {
                 return item.getValue();
             }
-            return new ValueInvalid(getLocation(), 1, "ListIndex: key not found");
+            return new ValueInvalid(getLocation(), ValueInvalid.SEV_ERROR, "ListIndex: key not found");
         }
 
         public override string ToString()
@@ -189,7 +189,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
             {
                 if (v2 is ValueCollection)
                 {
-                    return new ValueInvalid(null, 1, "Cannot compare values {1} and {2}", new object[] { v1, v2 });
+                    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot compare values {1} and {2}", new object[] { v1, v2 });
                 }
                 ValueList result = new ValueList();
                 ValueCollection iteratedItems = (ValueCollection)v1;
@@ -213,7 +213,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
                     }
                     return result;
                 }
-                return new ValueInvalid(null, 1, "neither {1} nor {2} is a list", new object[] { v1, v2 });
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "neither {1} nor {2} is a list", new object[] { v1, v2 });
             }
         }
 

@@ -69,7 +69,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
 			}
 			if (cf == null)
 			{
-				return new ValueInvalid(null, 1, "{1} and {2} cannot be added as units are not compatible", v1, v2);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "{1} and {2} cannot be added as units are not compatible", v1, v2);
 			}
 			Interval int1 = m1.getInterval();
 			// m2 is converted into m1's unit before its interval is built, so the sum is expressed
@@ -115,7 +115,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
 				}
 				if (cf == null)
 				{
-					return new ValueInvalid(null, 1, "{1} and {2} cannot be subtracted as units are not compatible", v1, v2);
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "{1} and {2} cannot be subtracted as units are not compatible", v1, v2);
 				}
 				int2 = makeInterval(cf.apply(m2.getVal()), m2.getFlag());
 				int1 = m1.getInterval();
@@ -256,7 +256,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
 					Pair<Unit, ConversionFactor> p = m1.getUnit().divide(m2.getUnit());
 					if (p == null)
 					{
-						return new ValueInvalid(null, 1, "Cannot mulitply units with unknown molweight");
+						return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot mulitply units with unknown molweight");
 					}
 					newUnit = p.getFirst();
 					ConversionFactor cf = p.getSecond();
@@ -364,7 +364,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
 					Pair<Unit, ConversionFactor> p = m1.getUnit().multiply(m2.getUnit());
 					if (p == null)
 					{
-						return new ValueInvalid(null, 1, "Cannot mulitply units with unknown molweight");
+						return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot mulitply units with unknown molweight");
 					}
 					newUnit = p.getFirst();
 					ConversionFactor cf = p.getSecond();

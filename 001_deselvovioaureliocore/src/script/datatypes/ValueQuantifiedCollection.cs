@@ -133,7 +133,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
                 }
                 return new ValueBoolean(false);
             }
-            return new ValueInvalid(null, 1, "neither {1} nor {2} is a list", new object[] { v1, v2 });
+            return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "neither {1} nor {2} is a list", new object[] { v1, v2 });
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace de.selvovio.aurelio.core.script.datatypes
             // element-wise here.
             if (v1 is ValueCollection || v2 is ValueCollection)
             {
-                return new ValueInvalid(null, 1, "Cannot compare values {1} and {2}", new object[] { v1, v2 });
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot compare values {1} and {2}", new object[] { v1, v2 });
             }
             return FunctionRelation.apply(v1, relationType, v2, scope, context);
         }

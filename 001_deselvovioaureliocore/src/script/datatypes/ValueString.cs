@@ -122,7 +122,7 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 			string t;
 
 			if (!(index is ValueNumeric)) {
-				return new ValueInvalid(null, 1, "Subscript {1} has to be a number", index);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Subscript {1} has to be a number", index);
 			}
 
 			t = sVal;
@@ -130,11 +130,11 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 			int subscr = (int)((ValueNumeric)index).getVal();
 
 			if ((subscr <= 0) || (subscr > t.Length)) {
-				return new ValueInvalid(null, 1, "Invalid Subscript {1}", index);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Invalid Subscript {1}", index);
 			}
 
 			if (!(val is ValueString)) {
-				return new ValueInvalid(null, 1, "Assign to String: string expected, but found {1}", val);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Assign to String: string expected, but found {1}", val);
 			}
 
 			ValueString vs;
@@ -147,7 +147,7 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 
 		public override Value getValue(Value index, Context context) {
 			if (!(index is ValueNumeric)) {
-				return new ValueInvalid(null, 1, "Subscript {1} has to be a number", index);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Subscript {1} has to be a number", index);
 			}
 
 			string t = sVal;
@@ -155,7 +155,7 @@ namespace de.selvovio.aurelio.core.script.datatypes {
 			int subscr = (int)((ValueNumeric)index).getVal();
 
 			if ((subscr <= 0) || (subscr > t.Length)) {
-				return new ValueInvalid(null, 1, "Invalid Subscript {1}", index);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Invalid Subscript {1}", index);
 			}
 			t = t.Substring(subscr - 1, 1);
 			return new ValueString(t, null);

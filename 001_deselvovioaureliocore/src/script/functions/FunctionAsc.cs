@@ -26,7 +26,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 			Value encoding = args[1];
 			String str = vstr.getVal();
 			if (str.Length < 1) {
-				return new ValueInvalid(null, 1, "Asc: String is empty");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Asc: String is empty");
 			}
 			try {
 				Encoding enc;
@@ -47,7 +47,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 				}
 				return l;
 			} catch (Exception e) {
-				return new ValueInvalid(null, 1, "Asc: cannot convert character '" + str + "': ", e);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Asc: cannot convert character '" + str + "': ", e);
 			}
 		}
 		#endregion

@@ -38,7 +38,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 						bstr[bi++] = (byte)((ValueNumeric)vci.getValue()).getVal();
 					}
 				} else {
-					return new ValueInvalid(null, 1, "Chr: first paraemter must be number or list of numbers");
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Chr: first paraemter must be number or list of numbers");
 				}
 				Encoding enc;
 				if (encoding is ValueString) {
@@ -48,7 +48,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 				}
 				return new ValueString(StringUtil.getString(bstr, enc));
 			} catch (Exception e) {
-				return new ValueInvalid(null, 1, "Asc: cannot convert character code " + code + "': ", e);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Asc: cannot convert character code " + code + "': ", e);
 			}
 		}
 		#endregion

@@ -30,9 +30,9 @@ namespace de.selvovio.aurelio.core.script.functions
 			// The bounds 2 and 100 keep 1-based indices up to 100 inside the GAUSS_MATRIX_SIZE
 			// array used by the elimination.
 			if (rows.getCount() <= 1)
-				return new ValueInvalid(null, 1, "det: Matrix must contain at least 2 rows");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "det: Matrix must contain at least 2 rows");
 			if (rows.getCount() > FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
-				return new ValueInvalid(null, 1, "det: Matrix must contain less than {1} rows", 
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "det: Matrix must contain less than {1} rows", 
 				                        new ValueNumeric(FunctionGauss.GAUSS_MAX_MATRIX_ROWS));
 			var cols = rows.getCount();
 			int usedcols = -1;
@@ -42,7 +42,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			{
 				Value rv = rc.getValue();
 				if (!typeof (ValueCollection).IsAssignableFrom (rv.GetType()))
-					return new ValueInvalid(null, 1, 
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, 
 					                        "det: Parameter 1 is no Matrix");
 				var row = (ValueCollection) rv;
 
@@ -57,7 +57,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				else
 				{
 					if (usedcols != row.getCount())
-						return new ValueInvalid(null, 1, "det: Wrong No. of elements in row {1} of the given matrix",
+						return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "det: Wrong No. of elements in row {1} of the given matrix",
 						                        new ValueNumeric(rownum));
 				}
 				var colnum = 1;
@@ -67,7 +67,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				{
 					Value cv =  vci.getValue().evaluate (scope, context, typeof (ValueNumeric));
 					if (!typeof (ValueNumeric).IsAssignableFrom (cv.GetType()))
-						return new ValueInvalid(null, 1, 
+						return new ValueInvalid(null, ValueInvalid.SEV_ERROR, 
 						                        "det: Cannot evaluate {1} to a number",
 						                        cv);
 					ValueNumeric vn = (ValueNumeric) cv;

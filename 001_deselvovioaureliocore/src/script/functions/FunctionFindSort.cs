@@ -36,7 +36,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				int cmp = FunctionRelation.compare(vci, FunctionRelation.GREATER, element, scope, context);
 				if (cmp == -99 || cmp == 0)
 				{
-					return new ValueInvalid(null, 1, "findsort: Cannot compare {1} and {2}", vci, element);
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "findsort: Cannot compare {1} and {2}", vci, element);
 				}
 				if (cmp < 0)
 				{

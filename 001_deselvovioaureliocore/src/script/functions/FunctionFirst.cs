@@ -23,7 +23,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			}
 			else
 			{
-				v = new ValueInvalid(null, 1, "first: List is empty.");
+				v = new ValueInvalid(null, ValueInvalid.SEV_ERROR, "first: List is empty.");
 			}
 			return v;
 		}

@@ -27,14 +27,14 @@ namespace de.selvovio.aurelio.core.script.functions
 
 			// The degree limit keeps vars + 1 columns inside the fixed GAUSS_MATRIX_SIZE matrix.
 			if (curvedegree >= FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
-				return new ValueInvalid(null, 1, "fit: degree must be less than 100");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: degree must be less than 100");
 
 			//Get number of points
 			int num_of_values = list.getCount();
 
 			//Sanity Check
 			if (num_of_values < 2)
-				return new ValueInvalid(null, 1, "fit: Need at least two points");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: Need at least two points");
 
 			double[] px = new double[FunctionGauss.GAUSS_MATRIX_SIZE];
 			double[] py = new double[FunctionGauss.GAUSS_MATRIX_SIZE];
@@ -46,7 +46,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				// on the first element.
 				if (list.getCount() > FunctionGauss.GAUSS_MAX_MATRIX_ROWS)
 				{
-					return new ValueInvalid(null, 1, "List must not contain more than 100 entries");
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "List must not contain more than 100 entries");
 				}
 
 				Value v = vci.getValue();
@@ -54,12 +54,12 @@ namespace de.selvovio.aurelio.core.script.functions
 				System.Type t = v.GetType();
 				if (!typeof(ValueCollection).IsAssignableFrom(t))
 					// not list
-					return new ValueInvalid(null, 1, "fit: List must contain pairs of coordinates!");
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: List must contain pairs of coordinates!");
 
 				ValueCollection pair = (ValueCollection)v;
 
 				if (pair.getCount() != 2)
-					return new ValueInvalid(null, 1, "fit: List must contain pairs of coordinates!");
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: List must contain pairs of coordinates!");
 
 				Value x = pair.getValueAt(0).evaluate(scope, context, typeof(ValueNumeric));
 				Value y = pair.getValueAt(1).evaluate(scope, context, typeof(ValueNumeric));
@@ -67,7 +67,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				if (!typeof(ValueNumeric).IsAssignableFrom(x.GetType()) ||
 					!typeof(ValueNumeric).IsAssignableFrom(y.GetType())
 					)
-					return new ValueInvalid(null, 1, "fit: Sub-list {1} must contain two numbers", pair);
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: Sub-list {1} must contain two numbers", pair);
 
 				ValueNumeric vxn = (ValueNumeric)x;
 				ValueNumeric vyn = (ValueNumeric)y;
@@ -114,7 +114,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			//Call Gauss routine to solve for the coefficients
 			if (FunctionGauss.gauss(vars, m) == 0)
 			{
-				return new ValueInvalid(null, 1, "fit: Internal Error");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "fit: Internal Error");
 			}
 
 			ValueCollection result = new ValueList();

@@ -84,7 +84,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			// if the state is still in a {}-block when the scanner proceeded the full string
 			if (state != 0)
 			{
-				return new ValueInvalid(null, 1, "formatstring: Missing '}' in {1}", inpString);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "formatstring: Missing '}' in {1}", inpString);
 			}
 
 			return new ValueString(outpString);

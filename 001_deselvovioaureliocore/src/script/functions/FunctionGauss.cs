@@ -42,10 +42,10 @@ namespace de.selvovio.aurelio.core.script.functions {
             ValueCollection inputCollection = (ValueCollection)args[0];
             // A single equation is refused, so n is always at least 2 when elimination runs.
             if (inputCollection.getCount() <= 1) {
-                return new ValueInvalid(null, 1, "gauss: Matrix must contain at least 2 rows");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Matrix must contain at least 2 rows");
             }
             if (inputCollection.getCount() > GAUSS_MAX_MATRIX_ROWS) {
-                return new ValueInvalid(null, 1, "gauss: Matrix must contain not more than {1} rows", new ValueNumeric(GAUSS_MAX_MATRIX_ROWS));
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Matrix must contain not more than {1} rows", new ValueNumeric(GAUSS_MAX_MATRIX_ROWS));
             }
             int anzZeilen = inputCollection.getCount();
             int anzSpalten = -1;
@@ -54,7 +54,7 @@ namespace de.selvovio.aurelio.core.script.functions {
             foreach (ValueCollectionItem coll in inputCollection) {
                 Value vRow = coll.getValue();
                 if (!(vRow is ValueCollection)) {
-                    return new ValueInvalid(null, 1, "gauss: Parameter 1 is no Matrix");
+                    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Parameter 1 is no Matrix");
                 }
                 ValueCollection zeileV = (ValueCollection)vRow;
                 if (anzSpalten == -1) {
@@ -62,18 +62,18 @@ namespace de.selvovio.aurelio.core.script.functions {
                     // An augmented system of n equations needs n+1 columns: n coefficients and one
                     // right-hand side. For 2 rows, each row must have 3 entries.
                     if (anzSpalten != anzZeilen + 1) {
-                        return new ValueInvalid(null, 1, "gauss: Wrong Matrix-Dimensions");
+                        return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Wrong Matrix-Dimensions");
                     }
                 } else {
                     if (anzSpalten != zeileV.getCount()) {
-                        return new ValueInvalid(null, 1, "gauss: Wrong No. of elements in row {1}", new ValueNumeric(rowNum));
+                        return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Wrong No. of elements in row {1}", new ValueNumeric(rowNum));
                     }
                 }
                 int colNum = 1;
                 foreach (ValueCollectionItem coll2 in zeileV) {
                     Value v = coll2.getValue().evaluate(scope, context, typeof(ValueNumeric));
                     if (!(v is ValueNumeric)) {
-                        return new ValueInvalid(null, 1, "gauss: Matrix-element {1} cannot be evaluated to a number", v);
+                        return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Matrix-element {1} cannot be evaluated to a number", v);
                     }
                     ValueNumeric vn = (ValueNumeric)v;
                     // Stored 1-based: the first element of the first row lands in a[1,1].
@@ -86,7 +86,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 
             // A zero determinant means no unique solution; on success the solution is left in
             // column anzSpalten, which is n+1.
-            if (gauss(anzZeilen, a) == 0.0) return new ValueInvalid(null, 1, "gauss: Matrix is singular");
+            if (gauss(anzZeilen, a) == 0.0) return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "gauss: Matrix is singular");
 
             ValueCollection retColl = new ValueList();
             for (rowNum = 1; rowNum <= anzZeilen; rowNum++) {

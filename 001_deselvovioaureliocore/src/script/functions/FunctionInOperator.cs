@@ -45,12 +45,12 @@ namespace de.selvovio.aurelio.core.script.functions {
                 // parsing failed.
                 ValueMeasurement m = ValueMeasurement.create(numberStr, unitToConvert, val.getLocation());
                 if (m == null) {
-                    return new ValueInvalid(location, 1, "Cannot convert {1} into a measurement", val);
+                    return new ValueInvalid(location, ValueInvalid.SEV_ERROR, "Cannot convert {1} into a measurement", val);
                 }
                 return m;
             }
 
-            return new ValueInvalid(null, 1, "Cannot use this type as left side of in-operator");
+            return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot use this type as left side of in-operator");
         }
 
         public override string ToString(IList<Value> args) {

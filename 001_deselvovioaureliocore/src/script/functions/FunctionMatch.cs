@@ -27,7 +27,7 @@ namespace de.selvovio.aurelio.core.script.functions {
                 // throws and is returned as an invalid value.
                 m = new Regex(s.getVal()).Match(s1.getVal());
             } catch (Exception ex) {
-                return new ValueInvalid(null, 1, "match: error in regular expression:" + ex.ToString());
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "match: error in regular expression:" + ex.ToString());
             }
             ValueCollection ret = new ValueList();
             // The first match must cover the whole input. A partial match, such as 'a1' against

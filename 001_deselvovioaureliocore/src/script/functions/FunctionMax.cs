@@ -16,7 +16,7 @@ namespace de.selvovio.aurelio.core.script.functions {
             // Empty lists are refused because there is no first element to start from.
             IEnumerator<ValueCollectionItem> itr = l.GetEnumerator();
             if (!itr.MoveNext()) {
-                return new ValueInvalid(null, 1, "Max: List is empty");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Max: List is empty");
             }
             Value max = itr.Current.getValue();
             while (itr.MoveNext()) {
@@ -28,7 +28,7 @@ namespace de.selvovio.aurelio.core.script.functions {
                 // -99 and 0 both reject the whole call, so a single incomparable pair aborts the
                 // result.
                 if (cmpRes == -99 || cmpRes == 0) {
-                    return new ValueInvalid(null, 1, "Max: List contains non-comparable elements {1} and {2} ", max, nextV);
+                    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Max: List contains non-comparable elements {1} and {2} ", max, nextV);
                 }
                 // Only a strictly greater element replaces the current one, so among equals the
                 // first is kept.

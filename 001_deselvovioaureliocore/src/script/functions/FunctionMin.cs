@@ -16,7 +16,7 @@ namespace de.selvovio.aurelio.core.script.functions {
             // Empty lists are refused because there is no first element to start from.
             IEnumerator<ValueCollectionItem> itr = l.GetEnumerator();
             if (!itr.MoveNext()) {
-                return new ValueInvalid(null, 1, "Min: List is empty");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Min: List is empty");
             }
             Value min = itr.Current.getValue();
             while (itr.MoveNext()) {
@@ -28,7 +28,7 @@ namespace de.selvovio.aurelio.core.script.functions {
                 // -99 and 0 both reject the whole call, so a single incomparable pair aborts the
                 // result.
                 if (cmpRes == -99 || cmpRes == 0) {
-                    return new ValueInvalid(null, 1, "Min: List contains non-comparable elements {1} and {2} ", min, nextV);
+                    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Min: List contains non-comparable elements {1} and {2} ", min, nextV);
                 }
                 // A positive result means nextV is strictly less, so among equals the first is
                 // kept.

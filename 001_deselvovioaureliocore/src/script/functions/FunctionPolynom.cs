@@ -19,7 +19,7 @@ namespace de.selvovio.aurelio.core.script.functions {
 	    public override Value apply(IList<Value> args, Scope scope, Context context) {
 		    ValueCollection vns = (ValueCollection) args[0];
 		    if (vns.getCount() == 0) {
-			    return new ValueInvalid(null, 1, "polynom: list is empty");
+			    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "polynom: list is empty");
 		    }
 		    long n = 0;
 		    StringBuilder sb = new StringBuilder();
@@ -28,7 +28,7 @@ namespace de.selvovio.aurelio.core.script.functions {
                 Value v = item.getValue().evaluate(scope, context, typeof(ValueNumeric));
 			    // Subclasses of ValueNumeric are accepted as well.
 			    if (!(typeof(ValueNumeric).IsAssignableFrom(v.GetType()))) {
-				    return new ValueInvalid(null, 1, "polynom: list element {1} cannot be evaluated to a number", v);
+				    return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "polynom: list element {1} cannot be evaluated to a number", v);
 			    }
 			    ValueNumeric vn = (ValueNumeric) v;
 			    double val = vn.getVal();

@@ -17,7 +17,7 @@ namespace de.selvovio.aurelio.core.script.functions {
             // Truncated toward zero, so 0.5 becomes 0 and is rejected.
             long nr = (long)param.getVal();
             if (nr < 1) {
-                return new ValueInvalid(null, 1, "random: number must be >= 1");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "random: number must be >= 1");
             }
             // Results fall in 0 to nr-1, assuming NextDouble returns values in [0, 1).
             long l = (long)(RandomUtil.NextDouble() * nr);

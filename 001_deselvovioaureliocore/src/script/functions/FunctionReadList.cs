@@ -65,7 +65,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 						{
 							// One failing key function aborts the whole keying and the partial
 							// result is discarded.
-							return new ValueInvalid(null, 1, "ReadList: Function to generate list-keys returned: {1}", Value);
+							return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "ReadList: Function to generate list-keys returned: {1}", Value);
 						}
 
 						if (typeof(ValueString).IsAssignableFrom(Value.GetType()))
@@ -112,7 +112,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 			// Aufsammeln der seps
 			if (a1.getCount() <= 0)
 			{
-				return new ValueInvalid(null, 1, "readlist: List is empty");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "readlist: List is empty");
 			}
 			cDelims = a1.getCount();
 			for (int i = 0; i < cDelims; i++)
@@ -121,7 +121,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 				// Only Accept Strings within the Separator-List
 				if (!(v is ValueString))
 				{
-					return new ValueInvalid(null, 1, "readlist: List of separators must contain strings only");
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "readlist: List of separators must contain strings only");
 				}
 				ValueString s = (ValueString) v;
 				delims.Add(s.getVal());
@@ -142,7 +142,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 			}
 			catch (FileNotFoundException)
 			{
-				return new ValueInvalid(null, 1, "readlist: File {1} not found", a0);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "readlist: File {1} not found", a0);
 			}
 
 			try
@@ -203,7 +203,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 									currentList = futureLists.Pop();
 									if (currentList == null)
 									{
-										return new ValueInvalid(null, 1, "readlist: Found End of List before begin");
+										return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "readlist: Found End of List before begin");
 									}
 								}
 							}
@@ -234,7 +234,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 			catch (IOException e)
 			{
 				// The partial list read so far is dropped on a read error.
-				return new ValueInvalid(null, 1, "readlist: error reading file:", e.ToString());
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "readlist: error reading file:", e.ToString());
 			}
 			finally
 			{

@@ -49,7 +49,7 @@ namespace  de.selvovio.aurelio.core.script.functions
 					// key is put into the result and the loop goes on.
 					if (!(typeof(ValueBoolean).IsAssignableFrom(res.GetType())))
 					{
-						result.add(new ValueInvalid(null, 1, "relate condition does not evaluate to a boolean: {1}", res), val1.getKey());
+						result.add(new ValueInvalid(null, ValueInvalid.SEV_ERROR, "relate condition does not evaluate to a boolean: {1}", res), val1.getKey());
 					}
 					else
 					{

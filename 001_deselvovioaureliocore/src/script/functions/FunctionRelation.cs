@@ -51,7 +51,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			// -99 is the marker for values that cannot be compared.
 			if (result == - 99)
 			{
-				return new ValueInvalid(null, 1, "Cannot compare values {1} and {2}", v1, v2);
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Cannot compare values {1} and {2}", v1, v2);
 			}
 
 			return new ValueBoolean(result, new Location(v1.getLocation(), v2.getLocation()));

@@ -37,7 +37,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				// only a ValueInvalid from the call aborts.
 				if (!(typeof(ValueBoolean).IsAssignableFrom(res.GetType())))
 				{
-					result.add(new ValueInvalid(null, 1, "select condition does not evaluate to a boolean: {1}", res), null);
+					result.add(new ValueInvalid(null, ValueInvalid.SEV_ERROR, "select condition does not evaluate to a boolean: {1}", res), null);
 				}
 				else
 				{

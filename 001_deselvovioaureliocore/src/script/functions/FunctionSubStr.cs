@@ -29,7 +29,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			// index is an error.
 			if (length < 0)
 			{
-				return new ValueInvalid(null, 1, "substr: Invalid count {1}", new ValueNumeric(length));
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "substr: Invalid count {1}", new ValueNumeric(length));
 			}
 			if (from < 0)
 			{
@@ -41,7 +41,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			}
 			else if (from == 0)
 			{
-				return new ValueInvalid(null, 1, "substr: Invalid Index {1}", new ValueNumeric(from));
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "substr: Invalid Index {1}", new ValueNumeric(from));
 			}
 			else
 			{

@@ -23,7 +23,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			Value res = v0.getValue(v1, context);
 		   if(res== null)
 		   {
-			   res = new ValueInvalid(null, 1, "Invalid Subscript");
+			   res = new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Invalid Subscript");
 		   }
 			return res;
 		}

@@ -26,7 +26,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				Value val = vli.getValue().evaluate(scope, context, typeof(ValueNumeric));
 				if (!typeof(ValueNumeric).IsAssignableFrom(val.GetType()))
 				{
-					return new ValueInvalid(null, 1, "sum: list element {1} is not a number", val);
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "sum: list element {1} is not a number", val);
 				}
 				ValueNumeric v = (ValueNumeric) val;
 				Value res = FunctionBasicMath.add(result, v);
@@ -36,7 +36,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				}
 				else
 				{
-					return new ValueInvalid(null, 1, "Sum: Could not add Value ({1})", res);
+					return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Sum: Could not add Value ({1})", res);
 				}
 			}
 			return result;

@@ -24,7 +24,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			// The first MoveNext both tests for emptiness and skips the head item, so the loop
 			// below starts at the second item.
 			if (!vciter.MoveNext())
-				return new ValueInvalid(null , 1 , "Tail: List is empty");
+				return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "Tail: List is empty");
 			// The result is always a ValueList, whatever kind of collection came in. Keys are
 			// carried over unchanged.
 			ValueCollection cvc = new ValueList();

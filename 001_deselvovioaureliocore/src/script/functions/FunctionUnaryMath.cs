@@ -69,7 +69,7 @@ namespace de.selvovio.aurelio.core.script.functions
 					// Zero and negative inputs are rejected before calling Math.Log, which would
 					// otherwise return NaN or -Infinity.
 					if (val <= 0.0)
-						return new ValueInvalid(null , 1 , "Log: Result undefined");
+						return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "Log: Result undefined");
 					// Base-10 logarithm via change of base, for example log(1000) =
 					// ln(1000)/ln(10) = 3.
 					newVal = System.Math.Log(val) / System.Math.Log(10.0);
@@ -77,14 +77,14 @@ namespace de.selvovio.aurelio.core.script.functions
 				
 				case FunctionLn: 
 					if (val <= 0.0)
-						return new ValueInvalid(null , 1 , "Ln: Result undefined");
+						return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "Ln: Result undefined");
 					newVal = System.Math.Log(val);
 					break;
 				
 				case FunctionSqrt: 
 					// Only negatives are rejected, so sqrt(0) = 0 still passes.
 					if (val < 0.0)
-						return new ValueInvalid(null , 1 , "Sqrt: Result undefined");
+						return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "Sqrt: Result undefined");
 					newVal = System.Math.Sqrt(val);
 					break;
 				
@@ -114,7 +114,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			Value retVal = arg.duplicate();
 			// Guards against a duplicate that is not numeric, so the cast below cannot throw.
 			if (!(typeof(ValueNumeric).IsAssignableFrom(retVal.GetType())))
-				return new ValueInvalid(null , 1 , "FunctionUnaryMath: cannot duplicate {1}" , new object[]{arg});
+				return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "FunctionUnaryMath: cannot duplicate {1}" , new object[]{arg});
 			ValueNumeric retValNum = (ValueNumeric) retVal;
 			retValNum.setVal(newVal);
 			return retValNum;

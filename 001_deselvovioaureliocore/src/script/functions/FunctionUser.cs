@@ -26,7 +26,7 @@ namespace de.selvovio.aurelio.core.script.functions
         public override Value apply(System.Collections.Generic.IList<Value> args, Scope scope, Context context)
 		{
             if (pExpr == null)
-                return new ValueInvalid(null, 1, "Internal Error in FunctionUser::apply()");
+                return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Internal Error in FunctionUser::apply()");
             Scope localScope;
             // An alias scope is copied over a new variable scope built on its parent, so parameter
             // bindings never land in the caller's scope.
@@ -44,7 +44,7 @@ namespace de.selvovio.aurelio.core.script.functions
             // The arity check happens after the local scope is built, but before any argument is
             // evaluated or bound.
             if (sig.size() != args.Count)
-                return new ValueInvalid(pExpr.getLocation(), 1, "Wrong number of arguments in call of user function {1}", new object[] { pExpr });
+                return new ValueInvalid(pExpr.getLocation(), ValueInvalid.SEV_ERROR, "Wrong number of arguments in call of user function {1}", new object[] { pExpr });
             while (argIter.MoveNext() && argTypeDescriptions.MoveNext())
             {
                 Value argVal = (Value)argIter.Current;

@@ -22,7 +22,7 @@ namespace de.selvovio.aurelio.core.script.functions
 			// At least two items are required, since the result is divided by count - 1.
 			if (vc.getCount() < 2)
 			{
-				return new ValueInvalid(null , 1 , "variance: list {1} must contain at least 2 numbers" , new object[]{vc});
+				return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "variance: list {1} must contain at least 2 numbers" , new object[]{vc});
 			}
 			System.Collections.Generic.IList<Value> funcArgs = new System.Collections.Generic.List<Value>();
             funcArgs.Add(vc);
@@ -46,7 +46,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				Value v = vci.getValue().evaluate(scope, context, typeof(ValueNumeric));
 				if (!(typeof(ValueNumeric).IsAssignableFrom(v.GetType())))
 				{
-					return new ValueInvalid(null , 1 , "variance: error in list. Item {1} is not a number" , new object[]{v});
+					return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "variance: error in list. Item {1} is not a number" , new object[]{v});
 				}
 				ValueNumeric vn = (ValueNumeric) v;
 				double val = vn.getVal();

@@ -35,7 +35,7 @@ namespace de.selvovio.aurelio.core.script.functions
 				if (val is ValueInvalid)
 					return val;
 				if (!(typeof(ValueBoolean).IsAssignableFrom(val.GetType())))
-					return new ValueInvalid(null , 1 , "while condition does not evaluate to a boolean: {1}" , new object[]{val});
+					return new ValueInvalid(null , ValueInvalid.SEV_ERROR, "while condition does not evaluate to a boolean: {1}" , new object[]{val});
 				ValueBoolean vb = (ValueBoolean) val;
 				if (vb.isTrue())
 				{

@@ -70,7 +70,7 @@ namespace de.selvovio.aurelio.core.script.parser
 		public Value parse (Scanner scanner, String sourceName) 
 		{
 			if (scanner == null) {
-				return new ValueInvalid(null, 1, "Error: Scanner is NULL");
+				return new ValueInvalid(null, ValueInvalid.SEV_ERROR, "Error: Scanner is NULL");
 			}
 			
 			this.sourceName = sourceName;
@@ -649,7 +649,7 @@ namespace de.selvovio.aurelio.core.script.parser
 				    	done = true;
 				    }
 				    else {
-				    	return new ValueInvalid(new Location(sourceName, scanner.yylineno, scanner.yycolno, 0, 0), 1, "Error: ')' or ',' expected");
+				    	return new ValueInvalid(new Location(sourceName, scanner.yylineno, scanner.yycolno, 0, 0), ValueInvalid.SEV_ERROR, "Error: ')' or ',' expected");
 				    }
 				}
 			}
@@ -1062,7 +1062,7 @@ namespace de.selvovio.aurelio.core.script.parser
 							done = true;
 						} 
 						else if (token != ',' ) {
-							return new ValueInvalid(new Location (sourceName, scanner.yylineno, scanner.yycolno, 0, 0), 1, "'}' or ',' expected");
+							return new ValueInvalid(new Location (sourceName, scanner.yylineno, scanner.yycolno, 0, 0), ValueInvalid.SEV_ERROR, "'}' or ',' expected");
 						}
 					}
 				} while (!done);
@@ -1099,7 +1099,7 @@ namespace de.selvovio.aurelio.core.script.parser
 			} else {
 				// Any other token, such as ')' or an operator at the start of an operand, cannot
 				// begin a primary.
-				return new ValueInvalid(getCurrentLocation (scanner), 1, "unexpected token {1}", scanner.yytext);
+				return new ValueInvalid(getCurrentLocation (scanner), ValueInvalid.SEV_ERROR, "unexpected token {1}", scanner.yytext);
 			}
 		} 
 

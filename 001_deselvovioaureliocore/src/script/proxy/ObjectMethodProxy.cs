@@ -29,7 +29,7 @@ namespace de.selvovio.aurelio.core.script.proxy
 			// by argument position and would overrun it.
 			if (args.Count != methodParameters.Length)
 			{
-				return new ValueInvalid((Location) null, 1, "Wrong number of arguments");
+				return new ValueInvalid((Location) null, ValueInvalid.SEV_ERROR, "Wrong number of arguments");
 			}
 			
 			object[] jargs = mapParameters(args, methodParameters);
@@ -43,7 +43,7 @@ namespace de.selvovio.aurelio.core.script.proxy
 			}
 			catch (Exception e)
 			{
-				return new ValueInvalid((Location) null, 1, e.ToString());
+				return new ValueInvalid((Location) null, ValueInvalid.SEV_ERROR, e.ToString());
 			}
 			return ProxyUtil.convertJavaObjectToValue(result);
 		}
