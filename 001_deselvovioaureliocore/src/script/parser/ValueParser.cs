@@ -591,7 +591,7 @@ namespace de.selvovio.aurelio.core.script.parser
 		    	parms.Add (val2);
 		    	// The conversion function is given this parser's unit factory, so a factory
 		    	// swapped in later affects only trees parsed afterwards.
-		    	return new FunctionCallStatic ((Function)new FunctionInOperator (unitFactory), parms, loc);				
+		    	return new FunctionCallStatic (new FunctionInOperator (unitFactory), parms, loc);				
 			} 
 			else {
 				scanner.yyungettok();
@@ -659,7 +659,7 @@ namespace de.selvovio.aurelio.core.script.parser
 			// A call named 'static' is rewritten to an identity call over its arguments, and the
 			// extra true flag is passed to the dynamic call.
 			if ((fnc is Identifier) && (fnc.ToString().Equals("static"))) {
-				return new FunctionCallDynamic ((Value)new FunctionIdentity(), args, loc, true);
+				return new FunctionCallDynamic (new FunctionIdentity(), args, loc, true);
 			}	
 			return new FunctionCallDynamic (fnc, args, loc);
 		}
@@ -1107,7 +1107,7 @@ namespace de.selvovio.aurelio.core.script.parser
 	    /// Hook for subclasses to make their own identifier nodes.
 	    /// </summary>
 	    protected virtual Value makeNewIdentifier(String yytext, Location location) {
-	        return (Value)new Identifier(yytext, location);
+	        return new Identifier(yytext, location);
 	    }
 	
 	    /** Convert operator to function.
@@ -1116,59 +1116,59 @@ namespace de.selvovio.aurelio.core.script.parser
 	     */
 	    protected Function functionForOperator(String op) {
 	        if (op.Equals(":=")) {
-	            return (Function)new FunctionAssign();
+	            return new FunctionAssign();
 	        } else if (op.Equals("&")) {
-	            return (Function)new FunctionStringCat();
+	            return new FunctionStringCat();
 	        } else if (op.Equals("xor")) {
-	            return (Function)new FunctionBasicMath('X');
+	            return new FunctionBasicMath('X');
 	        } else if (op.Equals("and")) {
-	            return (Function)new FunctionAndOr('A');
+	            return new FunctionAndOr('A');
 	        } else if (op.Equals("or")) {
-	            return (Function)new FunctionAndOr('O');
+	            return new FunctionAndOr('O');
 	        } else if (op.Equals("<")) {
-	            return (Function)new FunctionRelation(FunctionRelation.SMALLER);
+	            return new FunctionRelation(FunctionRelation.SMALLER);
 	        } else if (op.Equals(">")) {
-	            return (Function)new FunctionRelation(FunctionRelation.GREATER);
+	            return new FunctionRelation(FunctionRelation.GREATER);
 	        } else if (op.Equals(">=")) {
-	            return (Function)new FunctionRelation(FunctionRelation.GREATER_EQUAL);
+	            return new FunctionRelation(FunctionRelation.GREATER_EQUAL);
 	        } else if (op.Equals("<=")) {
-	            return (Function)new FunctionRelation(FunctionRelation.SMALLER_EQUAL);
+	            return new FunctionRelation(FunctionRelation.SMALLER_EQUAL);
 	        } else if (op.Equals("=")) {
-	            return (Function)new FunctionRelation(FunctionRelation.EQUAL);
+	            return new FunctionRelation(FunctionRelation.EQUAL);
 	        } else if (op.Equals("!=")) {
-	            return (Function)new FunctionRelation(FunctionRelation.NOT_EQUAL);
+	            return new FunctionRelation(FunctionRelation.NOT_EQUAL);
 	        } else if (op.Equals("+")) {
-	            return (Function)new FunctionBasicMath('+');
+	            return new FunctionBasicMath('+');
 	        } else if (op.Equals("-")) {
-	            return (Function)new FunctionBasicMath('-');
+	            return new FunctionBasicMath('-');
 	        } else if (op.Equals("*")) {
-	            return (Function)new FunctionBasicMath('*');
+	            return new FunctionBasicMath('*');
 	        } else if (op.Equals("/")) {
-	            return (Function)new FunctionBasicMath('/');
+	            return new FunctionBasicMath('/');
 	        } else if (op.Equals("%")) {
-	            return (Function)new FunctionBasicMath('%');
+	            return new FunctionBasicMath('%');
 	        } else if (op.Equals("^")) {
-	            return (Function)new FunctionBasicMath('^');
+	            return new FunctionBasicMath('^');
 	        } else if (op.Equals(".")) {
-	            return (Function)new FunctionDot();
+	            return new FunctionDot();
 	        } else if (op.Equals("[]")) {
-	            return (Function)new FunctionSubscript();
+	            return new FunctionSubscript();
 	        } else if (op.Equals("while")) {
-	            return (Function)new FunctionWhile();
+	            return new FunctionWhile();
 	        } else if (op.Equals("if")) {
-	            return (Function)new FunctionIf();
+	            return new FunctionIf();
 	        } else if (op.Equals("not")) {
-	            return (Function)new FunctionNot();
+	            return new FunctionNot();
 	        } else if (op.Equals("uminus")) {
-	            return (Function)new FunctionUnaryMath(FunctionUnaryMath.FunctionMinus);
+	            return new FunctionUnaryMath(FunctionUnaryMath.FunctionMinus);
 	        } else if (op.Equals("foreach")) {
-	            return (Function)new FunctionForEach();
+	            return new FunctionForEach();
 	        } else if (op.Equals("any")) {
-	            return (Function)new FunctionAny();
+	            return new FunctionAny();
 	        } else if (op.Equals("all")) {
-	            return (Function)new FunctionAll();
+	            return new FunctionAll();
 	        } else {
-	            return (Function)new FunctionIdentity();
+	            return new FunctionIdentity();
 	        }
 	    }
 	    
