@@ -3,7 +3,7 @@ using de.selvovio.aurelio.core.script.datatypes;
 
 namespace de.selvovio.aurelio.core.script.functions {
     /**
-     * This function just returns a value. It is needed for FunctionCallExplicit.
+     * This function just returns a value. It is needed for FunctionCallDynamic.
      */
 
     public class FunctionIdentity : Function {

@@ -7,7 +7,7 @@ namespace de.selvovio.aurelio.core.connectivity.lowlevel.functions
 {
 	/// <summary>
 	/// CRC-16 over the character codes of a string, each taken as one byte. The calculation is
-	/// done by the script function crc16 (FunctionCrc16); an empty string therefore gives the same
+	/// done by the script function crc (FunctionCrc16); an empty string therefore gives the same
 	/// invalid value as an empty list there.
 	/// </summary>
 	public class FunctionCRC16:Function
