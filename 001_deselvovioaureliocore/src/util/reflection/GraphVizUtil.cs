@@ -9,6 +9,16 @@ namespace de.selvovio.aurelio.core.util.reflection
     /// group of objects and their relations.
     public class GraphVizUtil
     {
+        /// <summary>
+        /// Escapes what a dot record label gives a meaning to: "&lt;" opens a port name, and "&gt;",
+        /// "|", braces and quotes are escaped as well.
+        /// </summary>
+        public static string escapeLabel(string val)
+        {
+            return val.Replace("<", "\\<").Replace(">", "\\>").Replace("|", "\\|")
+                .Replace("{", "\\{").Replace("}", "\\}").Replace("\"", "\\\"");
+        }
+
         /// The cache between classes and corresponding colors of the nodes .
         private static IDictionary<ClassInfo, String> colorCache =
                 new Dictionary<ClassInfo, String>();
@@ -188,12 +198,7 @@ namespace de.selvovio.aurelio.core.util.reflection
                             }
                             else
                             {
-                                // A "<" opens a port name in record labels, so it is escaped;
-                                // ">", "|", braces and quotes are escaped as well.
-                                String val = oValue.ToString().Replace("<", "\\<").Replace(">", "\\>")
-                                    .Replace("|", "\\|").Replace("{", "\\{").Replace("}", "\\}")
-                                    .Replace("\"", "\\\"");
-                                sb.Append(val).Append("\\l");
+                                sb.Append(escapeLabel(oValue.ToString())).Append("\\l");
                             }
                         }
                         else if (oValue != null) //if oValue != null and same namespace

@@ -5,6 +5,7 @@ using System.Collections;
 using de.selvovio.compatibility.collections;
 using de.selvovio.aurelio.core.script.datatypes;
 using de.selvovio.aurelio.core.script;
+using de.selvovio.aurelio.core.util.reflection;
 
 
 namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
@@ -174,20 +175,7 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 		}
 
 		private static object doEscape(string val) {
-			StringBuilder valNew = new StringBuilder(val.Length*2);
-			char[] chars = val.ToCharArray();
-            foreach (char c in chars)
-			{
-				if (c == '|' || c == '"' || c == '{' || c == '}' || c == '<' || c == '>')
-				{
-					valNew.Append('\\').Append(c);
-				}
-				else
-				{
-					valNew.Append(c);
-				}
-			}
-			return valNew.ToString();
+			return GraphVizUtil.escapeLabel(val);
 		}
 
 		private static string getObjectID(object o)
