@@ -932,9 +932,9 @@ namespace de.selvovio.aurelio.core.connectivity.device
         }
 
         /// <summary>
-        /// Removes the lock file of the current output and ends its impersonation, if any.
+        /// Removes the lock file of the current output, if any.
         /// </summary>
-        private void releaseWriteFile()
+        private void deleteLockFile()
         {
             if (currentLockFile != null)
             {
@@ -944,6 +944,14 @@ namespace de.selvovio.aurelio.core.connectivity.device
                 }
                 currentLockFile = null;
             }
+        }
+
+        /// <summary>
+        /// Removes the lock file of the current output and ends its impersonation, if any.
+        /// </summary>
+        private void releaseWriteFile()
+        {
+            deleteLockFile();
             if (currentDeviceFileCredentials != null)
             {
                 DeviceFileCredentials login = currentDeviceFileCredentials;
@@ -1003,14 +1011,7 @@ namespace de.selvovio.aurelio.core.connectivity.device
                     }
                 }
 
-                if (currentLockFile != null)
-                {
-                    if (!FileUtil.delete(currentLockFile.FullName))
-                    {
-                        logger.Error(new LocalizedErrorMessage("AU-DF-E009", "Could not delete lock file {0}", currentLockFile.FullName));
-                    }
-                    currentLockFile = null;
-                }
+                deleteLockFile();
                 runExpression(writeFile.getAfterWriteExpression(), "after-write");
 
                 managementService = ManagementService.getCurrentManagementService();
