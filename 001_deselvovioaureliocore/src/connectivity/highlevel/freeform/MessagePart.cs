@@ -1323,9 +1323,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 					dt = ((ValueString) dateFormatVal).getVal();
 					int dotIndex = dt.IndexOf(';');
 					if (dotIndex >= 0) {
-						// The padding width for an empty date includes the ';'. Example:
-						// "yyyyMMdd;x" gives 9, while match consumes 8 for the same format.
-						delta = dotIndex + 1;
+						// The padding width for an empty date is the format before the ';', as
+						// match consumes: "yyyyMMdd;x" gives 8.
+						delta = dotIndex;
 					} else {
 						delta = dt.Length;
 					}
