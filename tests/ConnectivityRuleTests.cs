@@ -143,6 +143,26 @@ namespace labM.Tests
         }
 
         [Fact]
+        public void FreeformWritePadsAnEmptyDateToItsFormatAndFormatsNumbers()
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<highlevel><message name='result'><messagepart name='sampleid' length='4' />"
+                + "<messagepart name='taken' datetime=\"'YYYYMMDD;'\" /><messagepart name='flag' length='1' contents=\"'#'\" />"
+                + "<messagepart name='value' delimited=\"'\\n'\"><translate type='numeric' floatdigits='0' /></messagepart></message></highlevel>");
+            HighLevelProtocolFreeForm highLevel = new HighLevelProtocolFreeForm(new VariableScope());
+            new XmlHighLevelProtocolConfigurator().configure(highLevel, document.DocumentElement);
+            Func<string, string> write = value =>
+            {
+                Record record = new Record("result");
+                record.setFields(new Dictionary<string, Value> { { "sampleid", new ValueString("S100") }, { "value", new ValueString(value) } });
+                return highLevel.writeRecord(record)[0].getBuffer().ToString();
+            };
+            Assert.Equal("S100        #12\n", write("12.4"));
+            Assert.Equal("S100        #10000000000\n", write("9999999999.6"));
+            Assert.Equal("S100        #1E+\n", write("1E+"));
+        }
+
+        [Fact]
         public void DirectLinkStringKeepsAnEscapedQuoteAndBackslash()
         {
             Record record = new HighLevelProtocolDirectLink().matchRecord(Buffer("recordtype=order\nsampleid=\"S\\\"1\\\\x\"\n"));

@@ -216,9 +216,9 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 				pos++;
 			}
 			
-			// Trailing characters, or no digits before and none after a point, mean the input is
-			// not a number and is returned unchanged; a lone "E" or a bare sign passes this test.
-			if (pos < len || (valuePos < 0 && (decPoint < 0 || decPoint + 1 == len)))
+			// Trailing characters, no digits before and none after a point, or an exponent without
+			// digits ("1E", "1E+") mean the input is not a number and is returned unchanged.
+			if (pos < len || (valuePos < 0 && (decPoint < 0 || decPoint + 1 == len)) || (exponent >= 0 && !Char.IsDigit(val[len - 1])))
 			{
 				// It is not a valid decimal number
 				return val;
@@ -407,10 +407,8 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.translation
 				
 				if (addInt)
 				{
-					// The carry is applied through Int32, so an integer part beyond Int32 range
-					// throws here.
-					int x = Convert.ToInt32(valInt);
-					valInt = Convert.ToString(x + 1);
+					// The carry is added to the integer part at any length.
+					valInt = (System.Numerics.BigInteger.Parse(valInt) + 1).ToString();
 				}
 
                 while (valDec.Length < digitsAfterPoint)
