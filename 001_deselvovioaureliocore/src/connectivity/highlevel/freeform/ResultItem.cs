@@ -87,9 +87,15 @@ namespace de.selvovio.aurelio.core.connectivity.highlevel.freeform
 					List<Value> valuelist = entry.Value;
 					foreach (Value subItem in valuelist)
 					{
-						// Only ResultItems are expected here; a ValueCollection or proxy in the
-						// source lists would make this cast throw.
-						addSubResult(entry.Key, new ResultItem((ResultItem)subItem, this, true));
+						// A ValueCollection or proxy in the source lists is shared, not copied.
+						if (subItem is ResultItem)
+						{
+							addSubResult(entry.Key, new ResultItem((ResultItem)subItem, this, true));
+						}
+						else
+						{
+							addSubList(entry.Key, null).Add(subItem);
+						}
 					}
 				}
 			}
