@@ -255,6 +255,10 @@ namespace labM.Tests
                 ok.PerformClick();
                 Assert.Equal("none", serial.Handshake);
                 Assert.Same(serial, connection.Device);
+
+                Label plain = new Label();
+                Assert.True(navigation.NavigateTo(plain));
+                Assert.NotNull(plain.Parent);
                 form.Close();
             }
         }

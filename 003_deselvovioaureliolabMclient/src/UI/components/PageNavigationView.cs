@@ -145,11 +145,11 @@ namespace de.selvovio.aurelio.labM.client.UI.components
                 return true;
             }
 
+            currentPage.Dock = DockStyle.Fill;
+            panelContent.Controls.Add(currentPage);
+
             if (currentPage is Page)
             {
-                currentPage.Dock = DockStyle.Fill;
-                panelContent.Controls.Add(currentPage);
-
                 if (!((Page)currentPage).OnActivatePage())
                 {
                     return false;
