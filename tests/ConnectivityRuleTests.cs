@@ -155,7 +155,7 @@ namespace labM.Tests
             {
                 Record record = new Record("result");
                 record.setFields(new Dictionary<string, Value> { { "sampleid", new ValueString("S100") }, { "value", new ValueString(value) } });
-                return highLevel.writeRecord(record)[0].getBuffer().ToString();
+                return highLevel.writeRecord(record)[0].getBuffer();
             };
             Assert.Equal("S100        #12\n", write("12.4"));
             Assert.Equal("S100        #10000000000\n", write("9999999999.6"));

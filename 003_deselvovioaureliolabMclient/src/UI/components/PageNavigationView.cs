@@ -148,12 +148,9 @@ namespace de.selvovio.aurelio.labM.client.UI.components
             currentPage.Dock = DockStyle.Fill;
             panelContent.Controls.Add(currentPage);
 
-            if (currentPage is Page)
+            if (currentPage is Page && !((Page)currentPage).OnActivatePage())
             {
-                if (!((Page)currentPage).OnActivatePage())
-                {
-                    return false;
-                }
+                return false;
             }
 
             return true;
